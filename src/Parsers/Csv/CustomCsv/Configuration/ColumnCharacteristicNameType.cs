@@ -1,0 +1,20 @@
+using System.ComponentModel;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration
+{
+	/// <summary>
+	/// Serialized by name; renaming breaks saved settings. Says which part of a characteristic name
+	/// a column supplies.
+	/// </summary>
+	[TypeConverter(typeof(LocalizableEnumConverter))]
+	[JsonConverter(typeof(StringEnumConverter))]
+	public enum ColumnCharacteristicNameType
+	{
+		Part,
+		Characteristic,
+		Extension
+	}
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration
+{
+	/// <summary>
+	/// Serialized by name; renaming breaks saved settings. Says what kind of data a column defines.
+	/// </summary>
+	[TypeConverter(typeof(LocalizableEnumConverter))]
+	[JsonConverter(typeof(StringEnumConverter))]
+	public enum ColumnDefinitionType
+	{
+		Attribute,
+		MeasuredValue,
+		CharacteristicName
+	}
+}

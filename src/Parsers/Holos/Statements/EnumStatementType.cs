@@ -1,0 +1,10 @@
+namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Holos.Statements
+{
+	public enum EnumStatementType
+	{
+		Header,
+		Measuringprocess,
+		Comment,
+		Data
+	}
+}
