@@ -1,0 +1,74 @@
+// Stand-in for the maker's common library (Zenlelio.WELVIREL.PiWeb.Common.Collections): a dictionary holding several values per key.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
+	public interface IMultiDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>> {
+		void Add(TKey key, TValue value);
+		void AddRange(TKey key, IEnumerable<TValue> values);
+		bool ContainsKey(TKey key);
+		bool TryGetValue(TKey key, out IList<TValue> values);
+		IList<TValue> this[TKey key] { get; }
+		IEnumerable<TKey> Keys { get; }
+		IEnumerable<KeyValuePair<TKey, List<TValue>>> KeyValues { get; }
+	}
+
+	/// <summary>
+	/// Keeps a list of values per key; keys and values come out in insertion order.
+	/// </summary>
+	public class MultiDictionary<TKey, TValue> : IMultiDictionary<TKey, TValue> {
+		private readonly InsertionOrderedDictionary<TKey, List<TValue>> _Items;
+
+		public MultiDictionary() : this(null) {
+		}
+
+		public MultiDictionary(IEqualityComparer<TKey> comparer) {
+			_Items = new InsertionOrderedDictionary<TKey, List<TValue>>(comparer);
+		}
+
+		/// <summary>The values of the key, an empty list when it has none.</summary>
+		public IList<TValue> this[TKey key] => _Items.TryGetValue(key, out var values) ? values.AsReadOnly() : (IList<TValue>)new TValue[0];
+
+		public IEnumerable<TKey> Keys => _Items.Keys;
+
+		public IEnumerable<KeyValuePair<TKey, List<TValue>>> KeyValues => _Items;
+
+		public int Count => _Items.Count;
+
+		public void Add(TKey key, TValue value) {
+			GetList(key).Add(value);
+		}
+
+		public void AddRange(TKey key, IEnumerable<TValue> values) {
+			GetList(key).AddRange(values);
+		}
+
+		public bool ContainsKey(TKey key) => _Items.ContainsKey(key);
+
+		public bool TryGetValue(TKey key, out IList<TValue> values) {
+			if (_Items.TryGetValue(key, out var list)) {
+				values = list.AsReadOnly();
+				return true;
+			}
+			values = null;
+			return false;
+		}
+
+		public bool Remove(TKey key) => _Items.Remove(key);
+
+		public void Clear() => _Items.Clear();
+
+		private List<TValue> GetList(TKey key) {
+			if (!_Items.TryGetValue(key, out var list))
+				_Items.Add(key, list = new List<TValue>());
+			return list;
+		}
+
+		public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() {
+			return _Items.SelectMany(pair => pair.Value.Select(value => new KeyValuePair<TKey, TValue>(pair.Key, value))).GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+	}
+}
