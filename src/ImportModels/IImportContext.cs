@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 {
@@ -11,5 +12,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 		IReadOnlyDictionary<ushort, object> GetDefaultAttributes();
 		IReadOnlyDictionary<string, string> GetGlobalVariables();
 		PathInformation GetTargetPath();
+		ImportLog GetExternalLog();
 	}
 }

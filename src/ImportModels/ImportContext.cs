@@ -7,36 +7,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 {
     /// <summary>
-    /// An interface which defines import related data which is not directly part of an inspection plan tree or a tree data image.
-    /// </summary>
-    public interface IImportContext
-    {
-        /// <summary>
-        /// Returns all default attributes which have to be appended to all characteristics to import.
-        /// </summary>
-        /// <returns></returns>
-        IReadOnlyDictionary<ushort, object> GetDefaultAttributes();
-
-        /// <summary>
-        /// Returns the target folder to import.
-        /// </summary>
-        /// <returns></returns>
-        PathInformation GetTargetPath();
-
-        /// <summary>
-        /// Returns an external log which is used within the import executor to log any imports results.
-        /// </summary>
-        /// <returns></returns>
-        ImportLog GetExternalLog();
-
-        /// <summary>
-        /// Returns all global variables that were specified by the user.
-        /// </summary>
-        /// <returns>A dictionary containing all global variables.</returns>
-        IReadOnlyDictionary<string, string> GetGlobalVariables();
-    }
-
-    /// <summary>
     /// Default implementation of <see cref="IImportContext"/>.
     /// </summary>
     public class ImportContext : IImportContext

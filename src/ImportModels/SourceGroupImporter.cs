@@ -117,13 +117,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 		/// <param name="resumeInstruction">The resume instruction.</param>
 		private void HandleResumeInstruction(ImportState importState, ImportErrorResumeInstruction resumeInstruction)
 		{
-			if (resumeInstruction == ImportErrorResumeInstruction.ContinueWithNext)
+			if (resumeInstruction == ImportErrorResumeInstruction.IgnoreDescription)
 			{
 				FinishState(importState, ImportResultFlags.CausedFailure);
 			}
 			else
 			{
-				// Any instruction other than ContinueWithNext finishes all remaining states.
+				// Any instruction other than IgnoreDescription finishes all remaining states.
 				FinishStateAndAbortAllOthers(importState, ImportResultFlags.CausedFailure);
 			}
 		}
@@ -382,7 +382,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 
 						ImportErrorResumeInstruction resumeInstructions = _ImportStrategy.DecideImportErrorContinuation(importState, exception);
 
-						if (resumeInstructions == ImportErrorResumeInstruction.ContinueWithNext)
+						if (resumeInstructions == ImportErrorResumeInstruction.IgnoreDescription)
 						{
 							FinishState(importState, ImportResultFlags.CausedFailure);
 							continue;
@@ -712,7 +712,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 								Exception aggregate = ex.GetBaseException();
 								var instruction = LogException(importState, aggregate);
 								HandleResumeInstruction(importState, instruction);
-								if (instruction == ImportErrorResumeInstruction.ContinueWithNext)
+								if (instruction == ImportErrorResumeInstruction.IgnoreDescription)
 								{
 									continue;
 								}
@@ -770,7 +770,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 										var instruction = LogException(importState, aggregate);
 
 										HandleResumeInstruction(importState, instruction);
-										if (instruction == ImportErrorResumeInstruction.ContinueWithNext)
+										if (instruction == ImportErrorResumeInstruction.IgnoreDescription)
 										{
 											break;
 										}
@@ -793,7 +793,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 												Exception aggregate = ex.GetBaseException();
 												var instruction = LogException(importState, aggregate);
 												HandleResumeInstruction(importState, instruction);
-												if (instruction == ImportErrorResumeInstruction.ContinueWithNext)
+												if (instruction == ImportErrorResumeInstruction.IgnoreDescription)
 												{
 													// The state is already finished by
 													// HandleResumeInstruction. The flag ends the loop

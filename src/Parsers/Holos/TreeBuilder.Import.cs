@@ -433,7 +433,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Holos
 		{
 			switch( ArgumentMode )
 			{
-				case HolosArgumentMode.Nominal:
+				case HolosArgumentMode.NominalData:
 					ProcessNominalData( holosAsciiStatement );
 					break;
 				default:

@@ -242,7 +242,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels
         // every preview refresh.
         if (this.Set(ref this._ValviviaMode, value))
         {
-          this.PreviewViewModel.SetPreviewMode(value ? PreviewMode.Valvivia : PreviewMode.ImportTargetWithReferenceCharacteristic);
+          this.PreviewViewModel.SetPreviewMode(value ? PreviewMode.Valvivia : PreviewMode.Standard);
         }
       }
     }
@@ -675,7 +675,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels
       IEnumerable<PathInformation> oldExpandedPaths = this.PreviewViewModel.CurrentExpandedPaths;
 
       this.PreviewViewModel.SetPreview(preview ?? ImportPreview.CreateEmptyInvalidPreview());
-      this.PreviewViewModel.SetPreviewMode(this.ValviviaMode ? PreviewMode.Valvivia : PreviewMode.ImportTargetWithReferenceCharacteristic);
+      this.PreviewViewModel.SetPreviewMode(this.ValviviaMode ? PreviewMode.Valvivia : PreviewMode.Standard);
       this.PreviewViewModel.ExpandPathsOfInterest(oldExpandedPaths);
 
       // show notification if current or future measurements are excluded from preview

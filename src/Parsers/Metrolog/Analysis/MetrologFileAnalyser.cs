@@ -14,7 +14,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Metrolog.Analysis {
 
             // The table separator is needed first, since header line detection uses it, and header
             // separator detection uses the header index.
-            if (metrologFragment.GetTableColumnsSeparatorEnum() == SeparatorChar.Auto) {
+            if (metrologFragment.GetTableColumnsSeparatorEnum() == TableColumnsSeparators.AutomaticDetection) {
                 analysisResult.TableColumnsSeparator = DetectTableColumnsSeparator(fileLineTokens, metrologFragment.GetPossibleTableColumnsSeparators());
             }
             else {
@@ -23,7 +23,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Metrolog.Analysis {
 
             analysisResult.TableHeaderLineIndex = DetectTableHeaderLineIndex(fileLineTokens, analysisResult.TableColumnsSeparator);
 
-            if (metrologFragment.GetHeaderVariablesSeparatorEnum() == SeparatorChar.Auto) {
+            if (metrologFragment.GetHeaderVariablesSeparatorEnum() == HeaderVariablesSeparators.AutomaticDetection) {
                 analysisResult.HeaderVariablesSeparator = DetectHeaderVariablesSeparator(fileLineTokens, analysisResult.TableHeaderLineIndex, metrologFragment.GetPossibleHeaderVariablesSeparators());
             }
             else {

@@ -3,19 +3,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
     using System;
     using System.Collections.Generic;
 
-    public enum HeaderVariablesSeparators
-    {
-        AutomaticDetection,
-        Colon,
-        EqualSign
-    }
-    public enum TableColumnsSeparators
-    {
-        AutomaticDetection,
-        Semicolon,
-        Comma
-    }
-
     /// <summary>
     /// Separator settings are stored as strings and turned into enums on read, so unknown text
     /// never fails loading.

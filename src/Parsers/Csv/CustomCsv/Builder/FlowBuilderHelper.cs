@@ -51,8 +51,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Builder
             
             if (column.ColumnDefinitionType == ColumnDefinitionType.CharacteristicName)
             {
-                // Any characteristic name type other than StringAttribute maps to FloatAttribute.
-                return new List<ColumnAttributeType>() { (column.ColumnCharacteristicNameConfiguration.ColumnCharacteristicNameType == ColumnCharacteristicNameType.StringAttribute) ? ColumnAttributeType.StringAttribute : ColumnAttributeType.FloatAttribute };
+                // Any characteristic name type other than Part maps to CharacteristicAttribute.
+                return new List<ColumnAttributeType>() { (column.ColumnCharacteristicNameConfiguration.ColumnCharacteristicNameType == ColumnCharacteristicNameType.Part) ? ColumnAttributeType.PartAttribute : ColumnAttributeType.CharacteristicAttribute };
             }
 
             return column.ColumnAttributeTypes;
@@ -94,7 +94,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Builder
                     // Only when neither the column nor the general configuration defines a header
                     // row, the name cannot be read, so an empty fixed name is used after the
                     // warning.
-                    if (columnDefinitionConfiguration.ColumnHeaderRow.Type == ColumnHeaderRowType.NoHeader && generalSynthesisConfiguration.ColumnHeaderType == ColumnHeaderType.NoHeader)
+                    if (columnDefinitionConfiguration.ColumnHeaderRow.Type == ColumnHeaderRowType.Default && generalSynthesisConfiguration.ColumnHeaderType == ColumnHeaderType.NoColumnHeader)
                     {
                         var warning = columnDefinitionConfiguration.ColumnDefinitionType == ColumnDefinitionType.MeasuredValue ? $"The configuration for column {columnDefinitionConfiguration.Column.Value} define the column header as characteristic name but no row number is defined for column headers." : $"The configuration for column {columnDefinitionConfiguration.Column.Value} define the column header as variable name but no row number is defined for column headers.";
                         importLog.AppendStandardFormatedLogItem(LogState.Warning, warning);
@@ -133,7 +133,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Builder
                     // Only when both the column and the general configuration declare no header is
                     // there no row to match against; this logs a warning and selects nothing
                     // instead of throwing.
-                    if (columnHeaderRowConfiguration.Type == ColumnHeaderRowType.NoHeader && generalSynthesisConfiguration.ColumnHeaderType == ColumnHeaderType.NoHeader)
+                    if (columnHeaderRowConfiguration.Type == ColumnHeaderRowType.Default && generalSynthesisConfiguration.ColumnHeaderType == ColumnHeaderType.NoColumnHeader)
                     {
                         importLog.AppendStandardFormatedLogItem(LogState.Warning, $"A column with column header '{columnConfiguration.Value}' is configured but no row number is defined for column headers.");
                         return new SelectNoColumnNode();

@@ -42,13 +42,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.Data.Descriptions
 
 		public string[] GetSyntaxDescription(EnumDmoDefinitionMode mode)
 		{
-			// Every mode other than Definition uses the actual tables.
-			return mode == EnumDmoDefinitionMode.Definition ? _DefinitionSyntax : _ActualSyntax;
+			// Every mode other than Nominal uses the actual tables.
+			return mode == EnumDmoDefinitionMode.Nominal ? _DefinitionSyntax : _ActualSyntax;
 		}
 
 		public string[] GetMappingDescription(EnumDmoDefinitionMode mode)
 		{
-			return mode == EnumDmoDefinitionMode.Definition ? _DefinitionMapping : _ActualMapping;
+			return mode == EnumDmoDefinitionMode.Nominal ? _DefinitionMapping : _ActualMapping;
 		}
 
 		public Dictionary<string, IPositionalString> StandardAttributes

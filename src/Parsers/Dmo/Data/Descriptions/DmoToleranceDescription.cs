@@ -820,14 +820,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.Data.Descriptions
 
 		public string[] GetSyntaxDescription(EnumDmoDefinitionMode mode)
 		{
-			// Any mode other than Definition gets the result-line syntax, so a newly added mode
+			// Any mode other than Nominal gets the result-line syntax, so a newly added mode
 			// would silently read result lines.
-			return mode == EnumDmoDefinitionMode.Definition ? _DefinitionSyntax : _ActualSyntax;
+			return mode == EnumDmoDefinitionMode.Nominal ? _DefinitionSyntax : _ActualSyntax;
 		}
 
 		public string[] GetMappingDescription(EnumDmoDefinitionMode mode)
 		{
-			return mode == EnumDmoDefinitionMode.Definition ? _DefinitionMapping : _ActualMapping;
+			return mode == EnumDmoDefinitionMode.Nominal ? _DefinitionMapping : _ActualMapping;
 		}
 
 		public string Extension => _Extension;

@@ -10,7 +10,7 @@ using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {
     /// <summary>
-    /// Enum editor for the header row choice whose UseHeaderSetting entry shows which header row
+    /// Enum editor for the header row choice whose Default entry shows which header row
     /// the shared setting currently resolves to.
     /// </summary>
     public class ColumnHeaderTypePropertyViewModel : EnumViewModelBase<ColumnHeaderRowType>
@@ -85,14 +85,14 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
             foreach (var name in System.Enum.GetNames(type))
             {
                 var enumValue = (ColumnHeaderRowType)System.Enum.Parse(type, name);
-                // Text inserted into the UseHeaderSetting label: the "no header" text, or the
+                // Text inserted into the Default label: the "no header" text, or the
                 // custom row text followed by the number, e.g. the custom row text and 3 for row
                 // 3.
                 var customColumnHeaderRowNumberText = DefaultColumnHeaderType == ColumnHeaderType.NoColumnHeader ? ResourceHelper.Get(typeof(ColumnHeaderType), ColumnHeaderType.NoColumnHeader.ToString())
                     : string.Format("{0} {1}", ResourceHelper.Get(typeof(ColumnHeaderType), ColumnHeaderType.CustomRowNumber.ToString()), DefaultCustomColumnHeaderRowNumber);
-                // The localized UseHeaderSetting text is used as a format string, with the
+                // The localized Default text is used as a format string, with the
                 // resolved header text filling its first placeholder.
-                var localizedValue = enumValue == ColumnHeaderRowType.UseHeaderSetting ? string.Format(_EnumMetadata?.Localize(name), customColumnHeaderRowNumberText) : _EnumMetadata?.Localize(name);
+                var localizedValue = enumValue == ColumnHeaderRowType.Default ? string.Format(_EnumMetadata?.Localize(name), customColumnHeaderRowNumberText) : _EnumMetadata?.Localize(name);
                 var image = _EnumMetadata?.Visualize(name);
                 var description = _EnumMetadata?.LocalizeDescription(name);
                 items.Add(new EnumItemViewModel(enumValue, localizedValue, image, description, enumValue.Equals(value)));
