@@ -357,7 +357,7 @@ public class TreeDataImageConverter
 
 		InspectionPlanBase rawEntity;
 		RawDataEntity rawDataEntity;
-		if (item.Type == InspectionPlanTreeItemType.Part)
+		if (item.Type == InspectionPlanItemType.Part)
 		{
 			var part = new InspectionPlanPart
 				{
@@ -377,9 +377,9 @@ public class TreeDataImageConverter
 					Attributes = this.BuildAttributes(Entity.InspectionPlanFeature, item.Attributes, entityPath, default, detectCatalogIndices).ToArray(),
 				}
 				;
-			if (item.DataType == InspectionPlanTreeItemDataType.Integer)
+			if (item.DataType == ItemDataType.Attributive)
 			{
-				// Integer data-type characteristics get attribute 12004 set to "1". This bypasses
+				// Attributive characteristics get attribute 12004 set to "1". This bypasses
 				// the attribute typing done in BuildAttributes.
 				characteristic[12004] = "1";
 			}
@@ -411,7 +411,7 @@ public class TreeDataImageConverter
 			{
 				// Children combine with itemPath, not entityPath, so a null root path gives
 				// children paths that start from the child itself.
-				PathInformation newItemPath = PathInformation.Combine(itemPath, new PathElement(childItem.Type == InspectionPlanTreeItemType.Part ? InspectionPlanEntity.Part : InspectionPlanEntity.Feature, childItem.Name));
+				PathInformation newItemPath = PathInformation.Combine(itemPath, new PathElement(childItem.Type == InspectionPlanItemType.Part ? InspectionPlanEntity.Part : InspectionPlanEntity.Feature, childItem.Name));
 				ConvertInspectionPlanTree(result, pathTable, newItemPath, childItem, detectCatalogIndices);
 			}
 		}

@@ -72,7 +72,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ins
 
         #region Ctors
 
-        public StateTransitionInfo(EnumStateContext newState, bool abortCurrentState, string issueWarning)
+        public StateTransitionInfo(EnumStateContext newState, bool abortCurrentState = false, string issueWarning = null)
         {
             NewState = newState;
             AbortCurrentState = abortCurrentState;

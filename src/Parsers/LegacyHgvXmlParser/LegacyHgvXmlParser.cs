@@ -216,7 +216,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.LegacyHgvXmlParser
 			mapper.Run();
 
 			//Clean Measurements
-			TreeCleaner.RemoveEmptyMeasurementValues( rootPart, removeCharacteristicsIfEmpty: false );
+			TreeCleaner.RemoveEmptyMeasurementValues( rootPart, removeZeroValues: false );
 			//Check mandatory fields
 			MandatoryFieldsHandler mandatoryFieldsHandler = new MandatoryFieldsHandler( LegacyHgvXmlParserOptions.MandatoryFieldFragment.MandatoryFields,
 				result.InspectionPlanTreeRoot, CultureInfo.InvariantCulture, importLog );

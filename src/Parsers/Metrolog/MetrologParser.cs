@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
+using PositionalString = Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
@@ -229,17 +230,17 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Metrolog
             // The order matters: templates are mapped to attributes first, empty measurement
             // values are then removed, mandatory fields are checked on the cleaned tree, and path
             // rules run last because they may move or re-parent items.
-            new TemplateAttributeMapper(newTree, MetrologParserOptions.MappingFragment.Mappings, ReferenceConfiguration, ReferenceCatalogs, MetrologParserOptions.MappingFragment.Automap, importLog: importLog).Run();
+            new TemplateAttributeMapper(newTree, MetrologParserOptions.MappingFragment.Mappings, ReferenceConfiguration, ReferenceCatalogs, MetrologParserOptions.MappingFragment.Automap, log: importLog).Run();
 
             TreeCleaner.RemoveEmptyMeasurementValues(root);
 
-            new MandatoryFieldsHandler(MetrologParserOptions.MandatoryFieldFragment.MandatoryFields, newTree.InspectionPlanTreeRoot, importLog: importLog).CheckMandatoryFields();
+            new MandatoryFieldsHandler(MetrologParserOptions.MandatoryFieldFragment.MandatoryFields, newTree.InspectionPlanTreeRoot, CultureInfo.InvariantCulture, importLog: importLog).CheckMandatoryFields();
 
             var createParentPartPolicy = MetrologParserOptions.PathRuleFragment.GetParentPartPolicy();
 
             // The root may be replaced by the path rule result, so the tree root is reassigned
             // rather than modified in place.
-            newTree.InspectionPlanTreeRoot = new PathRuleHandler(importTargetPath, createParentPartPolicy, MetrologParserOptions.PathRuleFragment.Rules, MetrologParserOptions.PathRuleFragment.MoveRootCharacteristics, importLog: importLog).ApplyPathRules(newTree.InspectionPlanTreeRoot);
+            newTree.InspectionPlanTreeRoot = new PathRuleHandler(importTargetPath, createParentPartPolicy, MetrologParserOptions.PathRuleFragment.Rules, MetrologParserOptions.PathRuleFragment.MoveRootCharacteristics, CultureInfo.InvariantCulture, importLog: importLog).ApplyPathRules(newTree.InspectionPlanTreeRoot);
 
             return newTree;
         }

@@ -97,7 +97,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
 			{
 				switch (inspectionPlan.Type)
 				{
-					case InspectionPlanTreeItemType.Part:
+					case InspectionPlanItemType.Part:
 						// Every measurement is tested, and the last one that matches wins.
 						foreach (MeasurementTreeItem measurement in inspectionPlan.GetMeasurements())
 						{
@@ -115,7 +115,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
 						InspectionPlanTreeItem measParent = null, closestInspectionPlanTreeItem = inspectionPlan;
 						while ((closestInspectionPlanTreeItem = closestInspectionPlanTreeItem.Parent) != null)
 						{
-							if (closestInspectionPlanTreeItem.Type == InspectionPlanTreeItemType.Part)
+							if (closestInspectionPlanTreeItem.Type == InspectionPlanItemType.Part)
 							{
 								measParent = closestInspectionPlanTreeItem;
 								break;

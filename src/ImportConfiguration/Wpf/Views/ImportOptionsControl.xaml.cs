@@ -530,10 +530,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views
 
         private void CatalogsOptionsViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            // The selected catalog and the aggregated extendable flag are view state only, not
-            // edits.
-            if (propertyChangedEventArgs.PropertyName == nameof(CatalogsOptionsViewModel.CurrentCatalog) ||
-                propertyChangedEventArgs.PropertyName == nameof(CatalogsOptionsViewModel.AllExtendable))
+            // The selected catalog is view state only, not an edit.
+            if (propertyChangedEventArgs.PropertyName == nameof(CatalogsOptionsViewModel.CurrentCatalog))
             {
                 return;
             }

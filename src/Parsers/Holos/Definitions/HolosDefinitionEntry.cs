@@ -15,24 +15,24 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Holos.Definitions
 		/// <summary>
 		/// TargetTolerance may be null, so an entry need not map to any tolerance.
 		/// </summary>
-		public HolosDefinitionEntry(ushort elementIndex, EnumHolosTolerances? targetTolerance, string variableName, ITokenOperator<string> tokenOperator = null)
+		public HolosDefinitionEntry(ushort index, EnumHolosTolerances? tolerance = null, string targetPropertyName = null, string targetBlockName = null, ITokenOperator<string> @operator = null)
 		{
-			this.ElementIndex = elementIndex;
-			this.TargetTolerance = targetTolerance;
-			this.VariableName = variableName;
-			this.TokenOperator = tokenOperator;
+			this.ElementIndex = index;
+			this.TargetTolerance = tolerance;
+			this.VariableName = targetPropertyName ?? targetBlockName;
+			this.TokenOperator = @operator;
 		}
 
 		/// <summary>
 		/// Entries built this way have ElementIndex 0, so an index-based lookup cannot tell them
 		/// from element 0.
 		/// </summary>
-		public HolosDefinitionEntry(string content, EnumHolosTolerances? targetTolerance, string variableName, ITokenOperator<string> tokenOperator = null)
+		public HolosDefinitionEntry(string key, EnumHolosTolerances? tolerance = null, string targetPropertyName = null, ITokenOperator<string> @operator = null)
 		{
-			this.Content = content;
-			this.TargetTolerance = targetTolerance;
-			this.VariableName = variableName;
-			this.TokenOperator = tokenOperator;
+			this.Content = key;
+			this.TargetTolerance = tolerance;
+			this.VariableName = targetPropertyName;
+			this.TokenOperator = @operator;
 		}
 	}
 }

@@ -79,10 +79,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Parser
 
         public void CatalogsOptionsViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            // Changing the selected catalog or the AllExtendable value is treated as navigation,
-            // not as an edit.
-            if (propertyChangedEventArgs.PropertyName == nameof(CatalogsOptionsViewModel.CurrentCatalog)
-                || propertyChangedEventArgs.PropertyName == nameof(CatalogsOptionsViewModel.AllExtendable))
+            // Changing the selected catalog is treated as navigation, not as an edit.
+            if (propertyChangedEventArgs.PropertyName == nameof(CatalogsOptionsViewModel.CurrentCatalog))
                 return;
 
             RaiseChangedSettings(sender);
