@@ -9,7 +9,7 @@ using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments.ExternalToolsFragment;
+using static Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments.ExternalToolsFragment;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing
 {

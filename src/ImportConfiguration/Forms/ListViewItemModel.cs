@@ -1,4 +1,4 @@
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models;
+using ImportOptions = Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms
 {

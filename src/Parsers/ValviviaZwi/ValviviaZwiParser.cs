@@ -12,7 +12,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using Zenlelio.WELVIREL.Qdb.Import.Common;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
-using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.AttributeTemplateMapping;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.MandatoryFields;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging;
@@ -20,11 +20,9 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using System.ComponentModel;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.PathRules;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments.ExternalToolsFragment;
+using static Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments.ExternalToolsFragment;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
-using Zenlelio.WELVIREL.QDB.Import.Common;
-using Zenlelio.WELVIREL.QDB.Import.Common.ImportParser;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.ValviviaZwi
 {

@@ -1,5 +1,3 @@
-extern alias ImportOptions;
-
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,8 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using GalaSoft.MvvmLight.CommandWpf;
-using ImportOptions::Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
-using ImportOptions::Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.Wpf.Wpf.ViewModels;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;

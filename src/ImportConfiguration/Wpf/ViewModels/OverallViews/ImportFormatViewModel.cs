@@ -22,6 +22,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.JsonEditor.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
+using ImportSettingsLocation = Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories.Exceptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Factories;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
+using CsvParser = Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;

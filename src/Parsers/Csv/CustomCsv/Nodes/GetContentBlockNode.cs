@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
+using CsvParser = Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Nodes

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
