@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportLogging.Models;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels

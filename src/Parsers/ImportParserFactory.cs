@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
-using Zenlelio.WELVIREL.PiWeb.Report.ServiceIntegration;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models;
@@ -11,7 +10,6 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Pars
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.ValviviaZwi;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv;
-using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CsvColumnContent;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Datamyte;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.EvlelixTxt;

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
-using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportData
 {

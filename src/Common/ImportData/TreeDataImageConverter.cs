@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Tools;

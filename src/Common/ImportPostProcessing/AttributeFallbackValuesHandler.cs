@@ -1,10 +1,8 @@
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
-using Zenlelio.WELVIREL.Qdb.Import.Common.ImportProfiles;
 using System.Collections.Generic;
 using System.Linq;
 

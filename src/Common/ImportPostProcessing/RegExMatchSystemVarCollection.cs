@@ -5,7 +5,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing
     using System.Collections.Generic;
     using System.Text.RegularExpressions;
 
-    using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
     using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 
     /// <summary>

@@ -1,8 +1,6 @@
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
-using Zenlelio.WELVIREL.PiWeb.Common.Xml;
 using System.Collections.Generic;
 using System;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using System.Linq;
 using System.Security;
 

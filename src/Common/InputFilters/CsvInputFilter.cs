@@ -5,7 +5,6 @@ using System.Security;
 using System.Text;
 using log4net;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
-using Zenlelio.WELVIREL.PiWeb.Common.Xml;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.InputFilters

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security;
 using System.Text;
 using log4net;
-using Zenlelio.WELVIREL.PiWeb.Common.Xml;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 
 

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using log4net;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
-using Zenlelio.WELVIREL.PiWeb.Common.Xml;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.InputFilters
 {

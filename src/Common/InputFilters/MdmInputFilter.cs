@@ -1,10 +1,8 @@
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
-using Zenlelio.WELVIREL.PiWeb.Common.Xml;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using System.Security;
 using log4net;
 

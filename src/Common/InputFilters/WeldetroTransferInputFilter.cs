@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Security;
-using Zenlelio.WELVIREL.PiWeb.Common.Xml;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.InputFilters

@@ -22,7 +22,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Datamyte
 	using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 	using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 	using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
-	using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Context;
 
 	/// <summary> Imports a simple tab separated grid format. </summary>
 	public class DatamyteParser : TreeImportParserBase

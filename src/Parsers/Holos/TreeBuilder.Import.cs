@@ -6,7 +6,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Helpers;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Holos.Definitions;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Holos.Statements;

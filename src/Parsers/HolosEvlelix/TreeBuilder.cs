@@ -14,7 +14,6 @@ using System.Linq;
 using System;
 using System.Globalization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
 
 
 

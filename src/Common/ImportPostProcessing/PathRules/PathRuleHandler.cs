@@ -4,7 +4,6 @@ using System.Linq;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Exceptions;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;

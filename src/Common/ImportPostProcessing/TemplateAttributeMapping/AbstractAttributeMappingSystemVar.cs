@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Earlybinding;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
-using Zenlelio.WELVIREL.Qdb.Import.Common.PostProcessing;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping
 {

@@ -11,7 +11,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
     using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
     using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
     using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-    using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
     using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 
     /// <summary>

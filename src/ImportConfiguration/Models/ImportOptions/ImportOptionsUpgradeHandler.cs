@@ -4,7 +4,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions
 
     using log4net;
 
-    using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;
     using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.UpgradeHandler;
     using Factories.Exceptions;
     using Newtonsoft.Json.Linq;

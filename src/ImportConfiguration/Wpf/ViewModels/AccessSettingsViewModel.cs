@@ -4,7 +4,6 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;

@@ -6,7 +6,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
-using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
 {

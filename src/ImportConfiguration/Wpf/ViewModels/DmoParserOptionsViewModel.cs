@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;

@@ -7,7 +7,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;

@@ -17,7 +17,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
-    using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.MappingCollection.MappingFragment;
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.ValviviaZwi;
@@ -34,7 +33,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.LegacyHgvXmlParser;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.Metrolog;
-    using Zenlelio.WELVIREL.Qdb.Import.Parsers.Weldetro;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.QdbImage;
     using Zenlelio.WELVIREL.Qdb.Import.Parsers.TestDummy;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Command;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Core;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views
 {

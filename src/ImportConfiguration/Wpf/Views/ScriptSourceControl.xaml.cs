@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Core;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views

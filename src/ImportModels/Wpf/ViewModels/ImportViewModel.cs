@@ -1,7 +1,6 @@
 #region Imports
 
 using GalaSoft.MvvmLight.CommandWpf;
-using GongSolutions.Wpf.DragDrop;
 using JetBrains.Annotations;
 using log4net;
 using Newtonsoft.Json;
@@ -22,7 +21,6 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Extensions;
@@ -32,7 +30,6 @@ using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
-using Zenlelio.WELVIREL.Qdb.Import.Converter;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;

@@ -5,7 +5,6 @@ using System.Windows;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv;
-using Zenlelio.WELVIREL.Qdb.Import.Wpf.Interfaces;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.Views

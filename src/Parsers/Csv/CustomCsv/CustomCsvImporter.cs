@@ -5,7 +5,6 @@ using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;

@@ -8,7 +8,6 @@ using DataService.Converters;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Portability;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv;

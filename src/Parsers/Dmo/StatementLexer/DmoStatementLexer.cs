@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;

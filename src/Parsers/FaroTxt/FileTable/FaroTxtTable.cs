@@ -1,7 +1,5 @@
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using System.Collections.Generic;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.FaroTxt.FileTable
 {

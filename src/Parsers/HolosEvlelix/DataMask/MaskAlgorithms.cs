@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 using System;
 using System.Collections.Generic;

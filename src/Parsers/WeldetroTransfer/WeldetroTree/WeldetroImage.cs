@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer.WeldetroTree
 {

@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportLogging.Wpf.ViewModels

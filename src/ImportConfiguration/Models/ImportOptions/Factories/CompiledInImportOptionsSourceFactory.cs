@@ -3,7 +3,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
     #region using...
 
 
-    using Zenlelio.WELVIREL.PiWeb.Common.Log;
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
     using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
 

@@ -11,7 +11,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
     using Newtonsoft.Json.Linq;
 
     using Zenlelio.WELVIREL.PiWeb.Common.Environment;
-    using Zenlelio.WELVIREL.PiWeb.Common.Log;
     using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;
     using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.ConfigurationLocations;
     using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.Exceptions;

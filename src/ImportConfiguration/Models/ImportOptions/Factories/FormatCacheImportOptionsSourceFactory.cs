@@ -8,10 +8,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
     using Newtonsoft.Json.Linq;
 
-    using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;
-    using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.ConfigurationLocations;
-    using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.Exceptions;
-    using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.StreamConverters;
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories.Exceptions;
     using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
     using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Locations;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;

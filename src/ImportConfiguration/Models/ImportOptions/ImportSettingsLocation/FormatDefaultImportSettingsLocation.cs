@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Locations;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;

@@ -1,5 +1,4 @@
 using System;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Locations;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 

@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
-using Zenlelio.WELVIREL.Qdb.Import.DataServices.Interfaces.Metadata;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Attributes;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;

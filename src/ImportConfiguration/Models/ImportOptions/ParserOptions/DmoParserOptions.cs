@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
-using Zenlelio.WELVIREL.Qdb.Import.DataServices.Interfaces.Metadata;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Attributes;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
-using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;
 

@@ -1,9 +1,7 @@
-using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Ptx;
-using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 // ReSharper disable InconsistentNaming
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions

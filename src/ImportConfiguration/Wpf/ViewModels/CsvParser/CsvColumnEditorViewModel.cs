@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.CsvParser

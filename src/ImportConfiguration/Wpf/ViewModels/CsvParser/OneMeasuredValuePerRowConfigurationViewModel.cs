@@ -8,8 +8,6 @@ using GongSolutions.Wpf.DragDrop;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Resources;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;

@@ -11,7 +11,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.PiWeb.UI.Mvvm.Extensions;
 using System.Threading.Tasks;
 
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;

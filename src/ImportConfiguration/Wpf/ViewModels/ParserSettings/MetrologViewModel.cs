@@ -1,8 +1,6 @@
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.CustomExtensionMappings;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings
 {

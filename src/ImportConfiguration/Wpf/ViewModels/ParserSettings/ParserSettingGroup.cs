@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Platform.Restricted.Common.ImportFramework;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings
 {

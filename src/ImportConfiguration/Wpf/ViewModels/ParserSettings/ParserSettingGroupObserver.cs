@@ -1,27 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.ViewModels.ImportOption.Concatenation;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Controls.Rules;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.CustomExtensionMappings;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.Dmo;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.Encoding;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.Extended;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.FaroTxt;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.Fallback;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.Mandatory;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings.Truncation;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Rules;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.CatalogSettings;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Comment;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Csv;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.ExternalTools;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Holos.Evlelix;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Inl;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Ins;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Mapping;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Metrolog;
-using Zenlelio.WELVIREL.Qdb.Import.UI.ViewModels.ImportOptions.Weldetro;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings
 {

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Catalog;
-using Zenlelio.WELVIREL.Qdb.Import.Extensibility.ImportParser.Context.Connection;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions.ParserSettings;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.TestDummy;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.ParserSettings

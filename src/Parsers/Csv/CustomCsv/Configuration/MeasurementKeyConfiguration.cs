@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration

@@ -1,6 +1,3 @@
-using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Exceptions;
 

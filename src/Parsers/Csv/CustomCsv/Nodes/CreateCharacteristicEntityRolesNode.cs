@@ -1,6 +1,4 @@
 using System;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Exceptions;

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Exceptions;

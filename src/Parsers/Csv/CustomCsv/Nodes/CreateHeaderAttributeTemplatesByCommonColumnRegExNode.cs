@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Exceptions;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CsvParser = Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
-using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Data;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Exceptions;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.Strings;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 using Zenlelio.WELVIREL.NGPS.Data.Tolerance;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;

@@ -17,7 +17,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
         {
             // Without a string-valued ImportFormat no format-specific step runs, but the mapping
             // and merge option steps below still run for every configuration.
-            if (jObject.SelectToken(nameof(ImportConfiguration.ImportFormat)) is JValue importFormatJValue)
+            if (jObject.SelectToken(nameof(ImportOptionsBase.ImportFormat)) is JValue importFormatJValue)
             {
                 // general migration
                 if (importFormatJValue.Value.ToString() == "WeldetroTransfer")
@@ -26,7 +26,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
                 }
                 // Runs for any format that carries a DmoFragment, not only for Dmo, so the
                 // fragment is upgraded wherever it appears.
-                if (jObject.SelectToken($"{nameof(ImportConfiguration.ParserOptions)}.DmoFragment") is JObject dmoFragment)
+                if (jObject.SelectToken($"{nameof(ImportOptions.ParserOptions)}.DmoFragment") is JObject dmoFragment)
                 {
                     MigrateDmoFragment(dmoFragment);
                 }
@@ -50,11 +50,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
                 }
             }
             // Runs after the format steps, so a fragment they create is not revisited here.
-            if (jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionObject)
+            if (jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionObject)
             {
                 MigrateMappingFragment(parserOptionObject);
             }
-            if (jObject.SelectToken(nameof(ImportConfiguration.MergeOptions)) is JObject mergeOptionsObject)
+            if (jObject.SelectToken(nameof(ImportOptionsBase.MergeOptions)) is JObject mergeOptionsObject)
             {
                 MigrateMergeOptions(mergeOptionsObject);
             }
@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateWeldetroTransfer(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionsObject))
+            if (!(jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionsObject))
             {
                 return;
             }
@@ -139,7 +139,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateDmoFormat(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionObject))
+            if (!(jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionObject))
             {
                 return;
             }
@@ -198,7 +198,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateIpnFormat(JObject jObject)
         {
-            if (jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionObject)
+            if (jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionObject)
             {
                 var ipnFragmentToken = parserOptionObject.SelectToken("IpnFragment");
                 // Unlike the Weldetro and Dmo steps, a non-object IpnFragment is not skipped, and the
@@ -224,7 +224,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateHolosAsciiFormat(JObject jObject)
         {
-            if (jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionObject &&
+            if (jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionObject &&
                 parserOptionObject.SelectToken("HolosAsciiFragment") is JObject importFormatObject)
             {
                 MigrateHolosAsciiFormatCustomExtensionMappings(importFormatObject);
@@ -276,7 +276,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateEvlelixTxtFormat(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionObject))
+            if (!(jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionObject))
             {
                 return;
             }

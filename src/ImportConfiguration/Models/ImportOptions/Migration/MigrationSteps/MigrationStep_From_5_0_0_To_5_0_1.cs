@@ -14,7 +14,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         protected override void DoMigration(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ImportFormat)) is JValue importFormatJValue))
+            if (!(jObject.SelectToken(nameof(ImportOptionsBase.ImportFormat)) is JValue importFormatJValue))
             {
                 return;
             }
@@ -32,7 +32,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateMdmFormat(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionsObject))
+            if (!(jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionsObject))
             {
                 return;
             }
@@ -59,7 +59,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateWeldetroTransferFormat(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionsObject))
+            if (!(jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionsObject))
             {
                 return;
             }

@@ -13,7 +13,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         protected override void DoMigration(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ImportFormat)) is JValue importFormatJValue))
+            if (!(jObject.SelectToken(nameof(ImportOptionsBase.ImportFormat)) is JValue importFormatJValue))
             {
                 return;
             }
@@ -27,7 +27,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
         private void MigrateDmoFragment(JObject jObject)
         {
-            if (!(jObject.SelectToken(nameof(ImportConfiguration.ParserOptions)) is JObject parserOptionsObject))
+            if (!(jObject.SelectToken(nameof(ImportOptions.ParserOptions)) is JObject parserOptionsObject))
             {
                 return;
             }

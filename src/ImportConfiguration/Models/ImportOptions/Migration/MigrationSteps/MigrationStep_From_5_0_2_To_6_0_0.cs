@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps
 {
@@ -33,7 +35,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 				MigrateNewItemsAction(mergeOptionsObject);
 			}
 
-			var jValue = jObject.SelectToken(nameof(ImportOptions.ImportFormat)) as JValue;
+			var jValue = jObject.SelectToken(nameof(ImportOptionsBase.ImportFormat)) as JValue;
 			// The format is compared as its serialized enum name. A file whose ImportFormat holds
 			// any other value, or has no ImportFormat, gets no WELDETRO changes.
 			if (jValue != null && jValue.Value.ToString() == "WeldetroTransfer")
@@ -141,14 +143,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 			var parserOptionsObject = jObject.SelectToken(nameof(ImportOptions.ParserOptions)) as JObject;
 			if (parserOptionsObject != null)
 			{
-				var weldetroFragmentToken = parserOptionsObject.SelectToken(nameof(ParserOptions.WeldetroFragment));
+				var weldetroFragmentToken = parserOptionsObject.SelectToken(nameof(WeldetroFragment));
 				var weldetroFragmentObject = weldetroFragmentToken as JObject;
 				// The check is on the token and not on the cast, so a WeldetroFragment that exists but
 				// is not an object is never replaced. In that case the null check below skips it.
 				if (weldetroFragmentToken == null)
 				{
 					weldetroFragmentObject = new JObject();
-					parserOptionsObject.Add(nameof(ParserOptions.WeldetroFragment), weldetroFragmentObject);
+					parserOptionsObject.Add(nameof(WeldetroFragment), weldetroFragmentObject);
 				}
 
 				if(weldetroFragmentObject != null && weldetroFragmentObject.SelectToken(nameof(WeldetroFragment.ModifyCharacteristicStructure)) == null)

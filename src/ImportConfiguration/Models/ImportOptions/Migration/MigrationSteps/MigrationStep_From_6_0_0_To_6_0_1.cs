@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps
 {
@@ -19,7 +21,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 		/// <inheritdoc />
 		protected override void DoMigration(JObject jObject)
 		{
-			var importFormatValue = jObject.SelectToken(nameof(ImportOptions.ImportFormat)) as JValue;
+			var importFormatValue = jObject.SelectToken(nameof(ImportOptionsBase.ImportFormat)) as JValue;
 			if (importFormatValue != null)
 			{
 				// Only one of these branches can run per file, chosen by the serialized name of
@@ -38,7 +40,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 				}
 			}
 
-			var mergeOptionsObject = jObject.SelectToken(nameof(ImportOptions.MergeOptions)) as JObject;
+			var mergeOptionsObject = jObject.SelectToken(nameof(ImportOptionsBase.MergeOptions)) as JObject;
 			if (mergeOptionsObject != null)
 			{
 				MigrateMergeOptions(mergeOptionsObject);
@@ -69,14 +71,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 				return;
 			}
 
-			var dmoFragmentToken = parserOptionsObject.SelectToken(nameof(ParserOptions.DmoFragment));
+			var dmoFragmentToken = parserOptionsObject.SelectToken(nameof(DmoFragment));
 			var dmoFragmentObject = dmoFragmentToken as JObject;
 			// A DmoFragment that exists but is not an object is left untouched, because only a
 			// missing token is replaced with a new object.
 			if (dmoFragmentToken == null)
 			{
 				dmoFragmentObject = new JObject();
-				parserOptionsObject.Add(nameof(ParserOptions.DmoFragment), dmoFragmentObject);
+				parserOptionsObject.Add(nameof(DmoFragment), dmoFragmentObject);
 			}
 
 			if (dmoFragmentObject != null
@@ -94,12 +96,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 				return;
 			}
 
-			var ipnFragmentToken = parserOptionsObject.SelectToken(nameof(ParserOptions.IpnFragment));
+			var ipnFragmentToken = parserOptionsObject.SelectToken(nameof(IpnFragment));
 			var ipnFragmentObject = ipnFragmentToken as JObject;
 			if (ipnFragmentToken == null)
 			{
 				ipnFragmentObject = new JObject();
-				parserOptionsObject.Add(nameof(ParserOptions.IpnFragment), ipnFragmentObject);
+				parserOptionsObject.Add(nameof(IpnFragment), ipnFragmentObject);
 			}
 
 			if (ipnFragmentObject != null)
@@ -146,12 +148,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 				return;
 			}
 
-			var holosEvlelixFragmentToken = parserOptionsObject.SelectToken(nameof(ParserOptions.HolosEvlelixFragment));
+			var holosEvlelixFragmentToken = parserOptionsObject.SelectToken(nameof(HolosEvlelixFragment));
 			var holosEvlelixFragmentObject = holosEvlelixFragmentToken as JObject;
 			if (holosEvlelixFragmentToken == null)
 			{
 				holosEvlelixFragmentObject = new JObject();
-				parserOptionsObject.Add(nameof(ParserOptions.HolosEvlelixFragment), holosEvlelixFragmentObject);
+				parserOptionsObject.Add(nameof(HolosEvlelixFragment), holosEvlelixFragmentObject);
 			}
 
 			if (holosEvlelixFragmentObject != null)
@@ -234,13 +236,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 			var parserOptionsObject = jObject.SelectToken(nameof(ImportOptions.ParserOptions)) as JObject;
 			if (parserOptionsObject != null)
 			{
-				var mandatoryFragmentObject = parserOptionsObject.SelectToken(nameof(ParserOptions.MandatoryFieldFragment));
+				var mandatoryFragmentObject = parserOptionsObject.SelectToken(nameof(MandatoryFieldFragment));
 				if (mandatoryFragmentObject == null)
 				{
 					// This is a SelectToken result that may hold a non-object, such as an array or
 					// a scalar. Indexing into one of those with a string key throws.
 					mandatoryFragmentObject = new JObject();
-					parserOptionsObject.Add(nameof(ParserOptions.MandatoryFieldFragment), mandatoryFragmentObject);
+					parserOptionsObject.Add(nameof(MandatoryFieldFragment), mandatoryFragmentObject);
 				}
 
 				var mandatoryFieldObject = mandatoryFragmentObject.SelectToken("MandatoryFields") as JArray;
@@ -255,7 +257,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 		private void MigratePathRulesFragment(JObject jObject)
 		{
 			var parserOptionsObject = jObject.SelectToken(nameof(ImportOptions.ParserOptions)) as JObject;
-			var pathRuleFragmentObject = parserOptionsObject?.SelectToken(nameof(ParserOptions.PathRuleFragment)) as JObject;
+			var pathRuleFragmentObject = parserOptionsObject?.SelectToken(nameof(PathRuleFragment)) as JObject;
 			var rulesObject = pathRuleFragmentObject?.SelectToken(nameof(PathRuleFragment.Rules)) as JArray;
 			if (rulesObject == null)
 			{

@@ -1,5 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps
 {
@@ -22,7 +24,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 			// their order does not change the result.
 			MigrateMappingFragment(jObject);
 
-			var mergeOptionsObject = jObject.SelectToken(nameof(ImportOptions.MergeOptions)) as JObject;
+			var mergeOptionsObject = jObject.SelectToken(nameof(ImportOptionsBase.MergeOptions)) as JObject;
 			if (mergeOptionsObject != null)
 			{
 				MigrateMergeOptions(mergeOptionsObject);
@@ -32,7 +34,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 		private void MigrateMappingFragment(JObject jObject)
 		{
 			var parserOptionsObject = jObject.SelectToken(nameof(ImportOptions.ParserOptions)) as JObject;
-			var mappingFragmentObject = parserOptionsObject?.SelectToken(nameof(ParserOptions.MappingFragment)) as JObject;
+			var mappingFragmentObject = parserOptionsObject?.SelectToken(nameof(MappingFragment)) as JObject;
 			var mappingsObject = mappingFragmentObject?.SelectToken(nameof(MappingFragment.Mappings)) as JArray;
 			if (mappingsObject == null)
 			{

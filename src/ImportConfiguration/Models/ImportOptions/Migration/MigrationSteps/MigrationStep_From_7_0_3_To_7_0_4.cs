@@ -4,7 +4,6 @@ using System.Reflection;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
-using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Options;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps
 {

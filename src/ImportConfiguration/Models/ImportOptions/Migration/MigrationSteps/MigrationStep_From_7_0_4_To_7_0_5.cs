@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System.Reflection;
 using log4net;
-using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps.JsonResources;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps;
 

@@ -3,7 +3,6 @@
 using System;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Dialects.None;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Features;
 

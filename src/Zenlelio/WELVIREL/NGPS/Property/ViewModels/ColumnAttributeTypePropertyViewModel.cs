@@ -6,7 +6,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels

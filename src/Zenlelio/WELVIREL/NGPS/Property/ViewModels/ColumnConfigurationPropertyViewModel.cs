@@ -10,7 +10,6 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Configuration;
 using System;
-using Zenlelio.WELVIREL.PiWeb.Report.Structure;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {
