@@ -464,7 +464,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv
 
 				var matchesPiCSV = true;
 				matchesPiCSV &= firstLines.Count > 1;
-				var headers = firstLines[0].Split(CultureInfo.CurrentUICulture.TextInfo.ListSeparator);
+				var headers = firstLines[0].Split(new[] { CultureInfo.CurrentUICulture.TextInfo.ListSeparator }, StringSplitOptions.None);
 				// A PiWeb CSV header needs more than two columns, with "CharPathIndex" first and
 				// "Path" second, split by the UI culture's list separator. Every file that is
 				// neither Solnedor nor PiWeb falls back to the Lorenz layout.

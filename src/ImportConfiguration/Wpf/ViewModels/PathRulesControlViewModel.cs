@@ -257,10 +257,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
 
         private void PathRulesEditorViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            // "MappingItems" and "ReplacementTableCollection" come from the replacement table view
-            // model, which shares this handler.
-            if (propertyChangedEventArgs.PropertyName == "MappingItems" ||
-                propertyChangedEventArgs.PropertyName == nameof(PathRuleEditorViewModel.RuleText) ||
+            // "ReplacementTableCollection" comes from the replacement table view model, which
+            // shares this handler and raises it for every change of the rule's value mappings.
+            if (propertyChangedEventArgs.PropertyName == nameof(PathRuleEditorViewModel.RuleText) ||
                 propertyChangedEventArgs.PropertyName == nameof(PathRuleEditorViewModel.DefaultValue) ||
                 propertyChangedEventArgs.PropertyName == "ReplacementTableCollection")
             {
