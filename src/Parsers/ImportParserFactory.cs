@@ -279,7 +279,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers
 
 		public void Call(LegacyHgvXmlParserOptions parserOptions)
 		{
-			_Result = new LegacyHgvXmlParser(_Sources, _DatabaseConfiguration, _DatabaseCatalogs, parserOptions);
+			_Result = new LegacyHgvXmlParser.LegacyHgvXmlParser(_Sources, _DatabaseConfiguration, _DatabaseCatalogs, parserOptions);
 		}
 
 		#endregion
