@@ -101,6 +101,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		}
 		public static bool operator ==(PathInformation a, PathInformation b) => a is null ? b is null : a.Equals(b);
 		public static bool operator !=(PathInformation a, PathInformation b) => !(a == b);
+		public static PathInformation operator +(PathInformation path, PathInformation subPath) => Combine(path, subPath);
 
 		/// <summary>"/"-separated names: "/Part/Char".</summary>
 		public override string ToString() => "/" + string.Join("/", _Elements.Select(e => e.Value));
