@@ -10,14 +10,12 @@ using Zenlelio.WELVIREL.PiWeb.Api.Common.BasicDataTypes;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Configuration;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.Qdb.Import.Common.GuidHandling;
-using Zenlelio.WELVIREL.Qdb.Import.Common.ImportConfiguration.Models;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.MandatoryFields;
@@ -466,7 +464,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv
 
 				var matchesPiCSV = true;
 				matchesPiCSV &= firstLines.Count > 1;
-				var headers = firstLines[0].Split(CultureInfo.CurrentUICulture.TextInfo.ListSeparator);
+				var headers = firstLines[0].Split(new[] { CultureInfo.CurrentUICulture.TextInfo.ListSeparator }, StringSplitOptions.None);
 				// A PiWeb CSV header needs more than two columns, with "CharPathIndex" first and
 				// "Path" second, split by the UI culture's list separator. Every file that is
 				// neither Solnedor nor PiWeb falls back to the Lorenz layout.
