@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 

@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Catalog;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 

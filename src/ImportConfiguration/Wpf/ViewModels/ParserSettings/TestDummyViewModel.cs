@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Catalog;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.TestDummy;

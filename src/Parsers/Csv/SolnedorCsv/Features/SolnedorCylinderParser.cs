@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
-using Zenlelio.WELVIREL.NGPS.Data.Tolerance;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Extensions;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
