@@ -45,8 +45,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 			return Run(database => {
 				var client = database.DataServiceRest;
 				var entities = new List<InspectionPlanBase>(client.GetParts(PathInformation.Root, null, ushort.MaxValue, new AttributeSelector(AllAttributeSelection.True)).Result);
-				if (withCharacteristics)
-					entities.AddRange(client.GetCharacteristics(PathInformation.Root, null, new AttributeSelector(AllAttributeSelection.True)).Result);
+				if (withCharacteristics) {
+					var partPaths = new[] { PathInformation.Root }.Concat(entities.Select(e => e.Path)).Distinct().ToList();
+					foreach (var partPath in partPaths)
+						entities.AddRange(client.GetCharacteristics(partPath, null, new AttributeSelector(AllAttributeSelection.True)).Result);
+				}
 				return new Content {
 					Configuration = client.GetConfiguration().Result,
 					Catalogs = client.GetAllCatalogs().Result,
