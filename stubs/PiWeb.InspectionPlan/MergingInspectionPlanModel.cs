@@ -43,7 +43,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 					return null;
 				var baseEntity = _Base[path];
 				var overlayEntity = OverlayModel?[path];
-				if (overlayEntity == null)
+				if (overlayEntity == null || IsExcludedSide(overlayEntity))
 					return baseEntity;
 				if (baseEntity == null)
 					return MayBeCreated(path) ? MergeNew(overlayEntity) : null;
@@ -184,6 +184,20 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 					_ImportLog.AppendStandardFormatedLogItem(LogState.Info, text);
 					break;
 			}
+		}
+
+		/// <summary>Key of the layout type of a characteristic (left or right one of an intersected pair).</summary>
+		private const ushort CharacteristicLayoutTypeKey = 2298;
+
+		/// <summary>Left or right characteristics of intersected pairs that the options don't import.</summary>
+		private bool IsExcludedSide(IInspectionPlanEntity overlayEntity) {
+			if (overlayEntity.Type != InspectionPlanEntity.Characteristic)
+				return false;
+			var layout = overlayEntity[CharacteristicLayoutTypeKey];
+			if (layout == null || !int.TryParse(InspectionPlanEntityExtensions.ToText(layout), NumberStyles.Integer, CultureInfo.InvariantCulture, out var type))
+				return false;
+			return type == (int)CharacteristicLayoutType.LeftCharacteristicOfIntersected && !_Options.ImportLeftCharacteristics
+				|| type == (int)CharacteristicLayoutType.RightCharacteristicOfIntersected && !_Options.ImportRightCharacteristics;
 		}
 
 		/// <summary>A new entity appears when its kind may be created, and so may every new entity above it.</summary>
