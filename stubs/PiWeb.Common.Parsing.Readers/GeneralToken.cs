@@ -1,0 +1,75 @@
+// Stand-in for the maker's parsing library (Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers): a parsed value with its place in the input.
+using System.Collections;
+using System.Collections.Generic;
+using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
+
+namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
+	/// <summary>
+	/// A value read from a text, with its 0-based line, 0-based position in that line, 0-based absolute
+	/// character offset and length. Made by a <see cref="GeneralTokenProvider"/>.
+	/// </summary>
+	public class GeneralToken<T> : IPositionalString {
+		/// <summary>A token without position holding default(T), for "not present".</summary>
+		public static readonly GeneralToken<T> Default = new ValueOnlyGeneralToken<T>( default( T ) );
+
+		internal GeneralToken( int position, int line, int length, int linePosition, T value, GeneralTokenProvider tokenProvider ) {
+			Position = position;
+			Line = line;
+			Length = length;
+			LinePosition = linePosition;
+			Value = value;
+			TokenProvider = tokenProvider;
+		}
+
+		public T Value { get; }
+		public int Line { get; }
+		public int LinePosition { get; }
+		public int Position { get; }
+		public int Length { get; }
+		public GeneralTokenProvider TokenProvider { get; }
+
+		public GeneralToken<TNew> CreateWithNewValueFrom<TNew>( TNew value ) {
+			return TokenProvider.CreateWithNewValueFrom( this, value );
+		}
+
+		public string GetValue() {
+			return Value?.ToString();
+		}
+
+		public virtual List<FilePositionInfo> GetAbsoluteFilePositions() {
+			return new List<FilePositionInfo> { new FilePositionInfo( Position, Length, Line + 1 ) };
+		}
+
+		public IEnumerator<FilePositionInfo> GetEnumerator() {
+			return GetAbsoluteFilePositions().GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator() {
+			return GetEnumerator();
+		}
+
+		public override int GetHashCode() {
+			return Value?.GetHashCode() ?? 0;
+		}
+
+		public override string ToString() {
+			return GetValue();
+		}
+	}
+
+	/// <summary>
+	/// A token that holds only a value: no positions, line and offsets are 0. Its provider is the
+	/// one that made it, so tokens lexed from it keep positions when that provider does.
+	/// </summary>
+	public class ValueOnlyGeneralToken<T> : GeneralToken<T> {
+		public ValueOnlyGeneralToken( T value ) : this( value, ValueOnlyGeneralTokenProvider.Instance ) {
+		}
+
+		internal ValueOnlyGeneralToken( T value, GeneralTokenProvider tokenProvider ) : base( 0, 0, 0, 0, value, tokenProvider ) {
+		}
+
+		public override List<FilePositionInfo> GetAbsoluteFilePositions() {
+			return new List<FilePositionInfo>();
+		}
+	}
+}

@@ -1,0 +1,41 @@
+// Stand-in for the maker's parsing library (Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers): factories of tokens, with or without positions.
+namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
+	/// <summary>
+	/// Makes tokens. <see cref="CompleteGeneralTokenProvider"/> keeps their positions,
+	/// <see cref="ValueOnlyGeneralTokenProvider"/> drops them.
+	/// </summary>
+	public abstract class GeneralTokenProvider {
+		public abstract GeneralToken<T> Create<T>( int position, int line, int length, int linePosition, T value );
+
+		/// <summary>A token for a value that has no place in the input.</summary>
+		public GeneralToken<T> Create<T>( T value ) {
+			return new ValueOnlyGeneralToken<T>( value, this );
+		}
+
+		public GeneralToken<TNew> CreateWithNewValueFrom<TOld, TNew>( GeneralToken<TOld> token, TNew value ) {
+			if( token is ValueOnlyGeneralToken<TOld> )
+				return new ValueOnlyGeneralToken<TNew>( value, this );
+			return Create( token.Position, token.Line, token.Length, token.LinePosition, value );
+		}
+
+		/// <summary>Token texts are not pooled in this stand-in, so there is nothing to release.</summary>
+		public void ClearInternStringCache() {
+		}
+	}
+
+	public class CompleteGeneralTokenProvider : GeneralTokenProvider {
+		public static CompleteGeneralTokenProvider Instance { get; } = new CompleteGeneralTokenProvider();
+
+		public override GeneralToken<T> Create<T>( int position, int line, int length, int linePosition, T value ) {
+			return new GeneralToken<T>( position, line, length, linePosition, value, this );
+		}
+	}
+
+	public class ValueOnlyGeneralTokenProvider : GeneralTokenProvider {
+		public static ValueOnlyGeneralTokenProvider Instance { get; } = new ValueOnlyGeneralTokenProvider();
+
+		public override GeneralToken<T> Create<T>( int position, int line, int length, int linePosition, T value ) {
+			return new ValueOnlyGeneralToken<T>( value );
+		}
+	}
+}
