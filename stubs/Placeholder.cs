@@ -1,0 +1,1 @@
+// Stand-in library: see README, section "Stand-ins".
