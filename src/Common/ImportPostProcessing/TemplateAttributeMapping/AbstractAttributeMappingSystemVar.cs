@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Earlybinding;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
-using Zenlelio.WELVIREL.Qdb.Import.Common.PostProcessing;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping
 {
@@ -97,7 +95,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
 			{
 				switch (inspectionPlan.Type)
 				{
-					case InspectionPlanTreeItemType.Part:
+					case InspectionPlanItemType.Part:
 						// Every measurement is tested, and the last one that matches wins.
 						foreach (MeasurementTreeItem measurement in inspectionPlan.GetMeasurements())
 						{
@@ -115,7 +113,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
 						InspectionPlanTreeItem measParent = null, closestInspectionPlanTreeItem = inspectionPlan;
 						while ((closestInspectionPlanTreeItem = closestInspectionPlanTreeItem.Parent) != null)
 						{
-							if (closestInspectionPlanTreeItem.Type == InspectionPlanTreeItemType.Part)
+							if (closestInspectionPlanTreeItem.Type == InspectionPlanItemType.Part)
 							{
 								measParent = closestInspectionPlanTreeItem;
 								break;
