@@ -43,9 +43,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Localization {
 			if (key == null)
 				return null;
 			var manager = _Managers.GetOrAdd(type, t => new ResourceManager(t.FullName, t.Assembly));
+			if (manager == null)
+				return key;
 			try {
 				return manager.GetString(key, culture) ?? key;
 			} catch (MissingManifestResourceException) {
+				// The type has no resources at all: remember that, and show keys from now on.
+				_Managers[type] = null;
 				return key;
 			}
 		}
