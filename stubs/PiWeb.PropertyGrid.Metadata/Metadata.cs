@@ -2,7 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ComponentModel;
 using System.Reflection;
+using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 
 namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata {
@@ -16,7 +19,7 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata {
 		public Type ResourceType { get; set; }
 
 		public string Localize(string name) {
-			return name;
+			return ResourceType == null ? name : ResourceHelper.Get(ResourceType, name);
 		}
 
 		public object Visualize(string name) {
@@ -68,8 +71,11 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata {
 			Property = property;
 			EditorProperties = editorProperties;
 			Metadata = property.GetCustomAttributes(true).OfType<IPropertyMetadata>().FirstOrDefault();
-			Category = property.GetCustomAttributesData().Where(a => a.AttributeType.Name == "I18NCategoryAttribute" && a.ConstructorArguments.Count > 0)
-				.Select(a => a.ConstructorArguments[0].Value as string).FirstOrDefault();
+			Name = property.GetCustomAttribute<DisplayNameAttribute>(true)?.DisplayName ?? property.Name;
+			Description = property.GetCustomAttribute<DescriptionAttribute>(true)?.Description;
+			var category = property.GetCustomAttribute<CategoryAttribute>(true);
+			Category = (category as I18NCategory)?.Key ?? category?.Category;
+			CategoryName = category?.Category;
 		}
 
 		/// <summary>The property name (or the name given for added entries).</summary>
@@ -79,7 +85,10 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata {
 		public string Description { get; set; }
 		public Type PropertyType { get; }
 		public bool IsVisible { get; set; } = true;
+		/// <summary>The invariant name of the category.</summary>
 		public string Category { get; set; }
+
+		public string CategoryName { get; set; }
 		public PropertyInfo Property { get; }
 		public IPropertyMetadata Metadata { get; set; }
 		public EditorPropertyAttribute EditorProperties { get; set; }

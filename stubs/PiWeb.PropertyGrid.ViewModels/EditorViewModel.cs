@@ -8,12 +8,13 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 
 namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels {
 	public class EditorCategory {
-		public EditorCategory(string invariantName) {
+		public EditorCategory(string invariantName, string name) {
 			InvariantName = invariantName;
+			Name = name ?? invariantName;
 		}
 
 		public string InvariantName { get; }
-		public string Name => InvariantName;
+		public string Name { get; }
 	}
 
 	/// <summary>What an editor shows: a property of a model, its connector, presenter type and nested editors.</summary>
@@ -24,7 +25,7 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels {
 			Children = children ?? new EditorDescriptor[0];
 			IsComplex = children != null;
 			Position = position;
-			Category = new EditorCategory(descriptor.Category);
+			Category = new EditorCategory(descriptor.Category, descriptor.CategoryName);
 		}
 
 		public PropertyDescriptor PropertyDescriptor { get; }
