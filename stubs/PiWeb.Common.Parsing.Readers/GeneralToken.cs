@@ -12,6 +12,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 		/// <summary>A token without position holding default(T), for "not present".</summary>
 		public static readonly GeneralToken<T> Default = new ValueOnlyGeneralToken<T>( default( T ) );
 
+		private List<FilePositionInfo> _Positions;
+
 		internal GeneralToken( int position, int line, int length, int linePosition, T value, GeneralTokenProvider tokenProvider ) {
 			Position = position;
 			Line = line;
@@ -36,7 +38,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 			return Value?.ToString();
 		}
 
-		public virtual List<FilePositionInfo> GetAbsoluteFilePositions() {
+		/// <summary>
+		/// The token's place (line 1-based); the same list on every call, so positions added to it stay.
+		/// </summary>
+		public List<FilePositionInfo> GetAbsoluteFilePositions() {
+			return _Positions ?? ( _Positions = CreatePositions() );
+		}
+
+		protected virtual List<FilePositionInfo> CreatePositions() {
 			return new List<FilePositionInfo> { new FilePositionInfo( Position, Length, Line + 1 ) };
 		}
 
@@ -68,7 +77,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 		internal ValueOnlyGeneralToken( T value, GeneralTokenProvider tokenProvider ) : base( 0, 0, 0, 0, value, tokenProvider ) {
 		}
 
-		public override List<FilePositionInfo> GetAbsoluteFilePositions() {
+		protected override List<FilePositionInfo> CreatePositions() {
 			return new List<FilePositionInfo>();
 		}
 	}
