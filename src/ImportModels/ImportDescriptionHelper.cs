@@ -4,7 +4,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using log4net;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Models.ImportOptions.ImportOptionsEditModels;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Tools;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;

@@ -16,8 +16,6 @@ using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
-using Zenlelio.WELVIREL.Qdb.Import.Parsers.QdbImage.DataService;
-using Zenlelio.WELVIREL.Qdb.Import.Parsers.QdbImage.DataService.Tools;
 
 #endregion
 

@@ -10,7 +10,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.Xml;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration;

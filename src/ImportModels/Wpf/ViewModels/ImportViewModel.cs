@@ -23,7 +23,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Extensions;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Json;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
