@@ -94,7 +94,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.GuidHandling
             RefreshInspectionPlanGuids(refreshData.InspectionPlan, refreshData.Measurements, refreshData.RawDataList, refreshData.Highlightings, entityMappings);
         }
 
-        public static void RefreshInspectionPlanGuids(InspectionPlanCollection inspectionPlan, List<DataMeasurement> measurements, List<RawData> rawDataList, Dictionary<Guid, EntityHighlightInformation> highlights, Dictionary<Guid, Guid> entityMappings = null)
+        public static void RefreshInspectionPlanGuids(DataService.Rest.InspectionPlanCollection inspectionPlan, List<DataMeasurement> measurements, List<RawData> rawDataList, Dictionary<Guid, EntityHighlightInformation> highlights, Dictionary<Guid, Guid> entityMappings = null)
         {
             if (inspectionPlan == null)
             {

@@ -12,7 +12,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportData
 		#region Fields
 
 		public List<DataMeasurement> Measurements = new List<DataMeasurement>();
-		public InspectionPlanCollection InspectionPlan = new InspectionPlanCollection();
+		public DataService.Rest.InspectionPlanCollection InspectionPlan = new DataService.Rest.InspectionPlanCollection();
 		public List<RawData> RawDataList = new List<RawData>();
 		public readonly Dictionary<Guid, EntityHighlightInformation> Highlightings = new Dictionary<Guid, EntityHighlightInformation>();
 		public readonly MultiDictionary<string, FilePositionInfo> Keywords = new MultiDictionary<string, FilePositionInfo>();

@@ -56,7 +56,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms
     private string _Filename;
     private IImportContext _ImportContext;
     private DataImage _DataImage = new DataImage();
-    private readonly InspectionPlanCollection _ImportInspectionPlan = new InspectionPlanCollection();
+    private readonly DataService.Rest.InspectionPlanCollection _ImportInspectionPlan = new DataService.Rest.InspectionPlanCollection();
     private readonly List<ImportLog> _ImportMessages = new List<ImportLog>();
     private readonly ElementHost _ImportOptionsHost = new ElementHost { Dock = DockStyle.Fill };
     private readonly ImportOptionsControl _ImportOptionsControl = new ImportOptionsControl();

@@ -44,7 +44,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 		private readonly ImportParserFactory _ImportParserFactory;
 		private IImportContext _ImportContext;
 
-		private readonly InspectionPlanCollection _ImportInspectionPlan = new InspectionPlanCollection();
+		private readonly DataService.Rest.InspectionPlanCollection _ImportInspectionPlan = new DataService.Rest.InspectionPlanCollection();
 
 		private readonly List<ImportLog> _ImportMessages = new List<ImportLog>();
 
