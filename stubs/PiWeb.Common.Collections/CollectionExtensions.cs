@@ -29,6 +29,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 			return key != null && dictionary.TryGetValue(key, out var value) ? value : defaultValue;
 		}
 
+		/// <summary>Lets a pair be deconstructed: <c>foreach (var (key, value) in dictionary)</c>.</summary>
+		public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value) {
+			key = pair.Key;
+			value = pair.Value;
+		}
+
 		/// <summary>Moves the item at <paramref name="oldIndex"/> to <paramref name="newIndex"/>.</summary>
 		public static void Move<T>(this IList<T> list, int oldIndex, int newIndex) {
 			var item = list[oldIndex];
