@@ -15,6 +15,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 		/// <summary>True when the sequence holds more than one item.</summary>
 		public static bool IsMultiple<T>(this IEnumerable<T> items) => items.Take(2).Count() > 1;
 
+		/// <summary>The sequence, or an empty one when it is null.</summary>
+		public static IEnumerable<T> AllowNull<T>(this IEnumerable<T> items) => items ?? Enumerable.Empty<T>();
+
 		public static IEnumerable<T> SkipFirst<T>(this IEnumerable<T> items) => items.Skip(1);
 
 		public static IEnumerable<T> FilterNull<T>(this IEnumerable<T> items) where T : class => items.Where(item => item != null);
