@@ -15,9 +15,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 	}
 
 	/// <summary>
-	/// Keeps a list of values per key; keys and values come out in insertion order.
+	/// Keeps a list of values per key; keys and values come out in insertion order. As a
+	/// collection of key-value pairs it goes to JSON and back as a list of pairs.
 	/// </summary>
-	public class MultiDictionary<TKey, TValue> : IMultiDictionary<TKey, TValue> {
+	public class MultiDictionary<TKey, TValue> : IMultiDictionary<TKey, TValue>, ICollection<KeyValuePair<TKey, TValue>> {
 		private readonly InsertionOrderedDictionary<TKey, List<TValue>> _Items;
 
 		public MultiDictionary() : this(null) {
@@ -34,7 +35,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 
 		public IEnumerable<KeyValuePair<TKey, List<TValue>>> KeyValues => _Items;
 
+		/// <summary>The number of keys.</summary>
 		public int Count => _Items.Count;
+
+		int ICollection<KeyValuePair<TKey, TValue>>.Count => _Items.Sum(pair => pair.Value.Count);
+
+		bool ICollection<KeyValuePair<TKey, TValue>>.IsReadOnly => false;
 
 		public void Add(TKey key, TValue value) {
 			GetList(key).Add(value);
@@ -58,6 +64,25 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 		public bool Remove(TKey key) => _Items.Remove(key);
 
 		public void Clear() => _Items.Clear();
+
+		void ICollection<KeyValuePair<TKey, TValue>>.Add(KeyValuePair<TKey, TValue> item) => Add(item.Key, item.Value);
+
+		bool ICollection<KeyValuePair<TKey, TValue>>.Contains(KeyValuePair<TKey, TValue> item) {
+			return _Items.TryGetValue(item.Key, out var list) && list.Contains(item.Value);
+		}
+
+		bool ICollection<KeyValuePair<TKey, TValue>>.Remove(KeyValuePair<TKey, TValue> item) {
+			if (!_Items.TryGetValue(item.Key, out var list) || !list.Remove(item.Value))
+				return false;
+			if (list.Count == 0)
+				_Items.Remove(item.Key);
+			return true;
+		}
+
+		void ICollection<KeyValuePair<TKey, TValue>>.CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) {
+			foreach (var pair in this)
+				array[arrayIndex++] = pair;
+		}
 
 		private List<TValue> GetList(TKey key) {
 			if (!_Items.TryGetValue(key, out var list))
