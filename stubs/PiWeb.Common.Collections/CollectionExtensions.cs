@@ -15,6 +15,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 		/// <summary>True when the sequence holds more than one item.</summary>
 		public static bool IsMultiple<T>(this IEnumerable<T> items) => items.Take(2).Count() > 1;
 
+		/// <summary>The sequence, or an empty one when it is null.</summary>
+		public static IEnumerable<T> AllowNull<T>(this IEnumerable<T> items) => items ?? Enumerable.Empty<T>();
+
 		public static IEnumerable<T> SkipFirst<T>(this IEnumerable<T> items) => items.Skip(1);
 
 		public static IEnumerable<T> FilterNull<T>(this IEnumerable<T> items) where T : class => items.Where(item => item != null);
@@ -27,6 +30,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 		/// <summary>The value of the key, or <paramref name="defaultValue"/> when the key is missing.</summary>
 		public static TValue GetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue = default) {
 			return key != null && dictionary.TryGetValue(key, out var value) ? value : defaultValue;
+		}
+
+		/// <summary>Lets a pair be deconstructed: <c>foreach (var (key, value) in dictionary)</c>.</summary>
+		public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value) {
+			key = pair.Key;
+			value = pair.Value;
 		}
 
 		/// <summary>Moves the item at <paramref name="oldIndex"/> to <paramref name="newIndex"/>.</summary>
