@@ -1,1 +1,0 @@
-// Stand-in library: see README, section "Stand-ins".
