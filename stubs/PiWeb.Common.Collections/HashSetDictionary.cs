@@ -7,10 +7,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 	public interface ISetDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>> {
 		/// <summary>Adds the value to the key's set; false when it was there already.</summary>
 		bool Add(TKey key, TValue value);
-		bool ContainsKey(TKey key);
-		bool Contains(TKey key, TValue value);
 		IEnumerable<KeyValuePair<TKey, ISet<TValue>>> KeyValues { get; }
-		int Count { get; }
 	}
 
 	/// <summary>
@@ -21,17 +18,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 
 		public IEnumerable<KeyValuePair<TKey, ISet<TValue>>> KeyValues => _Items;
 
-		public int Count => _Items.Count;
-
 		public bool Add(TKey key, TValue value) {
 			if (!_Items.TryGetValue(key, out var set))
 				_Items.Add(key, set = new HashSet<TValue>());
 			return set.Add(value);
 		}
-
-		public bool ContainsKey(TKey key) => _Items.ContainsKey(key);
-
-		public bool Contains(TKey key, TValue value) => _Items.TryGetValue(key, out var set) && set.Contains(value);
 
 		public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() {
 			return _Items.SelectMany(pair => pair.Value.Select(value => new KeyValuePair<TKey, TValue>(pair.Key, value))).GetEnumerator();

@@ -7,7 +7,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 	/// <summary>
 	/// A dictionary whose keys, values and pairs come out in the order they were first added.
 	/// </summary>
-	public class InsertionOrderedDictionary<TKey, TValue> : IDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue> {
+	public class InsertionOrderedDictionary<TKey, TValue> : IDictionary<TKey, TValue> {
 		private readonly Dictionary<TKey, TValue> _Items;
 		private readonly List<TKey> _Keys = new List<TKey>();
 
@@ -32,8 +32,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 
 		public ICollection<TKey> Keys => _Keys.AsReadOnly();
 		public ICollection<TValue> Values => _Keys.Select(k => _Items[k]).ToList().AsReadOnly();
-		IEnumerable<TKey> IReadOnlyDictionary<TKey, TValue>.Keys => Keys;
-		IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => Values;
 		public int Count => _Keys.Count;
 		public bool IsReadOnly => false;
 

@@ -4,20 +4,8 @@ using System.Collections.Generic;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 	public class InsertionOrderedSet<T> : ICollection<T>, IReadOnlyCollection<T> {
-		private readonly HashSet<T> _Set;
+		private readonly HashSet<T> _Set = new HashSet<T>();
 		private readonly List<T> _Items = new List<T>();
-
-		public InsertionOrderedSet() : this((IEqualityComparer<T>)null) {
-		}
-
-		public InsertionOrderedSet(IEqualityComparer<T> comparer) {
-			_Set = new HashSet<T>(comparer);
-		}
-
-		public InsertionOrderedSet(IEnumerable<T> items) : this() {
-			foreach (var item in items)
-				Add(item);
-		}
 
 		public int Count => _Items.Count;
 		public bool IsReadOnly => false;

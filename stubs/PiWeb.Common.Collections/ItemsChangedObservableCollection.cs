@@ -1,6 +1,5 @@
 // Stand-in for the maker's common library (Zenlelio.WELVIREL.PiWeb.Common.Collections): an observable collection that also reports its items' property changes.
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.ComponentModel;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {

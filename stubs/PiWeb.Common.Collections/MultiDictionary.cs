@@ -6,12 +6,6 @@ using System.Linq;
 namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 	public interface IMultiDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>> {
 		void Add(TKey key, TValue value);
-		void AddRange(TKey key, IEnumerable<TValue> values);
-		bool ContainsKey(TKey key);
-		bool TryGetValue(TKey key, out IList<TValue> values);
-		IList<TValue> this[TKey key] { get; }
-		IEnumerable<TKey> Keys { get; }
-		IEnumerable<KeyValuePair<TKey, List<TValue>>> KeyValues { get; }
 	}
 
 	/// <summary>
@@ -35,12 +29,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 
 		public IEnumerable<KeyValuePair<TKey, List<TValue>>> KeyValues => _Items;
 
-		/// <summary>The number of keys.</summary>
-		public int Count => _Items.Count;
-
-		int ICollection<KeyValuePair<TKey, TValue>>.Count => _Items.Sum(pair => pair.Value.Count);
+		/// <summary>The number of key-value pairs.</summary>
+		public int Count => _Items.Sum(pair => pair.Value.Count);
 
 		bool ICollection<KeyValuePair<TKey, TValue>>.IsReadOnly => false;
+
+		void ICollection<KeyValuePair<TKey, TValue>>.Clear() => _Items.Clear();
 
 		public void Add(TKey key, TValue value) {
 			GetList(key).Add(value);
@@ -60,10 +54,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 			values = null;
 			return false;
 		}
-
-		public bool Remove(TKey key) => _Items.Remove(key);
-
-		public void Clear() => _Items.Clear();
 
 		void ICollection<KeyValuePair<TKey, TValue>>.Add(KeyValuePair<TKey, TValue> item) => Add(item.Key, item.Value);
 

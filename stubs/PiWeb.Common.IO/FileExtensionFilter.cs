@@ -32,15 +32,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.IO {
 
 		public bool ShowExtensions { get; }
 
-		/// <summary>The patterns, e.g. "*.csv;*.txt".</summary>
-		public string Patterns => string.Join(";", Extensions.Select(e => e.StartsWith("*") ? e : "*" + e).Distinct());
-
-		/// <summary>The name as shown in the dialog.</summary>
-		public string DisplayName => ShowExtensions ? $"{Name} ({Patterns})" : Name;
-
-		/// <summary>The filter in the "name|patterns" form of file dialogs.</summary>
-		public string FilterString => DisplayName + "|" + Patterns;
-
-		public override string ToString() => FilterString;
+		/// <summary>The filter in the "name|patterns" form of file dialogs, e.g. "CSV files (*.csv)|*.csv".</summary>
+		public override string ToString() {
+			var patterns = string.Join(";", Extensions.Select(e => e.StartsWith("*") ? e : "*" + e).Distinct());
+			return (ShowExtensions ? $"{Name} ({patterns})" : Name) + "|" + patterns;
+		}
 	}
 }

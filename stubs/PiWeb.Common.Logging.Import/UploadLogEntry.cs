@@ -1,19 +1,13 @@
 // Stand-in for the maker's common library (Zenlelio.WELVIREL.PiWeb.Common.Logging.Import): one entry of the upload log kept with an inspection plan.
-using System;
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Logging.Import {
 	/// <summary>
-	/// One upload: where it went, when, how it ended, and the uploaded files (so they can be
-	/// imported again).
+	/// One upload: where it went and the uploaded files (so they can be imported again).
 	/// </summary>
 	public class UploadLogEntry {
 		public PathInformation ImportPath { get; set; }
-
-		public DateTime UploadTime { get; set; }
-
-		public UploadFileEntryState State { get; set; }
 
 		public List<UploadLogFile> ImportData { get; } = new List<UploadLogFile>();
 	}
