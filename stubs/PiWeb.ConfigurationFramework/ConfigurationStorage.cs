@@ -1,6 +1,5 @@
 // Stand-in for the maker's configuration library (Zenlelio.WELVIREL.PiWeb.ConfigurationFramework): loads and saves versioned JSON configuration trees.
 using System.Collections.Generic;
-using System.Linq;
 using log4net.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -75,16 +74,6 @@ namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 
 		public static T CreateInstance<T>(JToken tree) {
 			return tree.ToObject<T>(JsonSerializer.Create());
-		}
-	}
-
-	public static class JTokenMetaDataExtensions {
-		/// <summary>Removes the JSON metadata properties ("$type", "$id", …) from the tree, at every depth.</summary>
-		public static void RemoveAllMetaData(this JToken token) {
-			if (!(token is JContainer container))
-				return;
-			foreach (var property in container.DescendantsAndSelf().OfType<JProperty>().Where(p => p.Name.StartsWith("$")).ToList())
-				property.Remove();
 		}
 	}
 }
