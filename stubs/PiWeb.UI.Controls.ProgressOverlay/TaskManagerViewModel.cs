@@ -1,41 +1,10 @@
 // Stand-in for the maker's UI controls library (Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay): runs background work while a progress overlay is shown.
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
-using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
+using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 
 namespace Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay {
-	public enum ProgressMode {
-		/// <summary>Shows the progress as a fraction.</summary>
-		Percent,
-
-		/// <summary>Shows only that work is going on.</summary>
-		Beat
-	}
-
-	/// <summary>The notifier of one task; messages are also passed on to the notifiers it is attached to.</summary>
-	public class TaskNotifier : Notifier {
-		private readonly List<INotifier> _Attached = new List<INotifier>();
-
-		public ProgressMode ProgressMode { get; set; }
-
-		public void AttachTo(INotifier notifier) {
-			if (notifier != null)
-				_Attached.Add(notifier);
-		}
-
-		public void DetachFrom(INotifier notifier) {
-			_Attached.Remove(notifier);
-		}
-
-		public override void SendMessage(string message) {
-			base.SendMessage(message);
-			foreach (var notifier in _Attached)
-				notifier.SendMessage(message);
-		}
-	}
-
 	/// <summary>Runs a task and, while it runs, is busy with its message and notifier.</summary>
 	public class TaskManagerViewModel : ViewModelBase {
 		private bool _IsBusy;

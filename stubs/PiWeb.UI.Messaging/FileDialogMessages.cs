@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
-using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
 
 namespace Zenlelio.WELVIREL.PiWeb.UI.Messaging {
 	/// <summary>Asks the view layer to let the user pick files; the callback gets the result, the files and the chosen filter index.</summary>
