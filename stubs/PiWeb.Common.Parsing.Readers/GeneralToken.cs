@@ -67,14 +67,17 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 	}
 
 	/// <summary>
-	/// A token that holds only a value: no positions, line and offsets are 0. Its provider is the
-	/// one that made it, so tokens lexed from it keep positions when that provider does.
+	/// A token without file positions (<see cref="GetAbsoluteFilePositions"/> is empty). Made from a
+	/// value alone, its line and offsets are 0; made by <see cref="ValueOnlyGeneralTokenProvider"/>, it
+	/// still knows its line and offsets for messages. Its provider is the one that made it, so tokens
+	/// lexed from it keep positions when that provider does.
 	/// </summary>
 	public class ValueOnlyGeneralToken<T> : GeneralToken<T> {
-		public ValueOnlyGeneralToken( T value ) : this( value, ValueOnlyGeneralTokenProvider.Instance ) {
+		public ValueOnlyGeneralToken( T value ) : this( 0, 0, 0, 0, value, ValueOnlyGeneralTokenProvider.Instance ) {
 		}
 
-		internal ValueOnlyGeneralToken( T value, GeneralTokenProvider tokenProvider ) : base( 0, 0, 0, 0, value, tokenProvider ) {
+		internal ValueOnlyGeneralToken( int position, int line, int length, int linePosition, T value, GeneralTokenProvider tokenProvider )
+			: base( position, line, length, linePosition, value, tokenProvider ) {
 		}
 
 		protected override List<FilePositionInfo> CreatePositions() {

@@ -1,14 +1,17 @@
 // Stand-in for the maker's parsing library (Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers): a line reader that counts lines and characters.
 using System;
 using System.IO;
+using System.Text;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 	/// <summary>
-	/// Reads a text line by line and counts lines and characters. A line break counts as one character,
-	/// whatever its form. Disposing it disposes the inner reader.
+	/// Reads a text line by line (breaks CR LF, CR or LF, as <see cref="TextReader.ReadLine"/>) and counts
+	/// the lines and the characters read, line breaks included, so that offsets are those of the text.
+	/// Disposing it disposes the inner reader.
 	/// </summary>
 	public class LineCountingReader : IDisposable {
 		private readonly TextReader _Reader;
+		private readonly StringBuilder _Line = new StringBuilder();
 
 		public LineCountingReader( TextReader reader, GeneralTokenProvider tokenProvider ) {
 			_Reader = reader ?? throw new ArgumentNullException( nameof( reader ) );
@@ -31,14 +34,35 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 
 		/// <summary>The next line without its line break, or null at the end.</summary>
 		public virtual string ReadLine() {
-			var line = _Reader.ReadLine();
-			if( line == null ) return null;
+			_Line.Clear();
+			int breakLength = 0;
+			int c;
+			while( ( c = _Reader.Read() ) != -1 ) {
+				if( c == '\n' ) {
+					breakLength = 1;
+					break;
+				}
+
+				if( c == '\r' ) {
+					breakLength = 1;
+					if( _Reader.Peek() == '\n' ) {
+						_Reader.Read();
+						breakLength = 2;
+					}
+
+					break;
+				}
+
+				_Line.Append( (char)c );
+			}
+
+			if( c == -1 && _Line.Length == 0 ) return null;
 
 			PreviousLineCount = LineCount;
 			PreviousCharacterCount = CharacterCount;
 			LineCount++;
-			CharacterCount += line.Length + 1;
-			return line;
+			CharacterCount += _Line.Length + breakLength;
+			return _Line.ToString();
 		}
 
 		/// <summary>The next line as a token (line position 0), or null at the end.</summary>

@@ -24,15 +24,23 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 			return index;
 		}
 
-		/// <summary>A token for the rest of the view, untrimmed; the view becomes empty.</summary>
+		/// <summary>
+		/// A token for the rest of the view after leading whitespace (trailing whitespace is kept);
+		/// the view becomes empty.
+		/// </summary>
 		public static GeneralToken<string> ConsumeStringToEnd( this LineLexingContext context ) {
+			context.TrimLeft();
 			var token = context.ToGeneralToken();
 			context.MoveStartIndex( context.GetLength() );
 			return token;
 		}
 
-		/// <summary>A token up to the next whitespace; the view moves to that whitespace.</summary>
+		/// <summary>
+		/// Skips leading whitespace and gives a token up to the next whitespace (empty at the end of the
+		/// view); the view moves to that whitespace.
+		/// </summary>
 		public static GeneralToken<string> ConsumeStringToWhitespace( this LineLexingContext context ) {
+			context.TrimLeft();
 			int i = 0;
 			while( i < context.GetLength() && !char.IsWhiteSpace( context[ i ] ) ) {
 				i++;
