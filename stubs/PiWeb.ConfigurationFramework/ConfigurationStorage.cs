@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.ConfigurationLocations;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.UpgradeHandler;
 using Zenlelio.WELVIREL.PiWeb.Logging.LogAdapter.Messages.MessageLog;
+using Zenlelio.WELVIREL.PiWeb.Serialization.Json;
 
 namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 	/// <summary>
@@ -21,10 +22,10 @@ namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 		private readonly List<ConfigurationLocation> _Locations = new List<ConfigurationLocation>();
 
 		/// <param name="upgradeHandler">reads and upgrades versions</param>
-		/// <param name="serializer">serializer for objects; null for a default one</param>
+		/// <param name="serializer">serializer for objects; null for the one of <see cref="JsonSerializationHelper"/></param>
 		public ConfigurationStorage(IUpgradeHandler upgradeHandler, JsonSerializer serializer = null) {
 			_UpgradeHandler = upgradeHandler ?? new NullUpgradeHandler();
-			_Serializer = serializer ?? JsonSerializer.Create();
+			_Serializer = serializer ?? JsonSerializationHelper.CreateSerializer();
 		}
 
 		public void AddLocation(ConfigurationLocation location) {
@@ -73,7 +74,7 @@ namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 		}
 
 		public static T CreateInstance<T>(JToken tree) {
-			return tree.ToObject<T>(JsonSerializer.Create());
+			return tree.ToObject<T>(JsonSerializationHelper.CreateSerializer());
 		}
 	}
 }
