@@ -110,7 +110,7 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector {
 	}
 
 	/// <summary>Connects to a property (found by reflection) of one object.</summary>
-	public class ReflectionPropertyConnector<T> : PropertyConnectorBase<T> {
+	internal class ReflectionPropertyConnector<T> : PropertyConnectorBase<T> {
 		private readonly object _Owner;
 		private readonly PropertyInfo _Property;
 

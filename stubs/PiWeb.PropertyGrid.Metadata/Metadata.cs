@@ -34,7 +34,6 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata {
 	[AttributeUsage(AttributeTargets.Property)]
 	public class NumericPropertyMetadataAttribute : Attribute, IPropertyMetadata {
 		public double MinValue { get; set; } = double.MinValue;
-		public double MaxValue { get; set; } = double.MaxValue;
 		public double Step { get; set; } = 1;
 	}
 

@@ -139,7 +139,7 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels {
 		}
 	}
 
-	/// <summary>Edits a number, kept at or above the metadata's minimum and at or below its maximum.</summary>
+	/// <summary>Edits a number, kept at or above the metadata's minimum.</summary>
 	public class NumericValuePropertyViewModel : PropertyViewModelBase {
 		public NumericValuePropertyViewModel(IPropertyConnector model, IPropertyMetadata metadata = null) : base(model, metadata) { }
 
@@ -148,7 +148,7 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels {
 		public double Value {
 			get => Convert.ToDouble(Connector.Value, CultureInfo.InvariantCulture);
 			set {
-				var limited = Math.Max(NumericMetadata.MinValue, Math.Min(NumericMetadata.MaxValue, value));
+				var limited = Math.Max(NumericMetadata.MinValue, value);
 				Connector.Value = Convert.ChangeType(limited, Connector.Type, CultureInfo.InvariantCulture);
 			}
 		}

@@ -11,14 +11,12 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Commanding {
 	/// <summary>Runs the method with the command parameter; while it runs the command cannot execute again.</summary>
 	public class AsyncCommand<T> : IAsyncCommand {
 		private readonly Func<T, Task> _Execute;
-		private readonly Func<T, bool> _CanExecute;
 		private bool _IsRunning;
 
-		public AsyncCommand(Func<T, Task> execute, bool keepTargetAlive = false) : this(execute, null, keepTargetAlive) { }
-
-		public AsyncCommand(Func<T, Task> execute, Func<T, bool> canExecute, bool keepTargetAlive = false) {
+		/// <param name="execute">the method</param>
+		/// <param name="keepTargetAlive">as for MvvmLight's RelayCommand; this stand-in always holds the method strongly</param>
+		public AsyncCommand(Func<T, Task> execute, bool keepTargetAlive = false) {
 			_Execute = execute;
-			_CanExecute = canExecute;
 		}
 
 		public event EventHandler CanExecuteChanged {
@@ -27,7 +25,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Commanding {
 		}
 
 		public bool CanExecute(object parameter) {
-			return !_IsRunning && (_CanExecute == null || _CanExecute(Cast(parameter)));
+			return !_IsRunning;
 		}
 
 		public async void Execute(object parameter) {

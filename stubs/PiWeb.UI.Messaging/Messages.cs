@@ -47,7 +47,6 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Messaging {
 		public string Caption { get; set; }
 		public MessageBoxButton Button { get; set; } = MessageBoxButton.OK;
 		public MessageBoxImage Icon { get; set; } = MessageBoxImage.None;
-		public MessageBoxResult DefaultResult { get; set; } = MessageBoxResult.OK;
 
 		public void ProcessCallback(MessageBoxResult result) {
 			Callback?.Invoke(result);
