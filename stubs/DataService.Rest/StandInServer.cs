@@ -441,7 +441,11 @@ namespace DataService.Rest {
 
 		void CheckTarget(RawDataTargetEntity target) {
 			switch (target.Entity) {
-				case RawDataEntity.Part: Find(new Guid(target.Uuid), Entity.Part); break;
+				case RawDataEntity.Part:
+					// The root part (empty Uuid) always exists: it holds the database-wide files.
+					var partUuid = new Guid(target.Uuid);
+					if (partUuid != Guid.Empty) Find(partUuid, Entity.Part);
+					break;
 				case RawDataEntity.Characteristic: Find(new Guid(target.Uuid), Entity.Characteristic); break;
 				case RawDataEntity.Measurement:
 					if (!_Measurements.ContainsKey(new Guid(target.Uuid))) throw new KeyNotFoundException($"There is no measurement with the Uuid {target.Uuid}.");
