@@ -8,23 +8,24 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser {
 	/// than <see cref="TableWidth"/>.
 	/// </summary>
 	public class CsvTable {
-		private readonly List<List<CsvCell>> _Rows;
-
-		public CsvTable( List<List<CsvCell>> rows ) {
-			_Rows = rows;
+		public CsvTable( List<List<CsvCell>> cells ) {
+			Cells = cells;
 		}
 
-		public int TableHeight => _Rows.Count;
+		/// <summary>The rows, each a list of cells.</summary>
+		public List<List<CsvCell>> Cells { get; }
+
+		public int TableHeight => Cells.Count;
 
 		/// <summary>The number of cells of the longest row.</summary>
-		public int TableWidth => _Rows.Count == 0 ? 0 : _Rows.Max( row => row.Count );
+		public int TableWidth => Cells.Count == 0 ? 0 : Cells.Max( row => row.Count );
 
 		public List<CsvCell> GetRow( int row ) {
-			return _Rows[ row ];
+			return Cells[ row ];
 		}
 
 		public CsvCell GetCell( int row, int column ) {
-			return _Rows[ row ][ column ];
+			return Cells[ row ][ column ];
 		}
 	}
 }
