@@ -15,9 +15,5 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser {
 
 		public string Value { get; }
 		public CsvToken CsvToken { get; }
-
-		public override string ToString() {
-			return Value;
-		}
 	}
 }

@@ -27,9 +27,5 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser {
 		public int LinePosition { get; }
 		public int LineNumber { get; }
 		public int Length { get; }
-
-		public override string ToString() {
-			return Value;
-		}
 	}
 }

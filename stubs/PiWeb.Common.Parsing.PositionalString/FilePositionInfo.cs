@@ -33,9 +33,5 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString {
 		public override int GetHashCode() {
 			return ( Start * 397 ^ Length ) * 397 ^ LineNumber;
 		}
-
-		public override string ToString() {
-			return $"Line {LineNumber}, offset {Start}, length {Length}";
-		}
 	}
 }

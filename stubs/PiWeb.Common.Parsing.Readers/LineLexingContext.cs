@@ -17,7 +17,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Parsing.Readers {
 		private int _Length;
 		private string _Error;
 
-		public LineLexingContext( string text, int position, int line, int linePosition, GeneralTokenProvider tokenProvider ) {
+		internal LineLexingContext( string text, int position, int line, int linePosition, GeneralTokenProvider tokenProvider ) {
 			_Text = text ?? string.Empty;
 			_Position = position;
 			_Line = line;
