@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
+using SystemVariables = Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;

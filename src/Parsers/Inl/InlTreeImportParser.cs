@@ -10,7 +10,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
-using static Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.AttributeTemplateHelper;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.MandatoryFields;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.PathRules;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
