@@ -125,14 +125,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 				var newPartsActionValue = mergeOptionsObject.SelectToken(nameof(MergeOptions.NewPartsAction)) as JValue;
 				if (newPartsActionValue == null)
 				{
-					newPartsActionValue = new JValue(nameof(MergeActions.None));
+					newPartsActionValue = new JValue(nameof(ItemsAction.None));
 					mergeOptionsObject[nameof(MergeOptions.NewPartsAction)] = newPartsActionValue;
 				}
 
 				var newCharacteristicsActionValue = mergeOptionsObject.SelectToken(nameof(MergeOptions.NewCharacteristicsAction)) as JValue;
 				if (newCharacteristicsActionValue == null)
 				{
-					newCharacteristicsActionValue = new JValue(nameof(MergeActions.None));
+					newCharacteristicsActionValue = new JValue(nameof(ItemsAction.None));
 					mergeOptionsObject[nameof(MergeOptions.NewCharacteristicsAction)] = newCharacteristicsActionValue;
 				}
 			}

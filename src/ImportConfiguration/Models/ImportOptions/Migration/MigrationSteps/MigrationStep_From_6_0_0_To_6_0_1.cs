@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.PathRules;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration.MigrationSteps
@@ -130,12 +131,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 
 				if (ipnFragmentObject.SelectToken(nameof(IpnFragment.OnIgnoredDataType)) == null)
 				{
-					ipnFragmentObject.Add(nameof(IpnFragment.OnIgnoredDataType), new JValue(nameof(ErrorHandling.Info)));
+					ipnFragmentObject.Add(nameof(IpnFragment.OnIgnoredDataType), new JValue(nameof(DataTypeSeverity.Info)));
 				}
 
 				if (ipnFragmentObject.SelectToken(nameof(IpnFragment.OnOtherDataType)) == null)
 				{
-					ipnFragmentObject.Add(nameof(IpnFragment.OnOtherDataType), new JValue(nameof(ErrorHandling.Error)));
+					ipnFragmentObject.Add(nameof(IpnFragment.OnOtherDataType), new JValue(nameof(DataTypeSeverity.Error)));
 				}
 			}
 		}
@@ -268,12 +269,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
 			// scalar or array element would throw here.
 			foreach (var ruleElement in rulesObject)
 			{
-				var overwritesExistingValuesObject = ruleElement.SelectToken(nameof(PathRuleModel.DefaultValue)) as JValue;
+				var overwritesExistingValuesObject = ruleElement.SelectToken(nameof(PathRule.DefaultValue)) as JValue;
 				if (overwritesExistingValuesObject == null)
 				{
 					// A missing DefaultValue becomes an empty string.
 					overwritesExistingValuesObject = new JValue(string.Empty);
-					ruleElement[nameof(PathRuleModel.DefaultValue)] = overwritesExistingValuesObject;
+					ruleElement[nameof(PathRule.DefaultValue)] = overwritesExistingValuesObject;
 				}
 			}
 		}
