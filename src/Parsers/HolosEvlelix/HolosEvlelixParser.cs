@@ -192,7 +192,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.HolosEvlelix
 			mandatoryHandler.CheckMandatoryFields();
 
 			PathRuleFragment pathRuleFragment = HolosEvlelixParserOptions.PathRuleFragment;
-			ParentPartPolicy parentPartPolicy = PathRuleFragmentHelper.GetParentPartPolicy(pathRuleFragment);
+			CreateParentPartPolicy parentPartPolicy = PathRuleFragmentHelper.GetParentPartPolicy(pathRuleFragment);
 			var ruleHandler = new PathRuleHandler(importTargetPath, parentPartPolicy, pathRuleFragment.Rules, pathRuleFragment.MoveRootCharacteristics, currentCulture, importLog);
 			result.InspectionPlanTreeRoot = ruleHandler.ApplyPathRules(result.InspectionPlanTreeRoot);
 			return result;

@@ -5,6 +5,7 @@ using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
+using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using DataService.Calculation;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv
