@@ -1,6 +1,5 @@
 // Stand-in for the maker's configuration library (Zenlelio.WELVIREL.PiWeb.ConfigurationFramework): loads and saves versioned JSON configuration trees.
 using System.Collections.Generic;
-using System.Linq;
 using log4net.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -8,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.ConfigurationLocations;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.UpgradeHandler;
 using Zenlelio.WELVIREL.PiWeb.Logging.LogAdapter.Messages.MessageLog;
+using Zenlelio.WELVIREL.PiWeb.Serialization.Json;
 
 namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 	/// <summary>
@@ -22,10 +22,10 @@ namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 		private readonly List<ConfigurationLocation> _Locations = new List<ConfigurationLocation>();
 
 		/// <param name="upgradeHandler">reads and upgrades versions</param>
-		/// <param name="serializer">serializer for objects; null for a default one</param>
+		/// <param name="serializer">serializer for objects; null for the one of <see cref="JsonSerializationHelper"/></param>
 		public ConfigurationStorage(IUpgradeHandler upgradeHandler, JsonSerializer serializer = null) {
 			_UpgradeHandler = upgradeHandler ?? new NullUpgradeHandler();
-			_Serializer = serializer ?? JsonSerializer.Create();
+			_Serializer = serializer ?? JsonSerializationHelper.CreateSerializer();
 		}
 
 		public void AddLocation(ConfigurationLocation location) {
@@ -74,17 +74,7 @@ namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 		}
 
 		public static T CreateInstance<T>(JToken tree) {
-			return tree.ToObject<T>(JsonSerializer.Create());
-		}
-	}
-
-	public static class JTokenMetaDataExtensions {
-		/// <summary>Removes the JSON metadata properties ("$type", "$id", …) from the tree, at every depth.</summary>
-		public static void RemoveAllMetaData(this JToken token) {
-			if (!(token is JContainer container))
-				return;
-			foreach (var property in container.DescendantsAndSelf().OfType<JProperty>().Where(p => p.Name.StartsWith("$")).ToList())
-				property.Remove();
+			return tree.ToObject<T>(JsonSerializationHelper.CreateSerializer());
 		}
 	}
 }
