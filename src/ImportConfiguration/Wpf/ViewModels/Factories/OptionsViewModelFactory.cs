@@ -88,7 +88,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Factor
 
 		public CsvParserOptionsViewModel CreateCsvParserOptionsViewModel(CustomCsvFragment customCsvFragment, EncodingFragment encodingFragment, GeneralCsvFragment generalCsvFragment)
 		{
-			var viewModel = new CsvParserOptionsViewModel(customCsvFragment, encodingFragment, generalCsvFragment, new PiWeb.UI.Messaging.Messenger());
+			var viewModel = new CsvParserOptionsViewModel(customCsvFragment, encodingFragment, generalCsvFragment, PiWeb.UI.Messaging.Messenger.Default);
 			viewModel.PropertyChanged += _Observer.CsvParserOptionsViewModelOnPropertyChanged;
 			return viewModel;
 		}
