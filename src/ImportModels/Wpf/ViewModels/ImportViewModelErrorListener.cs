@@ -197,11 +197,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels
             {
                 // flag the import as failed if either the data or qdb log errored
                 if (state.LogInfo.ImportLogs.TryGetValue(ImportLogType.Data, out ImportLog dataImportLog)
-                        && dataImportLog.LogState > UploadFileEntryState.Uploaded
+                        && dataImportLog.LogState > LogState.Warning
                     || state.LogInfo.ImportLogs.TryGetValue(ImportLogType.Qdb, out ImportLog qdbImportLog)
-                        && qdbImportLog.LogState > UploadFileEntryState.Uploaded)
+                        && qdbImportLog.LogState > LogState.Warning)
                 {
-                    // Any log state above Uploaded counts as an error. Either log failing marks
+                    // Only an error log state (above Warning) counts as an error. Either log failing marks
                     // the whole entry as an error before it is appended.
                     state.LogInfo.Status = UploadFileEntryState.Error;
                 }
