@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
+using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
+using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 
@@ -32,7 +33,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportLogging.Forms
 		public ImportMessageDialog()
 		{
 			InitializeComponent();
-			Globals.ApplyDefaultControlFont(this);
+			this.ApplyDefaultControlFont();
 		}
 
 		#endregion
