@@ -33,7 +33,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public bool TryGetRawValue(out int value) {
 			switch (RawValue) {
 				case int i: value = i; return true;
-				case short s: value = s; return true;
+				case short or ushort or byte or sbyte or long or uint:
+					var l = Convert.ToInt64(RawValue, CultureInfo.InvariantCulture);
+					value = (int)l;
+					return l >= int.MinValue && l <= int.MaxValue;
 				case string s when int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value): return true;
 			}
 			value = 0;
@@ -43,8 +46,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public bool TryGetRawValue(out double value) {
 			switch (RawValue) {
 				case double d: value = d; return true;
-				case float f: value = f; return true;
-				case int i: value = i; return true;
+				case float or decimal or int or short or ushort or byte or sbyte or long or uint:
+					value = Convert.ToDouble(RawValue, CultureInfo.InvariantCulture);
+					return true;
 				case string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value): return true;
 			}
 			value = 0;
