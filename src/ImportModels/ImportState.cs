@@ -438,7 +438,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 			ModifyConfigurationAndCatalogs(importDataImage, targetConfiguration, targetCatalogs, catalogOptionsInformation, importLog);
 			// The paths are copied to an array first, because FillGaps receives the same
 			// collection being enumerated.
-			importDataImage.InspectionPlan.Paths.ToArray().FillGaps(importDataImage.InspectionPlan);
+			InspectionPlanImportHelper.FillGaps(importDataImage.InspectionPlan.Paths.ToArray(), importDataImage.InspectionPlan);
 		}
 
 		private static void ModifyConfigurationAndCatalogs(DataImage importDataImage, Configuration targetConfiguration, CatalogCollection targetCatalogs, CatalogOptionsInformation catalogOptionsInformation, ImportLog importLog, List<AttributeInformation> attributesInformation = null)

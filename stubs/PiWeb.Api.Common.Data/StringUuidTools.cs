@@ -5,7 +5,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data {
 	public static class StringUuidTools {
 		public static string CreateStringUuidPair(Guid measurementUuid, Guid characteristicUuid) => measurementUuid + "|" + characteristicUuid;
 
-		public static (Guid MeasurementUuid, Guid CharacteristicUuid) SplitStringUuidPair(string pair) {
+		public static (Guid MeasurementUuid, Guid CharacteristicUuid) SplitStringUuidPair(this string pair) {
 			var parts = pair.Split('|');
 			if (parts.Length != 2) throw new FormatException($"'{pair}' is not a pair of Uuids.");
 			return (new Guid(parts[0]), new Guid(parts[1]));

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Zenlelio.WELVIREL.NGPS;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Environment;
+using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
+using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
+using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Host {
+	/// <summary>
+	/// The host program's part, against the stand-in server: "configure" shows the settings dialog,
+	/// "import" runs an import as the import view does and prints what the server then holds.
+	/// </summary>
+	public static class Program {
+		private const string Usage = "usage: ImportHost [--settings <folder>] [--format <id>] [--server <address>] import <partPath> <file>...\n"
+			+ "       ImportHost [--settings <folder>] [--server <address>] configure [partPath]";
+
+		[STAThread]
+		public static int Main( string[] args ) {
+			var rest = new List<string>();
+			string format = null, server = "memory://stand-in";
+			for( int i = 0; i < args.Length; i++ ) {
+				if( args[ i ] == "--settings" && i + 1 < args.Length ) Directories.SettingsBaseDirectory = args[ ++i ];
+				else if( args[ i ] == "--format" && i + 1 < args.Length ) format = args[ ++i ];
+				else if( args[ i ] == "--server" && i + 1 < args.Length ) server = args[ ++i ];
+				else rest.Add( args[ i ] );
+			}
+
+			var connection = new DatabaseConnection( server );
+			var factory = new QualityDatabaseFactory();
+			if( rest.Count >= 3 && rest[ 0 ] == "import" )
+				return Import( connection, factory, ParsePartPath( rest[ 1 ] ), rest.Skip( 2 ).ToList(), format );
+			if( rest.Count >= 1 && rest[ 0 ] == "configure" )
+				return Configure( connection, factory, rest.Count > 1 ? ParsePartPath( rest[ 1 ] ) : null );
+
+			Console.Error.WriteLine( Usage );
+			return 2;
+		}
+
+		private static PathInformation ParsePartPath( string path ) {
+			return new PathInformation( path.Split( new[] { '/' }, StringSplitOptions.RemoveEmptyEntries ).Select( PathElement.Part ) );
+		}
+
+		private static int Configure( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
+			Application.EnableVisualStyles();
+			using( var dialog = new UploadConfigurationDialog() ) {
+				dialog.Initialize( new NullDatabaseFileHandling(), factory, partPath, connection );
+				dialog.ShowDialog();
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Does what the import view does: groups the files, resolves their options (part, settings folders,
+		/// built-in defaults), previews and writes.
+		/// </summary>
+		private static int Import( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath, List<string> files, string format ) {
+			var model = new InspectionPlanModel( factory );
+			model.Connect( connection, EmptyLoginRequestHandler.Instance );
+
+			var context = new ImportContext( partPath );
+			var listener = new ImportViewModelErrorListener( model );
+			var groupBuilder = new InputGroupBuilder( listener );
+			if( format != null ) {
+				groupBuilder.AllowedFormats = new List<AbstractImportFormat> { ImportFormatCollection.GetFormat( format ) };
+			}
+			var groups = groupBuilder.Build( files.Select( file => new FileInputSource( file, true ) ) );
+
+			var optionsFactories = new HierarchicImportOptionsSourceFactory();
+			optionsFactories.AddFactory( new InspectionPlanModelImportOptionsSourceFactory( partPath, model ) );
+			optionsFactories.AddFactory( new HierarchicDefaultImportOptionsSourceFactory() );
+			var descriptions = ImportDescriptionHelper.BuildDescriptions( groups, optionsFactories, listener );
+
+			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
+			IEnumerable<UploadLogInformation> logs;
+			using( var importer = new SourceGroupImporter( model, context, parserFactory, descriptions, listener, listener ) ) {
+				var preview = importer.GetPreview();
+				logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
+				if( preview != null ) importer.WriteImport();
+			}
+
+			PrintServer( connection, factory, partPath );
+			return PrintLog( logs, listener ) ? 0 : 1;
+		}
+
+		private static void PrintServer( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
+			using( var database = factory.CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) ) {
+				var rest = database.DataServiceRest;
+				foreach( var part in rest.GetParts( partPath, null, ushort.MaxValue ).Result.OrderBy( p => Format( p.Path ) ) )
+					Console.WriteLine( $"part {Format( part.Path )}{FormatAttributes( part.Attributes )}" );
+				foreach( var characteristic in rest.GetCharacteristics( partPath, ushort.MaxValue ).Result.OrderBy( c => Format( c.Path ) ) )
+					Console.WriteLine( $"characteristic {Format( characteristic.Path )}{FormatAttributes( characteristic.Attributes )}" );
+				foreach( var measurement in rest.GetMeasurementValues( partPath, null, true ).Result ) {
+					Console.WriteLine( $"measurement {Format( measurement.PartPath )}{FormatAttributes( measurement.Attributes )}" );
+					foreach( var value in measurement.Characteristics ?? Enumerable.Empty<DataCharacteristic>() )
+						Console.WriteLine( $"  value {Format( value.Path )}{FormatAttributes( value.Value?.Attributes )}" );
+				}
+			}
+		}
+
+		private static bool PrintLog( IEnumerable<UploadLogInformation> logs, ImportViewModelErrorListener listener ) {
+			bool success = true;
+			foreach( var source in listener.UnknownFormatSources.Concat( listener.DetectionErrorSources ) ) {
+				Console.WriteLine( $"log Error {source.GetSourceFullName()}: unknown format" );
+				success = false;
+			}
+			foreach( var log in logs ) {
+				foreach( var importLog in log.ImportLogs.Values ) {
+					Console.WriteLine( $"log {importLog.LogState} {string.Join( ", ", log.SourceFilenames ?? Enumerable.Empty<string>() )}: {importLog.LogMessage}" );
+					if( importLog.LogState >= LogState.Error ) success = false;
+				}
+			}
+			return success && !listener.HasInternalError;
+		}
+
+		private static string Format( PathInformation path ) {
+			return path == null ? "" : "/" + string.Join( "/", path.Select( e => e.Value ) );
+		}
+
+		private static string FormatAttributes( IEnumerable<Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute> attributes ) {
+			return attributes == null ? "" : string.Concat( attributes.Select( a => $" [{a.Key}]={a.Value}" ) );
+		}
+	}
+}
