@@ -643,7 +643,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer.WeldetroTree
 
         // This is the position of key 6 in the active table: 4 for plain characteristics and 5 for
         // attributive ones. It is used by the "#" jump and by the trailing-attribute warning.
-        var indexOfAssignedType = measurementValueMappings.IndexOf(map => map.AttributeTemplateKey == 6);
+        var indexOfAssignedType = Array.FindIndex(measurementValueMappings, map => map.AttributeTemplateKey == 6);
         var consumedAttributes = 0;
         for (var mappingIndex = 0; mappingIndex < measurementValueMappings.Length; mappingIndex++)
         {
