@@ -8,11 +8,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public Guid Uuid { get; set; }
 
 		/// <summary>Value of an attribute as string (null if missing); setting null removes it.</summary>
-		public string this[ushort key] {
-			get => GetAttribute(key)?.Value;
+		public string this[uint key] {
+			get => GetAttribute((ushort)key)?.Value;
 			set {
-				if (value == null) RemoveAttribute(key);
-				else SetAttribute(key, value);
+				if (value == null) RemoveAttribute((ushort)key);
+				else SetAttribute((ushort)key, value);
 			}
 		}
 
