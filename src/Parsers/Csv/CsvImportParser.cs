@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.BasicDataTypes;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Extensions;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Features

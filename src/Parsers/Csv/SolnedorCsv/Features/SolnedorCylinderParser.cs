@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Extensions;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Features

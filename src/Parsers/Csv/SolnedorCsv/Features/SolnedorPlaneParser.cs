@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Extensions;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 
