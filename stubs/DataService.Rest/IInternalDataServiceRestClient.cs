@@ -27,7 +27,6 @@ namespace DataService.Rest {
 		Task DeletePartsByUuids(Guid[] partUuids);
 
 		Task<IEnumerable<InspectionPlanCharacteristic>> GetCharacteristics(PathInformation partPath = null, ushort? depth = null, AttributeSelector requestedCharacteristicAttributes = null);
-		Task<IEnumerable<InspectionPlanCharacteristic>> GetCharacteristicsByUuids(Guid[] characteristicUuids, AttributeSelector requestedCharacteristicAttributes = null);
 		Task CreateCharacteristics(IEnumerable<InspectionPlanCharacteristic> characteristics);
 		Task UpdateCharacteristics(IEnumerable<InspectionPlanCharacteristic> characteristics);
 		Task DeleteCharacteristics(PathInformation characteristicPath);

@@ -65,10 +65,6 @@ namespace DataService.Rest {
 			return (IEnumerable<InspectionPlanCharacteristic>)Sorted(characteristics).Select(c => (InspectionPlanCharacteristic)Copy(c, requestedCharacteristicAttributes)).ToArray();
 		});
 
-		public Task<IEnumerable<InspectionPlanCharacteristic>> GetCharacteristicsByUuids(Guid[] characteristicUuids, AttributeSelector requestedCharacteristicAttributes = null) => Run(() =>
-			(IEnumerable<InspectionPlanCharacteristic>)Sorted(_Entities.Values.OfType<InspectionPlanCharacteristic>().Where(c => characteristicUuids.Contains(c.Uuid)))
-				.Select(c => (InspectionPlanCharacteristic)Copy(c, requestedCharacteristicAttributes)).ToArray());
-
 		public Task CreateParts(IEnumerable<InspectionPlanPart> parts) => Run(() => CreateEntities(parts, Entity.Part));
 		public Task CreateCharacteristics(IEnumerable<InspectionPlanCharacteristic> characteristics) => Run(() => CreateEntities(characteristics, Entity.Characteristic));
 		public Task UpdateParts(IEnumerable<InspectionPlanPart> parts) => Run(() => UpdateEntities(parts, Entity.Part));
@@ -392,10 +388,8 @@ namespace DataService.Rest {
 			readonly CatalogEntry _Entry;
 			public CatalogEntryItem(CatalogEntry entry) { _Entry = entry; }
 			public Attribute[] Attributes { get => _Entry.Attributes; set => _Entry.Attributes = value; }
-			public Attribute GetAttribute(ushort key) => _Entry.GetAttribute(key);
 			public void SetAttribute(Attribute attribute) => Attributes = Attributes.Where(a => a.Key != attribute.Key).Concat(new[] { attribute }).ToArray();
 			public void SetAttribute(ushort key, string value) => SetAttribute(new Attribute(key, value));
-			public void RemoveAttribute(ushort key) => Attributes = Attributes.Where(a => a.Key != key).ToArray();
 		}
 
 		#endregion

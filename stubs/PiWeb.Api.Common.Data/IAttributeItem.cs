@@ -5,10 +5,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data {
 	/// <summary>An entity with attributes (parts, characteristics, measurements, values).</summary>
 	public interface IAttributeItem {
 		Attribute[] Attributes { get; set; }
-		Attribute GetAttribute(ushort key);
 		void SetAttribute(Attribute attribute);
 		void SetAttribute(ushort key, string value);
-		void RemoveAttribute(ushort key);
 	}
 
 	/// <summary>Key and value of an attribute, used to compare values with entities.</summary>

@@ -5,8 +5,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 
 	/// <summary>Attribute of an entity: a key and a value, kept raw (typed) and as an invariant string.</summary>
 	public class Attribute {
-		public Attribute() { }
-
 		public Attribute(ushort key, object value) {
 			Key = key;
 			RawValue = value;

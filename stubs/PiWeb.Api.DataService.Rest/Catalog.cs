@@ -11,8 +11,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public short Key { get; set; }
 		public Attribute[] Attributes { get; set; } = new Attribute[0];
 
-		public Attribute GetAttribute(ushort key) => Attributes?.FirstOrDefault(a => a.Key == key);
-
 		/// <summary>The attribute values joined by ", ".</summary>
 		public string ToString(CultureInfo culture) =>
 			string.Join(", ", (Attributes ?? new Attribute[0]).Select(a => a.RawValue is IFormattable f ? f.ToString(null, culture) : a.Value));
@@ -41,8 +39,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public CatalogCollection(IEnumerable<Catalog> catalogs) {
 			_Catalogs.AddRange(catalogs);
 		}
-
-		public int Count => _Catalogs.Count;
 
 		/// <summary>The catalog with the Uuid, or null.</summary>
 		public Catalog this[Guid uuid] => _Catalogs.FirstOrDefault(c => c.Uuid == uuid);

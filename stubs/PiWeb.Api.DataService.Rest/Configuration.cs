@@ -116,6 +116,5 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public bool IsCharacteristicKey(ushort key) => IsKeyOfType(Entity.Characteristic, key);
 		public bool IsMeasurementKey(ushort key) => IsKeyOfType(Entity.Measurement, key);
 		public bool IsValueKey(ushort key) => IsKeyOfType(Entity.Value, key);
-		public bool IsCatalogKey(ushort key) => IsKeyOfType(Entity.Catalog, key);
 	}
 }

@@ -15,8 +15,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 
 	/// <summary>One named element of a path; value equality on type and name.</summary>
 	public sealed class PathElement : IEquatable<PathElement> {
-		public PathElement() : this(InspectionPlanEntity.Part, "") { }
-
 		public PathElement(InspectionPlanEntity type, string value) {
 			Type = type;
 			Value = value ?? "";
@@ -26,7 +24,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 		public string Value { get; set; }
 		public bool IsEmpty => string.IsNullOrEmpty(Value);
 
-		public static PathElement Part(string name) => new PathElement(InspectionPlanEntity.Part, name);
 		public static PathElement Char(string name) => new PathElement(InspectionPlanEntity.Characteristic, name);
 
 		public bool Equals(PathElement other) => other is not null && Type == other.Type && string.Equals(Value, other.Value, StringComparison.Ordinal);

@@ -9,15 +9,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 
 	/// <summary>Which attributes a read returns: all, or the listed keys.</summary>
 	public class AttributeSelector {
-		public AttributeSelector() : this(AllAttributeSelection.True) { }
-
 		public AttributeSelector(AllAttributeSelection allAttributes) {
 			AllAttributes = allAttributes;
-		}
-
-		public AttributeSelector(params ushort[] attributes) {
-			AllAttributes = AllAttributeSelection.False;
-			Attributes = attributes;
 		}
 
 		public AllAttributeSelection AllAttributes { get; set; }

@@ -17,8 +17,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest {
 
 	/// <summary>The entity a raw-data file is attached to: its kind and Uuid (for values the pair "measurement|characteristic").</summary>
 	public class RawDataTargetEntity : IEquatable<RawDataTargetEntity> {
-		public RawDataTargetEntity() { }
-
 		public RawDataTargetEntity(RawDataEntity entity, string uuid) {
 			Entity = entity;
 			Uuid = uuid;
@@ -28,7 +26,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest {
 		public string Uuid { get; set; }
 
 		public static RawDataTargetEntity CreateForPart(Guid uuid) => new RawDataTargetEntity(RawDataEntity.Part, uuid.ToString());
-		public static RawDataTargetEntity CreateForCharacteristic(Guid uuid) => new RawDataTargetEntity(RawDataEntity.Characteristic, uuid.ToString());
 		public static RawDataTargetEntity CreateForMeasurement(Guid uuid) => new RawDataTargetEntity(RawDataEntity.Measurement, uuid.ToString());
 		public static RawDataTargetEntity CreateForValue(Guid measurementUuid, Guid characteristicUuid) =>
 			new RawDataTargetEntity(RawDataEntity.Value, StringUuidTools.CreateStringUuidPair(measurementUuid, characteristicUuid));
