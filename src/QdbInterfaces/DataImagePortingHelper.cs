@@ -108,7 +108,7 @@ namespace QdbInterfaces
 
 			foreach (var entry in catalog.CatalogEntries)
 			{
-				if (values.All(v => entry.GetAttribute(v.Key)?.Value == v.Value))
+				if (values.All(v => entry.Attributes.FirstOrDefault(a => a.Key == v.Key)?.Value == v.Value))
 					return entry.Key;
 			}
 
