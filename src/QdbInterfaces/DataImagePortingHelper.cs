@@ -96,14 +96,14 @@ namespace QdbInterfaces
 
 			public void PortAttribute(IAttributeItem item, ushort key, Entity entity)
 			{
-				var attribute = item.GetAttribute(key);
+				var attribute = item.Attributes.FirstOrDefault(a => a.Key == key);
 				if (attribute == null)
 					return;
 
 				var targetDefinition = _TargetConfiguration.GetDefinition(entity, key);
 				if (targetDefinition == null)
 				{
-					item.RemoveAttribute(key);
+					RemoveAttribute(item, key);
 					_Log.LogAttributeRemoval(key);
 					return;
 				}
@@ -127,7 +127,7 @@ namespace QdbInterfaces
 					}
 					if (!TemplateAttributeMapper.TryTypeBasicAttributeValue(unconvertedValue, basicDefinition, CultureInfo.InvariantCulture, out value))
 					{
-						item.RemoveAttribute(key);
+						RemoveAttribute(item, key);
 						_Log.SomeAttributesUnconvertible = true;
 						return;
 					}
@@ -143,7 +143,7 @@ namespace QdbInterfaces
 					var entryKey = catalog == null ? null : FindOrAddEntry(catalog, attribute, sourceDefinition, sourceEntry);
 					if (entryKey == null)
 					{
-						item.RemoveAttribute(key);
+						RemoveAttribute(item, key);
 						if (catalog == null)
 							_Log.LogAttributeRemoval(key);
 						return;
@@ -208,9 +208,14 @@ namespace QdbInterfaces
 				return newKey;
 			}
 
+			private static void RemoveAttribute(IAttributeItem item, ushort key)
+			{
+				item.Attributes = item.Attributes.Where(a => a.Key != key).ToArray();
+			}
+
 			private static bool SameColumns(CatalogEntry entry, Attribute[] columns)
 			{
-				return columns.All(column => entry.GetAttribute(column.Key)?.Value == column.Value)
+				return columns.All(column => entry.Attributes.FirstOrDefault(a => a.Key == column.Key)?.Value == column.Value)
 					&& entry.Attributes.All(column => column.IsNull() || columns.Any(other => other.Key == column.Key));
 			}
 		}
