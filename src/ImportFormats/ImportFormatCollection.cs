@@ -71,13 +71,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
             // Only this assembly is scanned. A type qualifies only if it is concrete, implements
             // IImportFormatProvider and carries the attribute, which is why the nested
             // FormatProvider classes are found.
-            var validTypes = typeof( ImportFormatCollection )
-                .Assembly.GetTypes()
+            // Where types of the assembly can't be loaded (the WPF views under Mono), the loadable
+            // ones are scanned, the attribute first.
+            Type[] types;
+            try { types = typeof( ImportFormatCollection ).Assembly.GetTypes(); }
+            catch( ReflectionTypeLoadException exception ) { types = exception.Types; }
+            var validTypes = types
                 .Where(
                     type =>
+                        type != null &&
+                        Attribute.IsDefined( type, typeof( ImportFormatProviderAttribute ) ) &&
                         typeof( IImportFormatProvider ).IsAssignableFrom( type ) &&
-                        !type.IsAbstract &&
-                        Attribute.IsDefined( type, typeof( ImportFormatProviderAttribute ) ) );
+                        !type.IsAbstract );
 
             foreach( var type in validTypes )
             {
