@@ -179,7 +179,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv
 			// Columns 5 and 7 are optional. Only the exact text "1" marks a control item.
 			bool controlItem = line.Length >= 8 && line[7] == "1";
 			string alignmentName = line.Length >= 6 ? line[5] : string.Empty;
-			return new SolnedorTolerance( upper, lower ) {Type = type, ControlItem = controlItem, AlignmentName = alignmentName};
+			return new SolnedorTolerance( lower, upper ) {Type = type, ControlItem = controlItem, AlignmentName = alignmentName};
 		}
 
 		/// <summary>
