@@ -9,8 +9,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 	public enum InspectionPlanEntity {
 		Part,
 		Characteristic,
-		Feature,
-		Datum
+		Datum,
+		/// <summary>Another name of a characteristic (the tree converter names characteristic elements so).</summary>
+		Feature = Characteristic
 	}
 
 	/// <summary>One named element of a path; value equality on type and name.</summary>
