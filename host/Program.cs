@@ -9,6 +9,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportLogging.Models;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
@@ -49,16 +50,21 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 		}
 
 		private static PathInformation ParsePartPath( string path ) {
-			return new PathInformation( path.Split( new[] { '/' }, StringSplitOptions.RemoveEmptyEntries ).Select( PathElement.Part ) );
+			return new PathInformation( path.Split( new[] { '/' }, StringSplitOptions.RemoveEmptyEntries ).Select( name => new PathElement( InspectionPlanEntity.Part, name ) ) );
 		}
 
 		private static int Configure( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
 			Application.EnableVisualStyles();
+#if CONFIGURE_DIALOG_BUILT
 			using( var dialog = new UploadConfigurationDialog() ) {
 				dialog.Initialize( new NullDatabaseFileHandling(), factory, partPath, connection );
 				dialog.ShowDialog();
 			}
 			return 0;
+#else
+			Console.Error.WriteLine( "UploadConfigurationDialog is not in the build yet (its WPF options control is left out)." );
+			return 3;
+#endif
 		}
 
 		/// <summary>
@@ -97,12 +103,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 		private static void PrintServer( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
 			using( var database = factory.CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) ) {
 				var rest = database.DataServiceRest;
-				foreach( var part in rest.GetParts( partPath, null, ushort.MaxValue ).Result.OrderBy( p => Format( p.Path ) ) )
+				var parts = rest.GetParts( partPath, null, ushort.MaxValue ).Result.OrderBy( p => Format( p.Path ) ).ToList();
+				foreach( var part in parts ) {
 					Console.WriteLine( $"part {Format( part.Path )}{FormatAttributes( part.Attributes )}" );
-				foreach( var characteristic in rest.GetCharacteristics( partPath, ushort.MaxValue ).Result.OrderBy( c => Format( c.Path ) ) )
-					Console.WriteLine( $"characteristic {Format( characteristic.Path )}{FormatAttributes( characteristic.Attributes )}" );
+					foreach( var characteristic in rest.GetCharacteristics( part.Path, ushort.MaxValue ).Result.OrderBy( c => Format( c.Path ) ) )
+						Console.WriteLine( $"characteristic {Format( characteristic.Path )}{FormatAttributes( characteristic.Attributes )}" );
+				}
 				foreach( var measurement in rest.GetMeasurementValues( partPath, null, true ).Result ) {
-					Console.WriteLine( $"measurement {Format( measurement.PartPath )}{FormatAttributes( measurement.Attributes )}" );
+					Console.WriteLine( $"measurement {Format( parts.FirstOrDefault( p => p.Uuid == measurement.PartUuid )?.Path )}{FormatAttributes( measurement.Attributes )}" );
 					foreach( var value in measurement.Characteristics ?? Enumerable.Empty<DataCharacteristic>() )
 						Console.WriteLine( $"  value {Format( value.Path )}{FormatAttributes( value.Value?.Attributes )}" );
 				}
@@ -115,9 +123,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				Console.WriteLine( $"log Error {source.GetSourceFullName()}: unknown format" );
 				success = false;
 			}
+			foreach( var aborted in listener.AbortedImports ) {
+				Console.WriteLine( $"log Error {aborted.ImportDescription.InputGroup.InputSources.ListInputFiles()}: {aborted.Reason}" );
+				success = false;
+			}
 			foreach( var log in logs ) {
+				var files = string.Join( "; ", log.SourceFilenames ?? Enumerable.Empty<string>() );
+				Console.WriteLine( $"log {log.Status} {files}" );
 				foreach( var importLog in log.ImportLogs.Values ) {
-					Console.WriteLine( $"log {importLog.LogState} {string.Join( ", ", log.SourceFilenames ?? Enumerable.Empty<string>() )}: {importLog.LogMessage}" );
+					foreach( var entry in importLog.LogEntries )
+						Console.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message}" );
 					if( importLog.LogState >= LogState.Error ) success = false;
 				}
 			}

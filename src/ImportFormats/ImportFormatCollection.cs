@@ -71,11 +71,20 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
             // Only this assembly is scanned. A type qualifies only if it is concrete, implements
             // IImportFormatProvider and carries the attribute, which is why the nested
             // FormatProvider classes are found.
-            var validTypes = typeof( ImportFormatCollection )
-                .Assembly.GetTypes()
+            // Where the WPF assemblies are missing (Mono), the types that need them don't load:
+            // the scan takes the types that load and skips those that fail.
+            Type[] types;
+            try { types = typeof( ImportFormatCollection ).Assembly.GetTypes(); }
+            catch( ReflectionTypeLoadException ex ) { types = ex.Types.Where( type => type != null ).ToArray(); }
+            var validTypes = types
                 .Where(
                     type =>
-                        typeof( IImportFormatProvider ).IsAssignableFrom( type ) &&
+                    {
+                        try { return typeof( IImportFormatProvider ).IsAssignableFrom( type ); }
+                        catch( Exception ex ) when( ex is TypeLoadException || ex is System.IO.FileNotFoundException ) { return false; }
+                    } )
+                .Where(
+                    type =>
                         !type.IsAbstract &&
                         Attribute.IsDefined( type, typeof( ImportFormatProviderAttribute ) ) );
 

@@ -9,7 +9,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 	public enum InspectionPlanEntity {
 		Part,
 		Characteristic,
-		Feature,
+		/// <summary>The kind the import gives characteristic path elements: a characteristic.</summary>
+		Feature = Characteristic,
 		Datum
 	}
 
