@@ -9,9 +9,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest {
 	public enum InspectionPlanEntity {
 		Part,
 		Characteristic,
-		Datum,
-		/// <summary>Another name of a characteristic (the tree converter names characteristic elements so).</summary>
-		Feature = Characteristic
+		/// <summary>The kind the import gives characteristic path elements: a characteristic.</summary>
+		Feature = Characteristic,
+		Datum
 	}
 
 	/// <summary>One named element of a path; value equality on type and name.</summary>
