@@ -71,18 +71,22 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
             // Only this assembly is scanned. A type qualifies only if it is concrete, implements
             // IImportFormatProvider and carries the attribute, which is why the nested
             // FormatProvider classes are found.
-            // Where types of the assembly can't be loaded (the WPF views under Mono), the loadable
-            // ones are scanned, the attribute first.
+            // Where the WPF assemblies are missing (Mono), the types that need them don't load:
+            // the scan takes the types that load and skips those that fail.
             Type[] types;
             try { types = typeof( ImportFormatCollection ).Assembly.GetTypes(); }
-            catch( ReflectionTypeLoadException exception ) { types = exception.Types; }
+            catch( ReflectionTypeLoadException ex ) { types = ex.Types.Where( type => type != null ).ToArray(); }
             var validTypes = types
                 .Where(
                     type =>
-                        type != null &&
-                        Attribute.IsDefined( type, typeof( ImportFormatProviderAttribute ) ) &&
-                        typeof( IImportFormatProvider ).IsAssignableFrom( type ) &&
-                        !type.IsAbstract );
+                    {
+                        try { return typeof( IImportFormatProvider ).IsAssignableFrom( type ); }
+                        catch( Exception ex ) when( ex is TypeLoadException || ex is System.IO.FileNotFoundException ) { return false; }
+                    } )
+                .Where(
+                    type =>
+                        !type.IsAbstract &&
+                        Attribute.IsDefined( type, typeof( ImportFormatProviderAttribute ) ) );
 
             foreach( var type in validTypes )
             {
