@@ -205,7 +205,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
         {
           // Keys in the reserved range are warned about, whereas inspection plan, catalogue and
           // control chart keys are ignored silently.
-          _ImportLog.AppendStandardFormatedLogItem(LogState.Warning, ResourceHelper.Format<FieldLexer>("UnknownKValueWarning", kValue.Value), kValue.Line + 1, kValue.Position + 1);
+          _ImportLog.AppendStandardFormatedLogItem(LogState.Warning, ResourceHelper.Format<FieldLexer>("UnknownKValueWarning", kValue.Value), kValue.Line + 1, kValue.LinePosition + 1);
           return new IgnoredField();
         }
 
@@ -214,7 +214,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
           return new IgnoredField();
 
         //Additional data declarations
-        _ImportLog.AppendStandardFormatedLogItem(LogState.Warning, ResourceHelper.Format<FieldLexer>("UnknownKValueWarning", kValue.Value), kValue.Line + 1, kValue.Position + 1);
+        _ImportLog.AppendStandardFormatedLogItem(LogState.Warning, ResourceHelper.Format<FieldLexer>("UnknownKValueWarning", kValue.Value), kValue.Line + 1, kValue.LinePosition + 1);
         // Everything above 8999 lands here, including values above 9999 up to the ushort limit,
         // because no upper check on the additional data limit is made.
         return new IgnoredField();
