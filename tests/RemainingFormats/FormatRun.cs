@@ -11,6 +11,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;
@@ -35,13 +36,26 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			return model;
 		}
 
+		public static ParserOptionsBase DefaultOptions( string formatId )
+		{
+			return DefaultImportOptionsBuilder.Build( ImportFormatCollection.GetFormat( formatId ) ).GetParserOptions();
+		}
+
 		public static DataImage Parse( string formatId, ImportLog log, params string[] files )
 		{
-			var model = Connect();
-			var options = DefaultImportOptionsBuilder.Build( ImportFormatCollection.GetFormat( formatId ) );
+			return Parse( Connect(), DefaultOptions( formatId ), log, files );
+		}
+
+		public static DataImage Parse( InspectionPlanModel model, ParserOptionsBase options, ImportLog log, params string[] files )
+		{
 			var factory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			var parser = factory.CreateImportParser( files.Select( file => (IInputSource)new FileInputSource( file, true ) ).ToList(), options.GetParserOptions() );
-			return parser.ImportStep( new ImportContext( PathInformation.Root ), ImportRequestHints.Measurements | ImportRequestHints.RawData, log );
+			var parser = factory.CreateImportParser( files.Select( file => (IInputSource)new FileInputSource( file, true ) ).ToList(), options );
+			// Steps are taken as the import state takes them, until a step brings nothing.
+			var context = new ImportContext( PathInformation.Root );
+			var image = parser.ImportStep( context, ImportRequestHints.Measurements | ImportRequestHints.RawData, log );
+			for( var step = parser.ImportStep( context, ImportRequestHints.Measurements | ImportRequestHints.RawData, log ); !step.IsEmpty(); step = parser.ImportStep( context, ImportRequestHints.Measurements | ImportRequestHints.RawData, log ) )
+				image.AddDataFromImage( step );
+			return image;
 		}
 
 		public static string Name( InspectionPlanBase entity )
