@@ -126,6 +126,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers
 				                                   == ImportRequestHints.GenerateHighlightInformation;
 
 				var treeDataImage = DoParse(context, _InputSources, importLog, e, generateHighlightInformation, notifier);
+				if (treeDataImage == null)
+				{
+					// The parser gave up (and logged why): the import stays empty.
+					return dataImage;
+				}
 
 				var converter = new TreeDataImageConverter(ReferenceConfiguration, ReferenceCatalogs);
 				dataImage = converter.Convert(treeDataImage, false);
