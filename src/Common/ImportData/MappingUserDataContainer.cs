@@ -5,12 +5,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportData
 {
 	/// <summary>
 	/// The user data handed to the expression engine while mapping: the tree item being evaluated
-	/// and, if set, the dictionary in which the Match variables record where they found values.
+	/// and the dictionary in which the Match variables record where they found values (a new
+	/// empty one unless the caller sets its own).
 	/// </summary>
 	public class MappingUserDataContainer
 	{
 		public ITreeItem TargetTreeItem { get; set; }
 
-		public Dictionary<string, TemplateLocation> DiscoveredLocations { get; set; }
+		public Dictionary<string, TemplateLocation> DiscoveredLocations { get; set; } = new Dictionary<string, TemplateLocation>();
 	}
 }
