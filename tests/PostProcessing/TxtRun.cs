@@ -26,14 +26,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 	{
 		public static string Data( string file ) => Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "Data", "PostProcessing", file );
 
-		public static DataImage Parse( Action<TxtParserOptions> change, ImportLog log, string file = "bracket.txt" )
+		public static DataImage Parse( Action<TxtParserOptions> change, ImportLog log, string file = "bracket.txt" ) => Parse( "Txt", change, log, file );
+
+		/// <summary>Parses the file with the format's built-in options changed by <paramref name="change"/>; <paramref name="server"/>
+		/// (the stand-in server's address) lets a test put parts there first.</summary>
+		public static DataImage Parse<TOptions>( string format, Action<TOptions> change, ImportLog log, string file, string server = null ) where TOptions : ParserOptionsBase
 		{
 			var model = new InspectionPlanModel( new QualityDatabaseFactory() );
-			model.Connect( new DatabaseConnection( "memory://" + Guid.NewGuid() ), EmptyLoginRequestHandler.Instance );
-			var options = (TxtParserOptions)DefaultImportOptionsBuilder.Build( ImportFormatCollection.GetFormat( "Txt" ) ).GetParserOptions();
+			model.Connect( new DatabaseConnection( server ?? "memory://" + Guid.NewGuid() ), EmptyLoginRequestHandler.Instance );
+			var options = (TOptions)DefaultImportOptionsBuilder.Build( ImportFormatCollection.GetFormat( format ) ).GetParserOptions();
 			change( options );
 			var factory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			var parser = factory.CreateImportParser( new List<IInputSource> { new FileInputSource( Data( file ), true ) }, options );
+			var parser = factory.CreateImportParser( file.Split( ',' ).Select( f => (IInputSource)new FileInputSource( Data( f ), true ) ).ToList(), options );
 			return parser.ImportStep( new ImportContext( new PathInformation( new[] { new PathElement( InspectionPlanEntity.Part, "Demo" ) } ) ), ImportRequestHints.Measurements | ImportRequestHints.RawData, log );
 		}
 
