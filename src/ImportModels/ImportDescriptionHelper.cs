@@ -47,14 +47,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
                 }
 
                 // An invalid configuration is told apart by its cause: a wrong version reports the
-                // format exception, otherwise the deserialization exception is reported.
+                // version exception, otherwise the deserialization exception is reported.
                 if (!optionsSource.IsValidConfiguration())
                 {
                     if (!optionsSource.HasValidVersion())
                     {
                         string translatingMessage = string.Format("Invalid version of import settings for import of {0}", group.InputSources.ListInputFiles("; "));
-                        _Log.Error(translatingMessage, optionsSource.GetFormatException());
-                        errorHandler.HandleImportSettingsUnreadableError(group, translatingMessage, optionsSource.GetSettingsLocation(), optionsSource.GetFormatException());
+                        _Log.Error(translatingMessage, optionsSource.GetVersionException());
+                        errorHandler.HandleImportSettingsUnreadableError(group, translatingMessage, optionsSource.GetSettingsLocation(), optionsSource.GetVersionException());
                     }
                     else
                     {
