@@ -1,0 +1,54 @@
+using System.Linq;
+using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
+using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
+{
+	/// <summary>
+	/// Options stored on a part as raw data, written and removed as UploadConfigurationDialog's commit and
+	/// delete do, and read back through InspectionPlanModelImportOptionsSourceFactory as its load does.
+	/// </summary>
+	public class OptionsOnPartTests
+	{
+		private static ImportConfiguration.Models.ImportOptions.ImportOptionsSource Load( OptionsRun run, string part )
+		{
+			return new InspectionPlanModelImportOptionsSourceFactory( OptionsRun.Part( part.Split( '/' ) ), run.Model ).CreateImportOptionsSource( ImportFormatCollection.GetFormat( "Txt" ) );
+		}
+
+		[Fact]
+		public void OptionsCommittedOnAPartAreReadBack()
+		{
+			var run = new OptionsRun( "Demo" );
+
+			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "on the part", "Lot7" ) ) );
+			var source = Load( run, "Demo" );
+
+			Assert.True( source.IsValidConfiguration() );
+			Assert.Equal( "on the part", source.GetComment() );
+			Assert.Equal( OptionsRun.Part( "Demo" ), Assert.IsType<QdbImportSettingsLocation>( source.GetSettingsLocation() ).PartPath );
+		}
+
+		[Fact]
+		public void ACommitReplacesTheStoredOptionsAndADeleteRemovesThem()
+		{
+			var run = new OptionsRun( "Demo" );
+			var part = run.Model[ OptionsRun.Part( "Demo" ) ];
+			var target = RawDataTargetEntity.CreateForPart( part.Uuid );
+
+			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "first" ) ) );
+			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "second" ) ) );
+
+			Assert.Equal( "second", Load( run, "Demo" ).GetComment() );
+			using( var database = run.Model.QualityDatabaseFactory.CreateQualityDatabase( run.Connection, EmptyLoginRequestHandler.Instance ) )
+				Assert.Single( database.RawDataServiceRest.ListRawData( target.Entity, new[] { target.Uuid } ).Result, info => info.FileName == "Txt.ImportOptions" );
+
+			run.Model.RawDataModel.DeleteRawDataAsync( run.Model.RawDataModel.GetRawDataInfoAsync( target, "Txt.ImportOptions", false ).Result ).Wait();
+
+			Assert.Null( Load( run, "Demo" ) );
+		}
+	}
+}
