@@ -23,6 +23,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
         /// </summary>
         private static T ImportFormat { get; set; }
 
+        private static readonly object _CreateLock = new object();
+
         /// <summary>
         /// Gets the singleton instance of the import format. On first time
         /// the singleton instance will be created.
@@ -31,17 +33,19 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
         {
             // The static property exists once per closed generic type, so each T keeps one
             // instance shared by every provider object for that T.
-            var result = ImportFormat;
-
-            // CreateFormat runs only while no instance is stored. After that, the stored instance
-            // is always returned.
-            if( null == result )
+            // CreateFormat runs only while no instance is stored (once, also when threads ask at the
+            // same time). After that, the stored instance is always returned.
+            lock( _CreateLock )
             {
-                result = CreateFormat();
-                ImportFormat = result;
-            }
+                var result = ImportFormat;
+                if( null == result )
+                {
+                    result = CreateFormat();
+                    ImportFormat = result;
+                }
 
-            return result;
+                return result;
+            }
         }
     }
 }
