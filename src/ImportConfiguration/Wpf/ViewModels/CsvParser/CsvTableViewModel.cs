@@ -5,7 +5,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Table;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.CsvParser;
 using Zenlelio.WELVIREL.PiWeb.Common.Parsing.PositionalString;
-using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.CsvParser
