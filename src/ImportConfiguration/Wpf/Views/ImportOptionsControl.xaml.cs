@@ -753,7 +753,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views
                 this.EncodingParserOptionsViewModel.IsModifiable = this.IsModifiable;
             }
 
-            this.MergeOptionsViewModel.SetMergeOptions(this.ImportOptions.MergeOptions);
+            this.MergeOptionsViewModel.SetMergeOptions(new[] { this.ImportOptions.MergeOptions });
             
             this.CatalogsOptionsViewModel = new CatalogsOptionsViewModel(this.ImportOptions.MergeOptions, this.Catalogs);
             // The handler is removed before it is added, so at most one subscription exists per

@@ -192,7 +192,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.CsvPar
 		{
 			// The header-row editor is found by the model property name ColumnHeaderRow; if it is
 			// missing or has no presenter, the defaults are skipped.
-			var typeProperties = (HeaderRowPropertyViewModel)_Editors.FindEditor(nameof(OneMeasurementPerRowConfiguration.ColumnHeaderRow))?.Presenter;
+			var typeProperties = (HeaderRowPropertyViewModel)_Editors.FindEditor(nameof(ColumnDefinitionConfiguration.ColumnHeaderRow))?.Presenter;
 			if (typeProperties != null)
 			{
 				typeProperties.TypeProperty.DefaultColumnHeaderType = DefaultColumnHeaderType;
