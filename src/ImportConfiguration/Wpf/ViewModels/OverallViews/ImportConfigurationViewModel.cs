@@ -347,7 +347,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
             // mirroring on and no excluded characters.
             var csvSettings = _CsvSettings ?? new CsvSettings
             {
-                SolnedorCsvImporterDialect = SolnedorCsv.SolnedorCsvImporterDialect.RalvaLio,
+                SolnedorCsvImporterDialect = Parsers.Csv.SolnedorCsv.SolnedorCsvImporterDialect.RalvaLio,
                 MirrorSolnedorCharacteristics = true,
                 NotMirrorableSolnedorChars = new string[0]
             };
