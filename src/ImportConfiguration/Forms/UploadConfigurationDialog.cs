@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using log4net;
+using Zenlelio.WELVIREL.Controls;
 using Zenlelio.WELVIREL.Controls.JsonEditor.Views;
 using Zenlelio.WELVIREL.NGPS;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
