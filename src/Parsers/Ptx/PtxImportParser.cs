@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.PiWeb.Report.ServiceIntegration;
 using Zenlelio.WELVIREL.Qdb.Import.Common.GuidHandling;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
