@@ -119,8 +119,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 
 		private static bool PrintLog( IEnumerable<UploadLogInformation> logs, ImportViewModelErrorListener listener ) {
 			bool success = true;
-			foreach( var source in listener.UnknownFormatSources.Concat( listener.DetectionErrorSources ) ) {
-				Console.WriteLine( $"log Error {source.GetSourceFullName()}: unknown format" );
+			var problems = listener.UnknownFormatSources.Concat( listener.DetectionErrorSources ).Select( source => (source.GetSourceFullName(), "unknown format") )
+				.Concat( listener.IncompleteSources.Select( source => (source.GetSourceFullName(), "incomplete") ) )
+				.Concat( listener.ReservationErrorSources.Select( source => (source.GetSourceFullName(), "unavailable") ) )
+				.Concat( listener.ControleFileErrorImports.Select( group => (group.InputSources.ListInputFiles(), "invalid control file") ) )
+				.Concat( listener.BadSettingsVersion.Concat( listener.UnavailableSettings ).Concat( listener.UnreadableSettings.Select( g => g.Group ) ).Select( group => (group.InputSources.ListInputFiles(), "import settings unusable") ) )
+				.Concat( listener.FailedLogWriteGroups.Select( group => (group.InputSources.ListInputFiles(), "upload log not written") ) );
+			foreach( var (source, problem) in problems ) {
+				Console.WriteLine( $"log Error {source}: {problem}" );
 				success = false;
 			}
 			foreach( var aborted in listener.AbortedImports ) {
