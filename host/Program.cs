@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Zenlelio.WELVIREL.NGPS;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Environment;
+using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportLogging.Models;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
+using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
+using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Host {
+	/// <summary>
+	/// The host program's part, against the stand-in server: "configure" shows the settings dialog,
+	/// "import" runs an import as the import view does and prints what the server then holds.
+	/// </summary>
+	public static class Program {
+		private const string Usage = "usage: ImportHost [--settings <folder>] [--format <id>] [--server <address>] import <partPath> <file>...\n"
+			+ "       ImportHost [--settings <folder>] [--server <address>] configure [partPath]";
+
+		[STAThread]
+		public static int Main( string[] args ) {
+			var rest = new List<string>();
+			string format = null, server = "memory://stand-in";
+			for( int i = 0; i < args.Length; i++ ) {
+				if( args[ i ] == "--settings" && i + 1 < args.Length ) Directories.SettingsBaseDirectory = args[ ++i ];
+				else if( args[ i ] == "--format" && i + 1 < args.Length ) format = args[ ++i ];
+				else if( args[ i ] == "--server" && i + 1 < args.Length ) server = args[ ++i ];
+				else rest.Add( args[ i ] );
+			}
+
+			var connection = new DatabaseConnection( server );
+			var factory = new QualityDatabaseFactory();
+			if( rest.Count >= 3 && rest[ 0 ] == "import" )
+				return Import( connection, factory, ParsePartPath( rest[ 1 ] ), rest.Skip( 2 ).ToList(), format );
+			if( rest.Count >= 1 && rest[ 0 ] == "configure" )
+				return Configure( connection, factory, rest.Count > 1 ? ParsePartPath( rest[ 1 ] ) : null );
+
+			Console.Error.WriteLine( Usage );
+			return 2;
+		}
+
+		private static PathInformation ParsePartPath( string path ) {
+			return new PathInformation( path.Split( new[] { '/' }, StringSplitOptions.RemoveEmptyEntries ).Select( name => new PathElement( InspectionPlanEntity.Part, name ) ) );
+		}
+
+		private static int Configure( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
+			Application.EnableVisualStyles();
+#if CONFIGURE_DIALOG_BUILT
+			using( var dialog = new UploadConfigurationDialog() ) {
+				dialog.Initialize( new NullDatabaseFileHandling(), factory, partPath, connection );
+				dialog.ShowDialog();
+			}
+			return 0;
+#else
+			Console.Error.WriteLine( "UploadConfigurationDialog is not in the build yet (its WPF options control is left out)." );
+			return 3;
+#endif
+		}
+
+		/// <summary>
+		/// Does what the import view does: groups the files, resolves their options (part, settings folders,
+		/// built-in defaults), previews and writes.
+		/// </summary>
+		private static int Import( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath, List<string> files, string format ) {
+			var model = new InspectionPlanModel( factory );
+			model.Connect( connection, EmptyLoginRequestHandler.Instance );
+
+			var context = new ImportContext( partPath );
+			var listener = new ImportViewModelErrorListener( model );
+			var groupBuilder = new InputGroupBuilder( listener );
+			if( format != null ) {
+				groupBuilder.AllowedFormats = new List<AbstractImportFormat> { ImportFormatCollection.GetFormat( format ) };
+			}
+			var groups = groupBuilder.Build( files.Select( file => new FileInputSource( file, true ) ) );
+
+			var optionsFactories = new HierarchicImportOptionsSourceFactory();
+			optionsFactories.AddFactory( new InspectionPlanModelImportOptionsSourceFactory( partPath, model ) );
+			optionsFactories.AddFactory( new HierarchicDefaultImportOptionsSourceFactory() );
+			var descriptions = ImportDescriptionHelper.BuildDescriptions( groups, optionsFactories, listener );
+
+			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
+			IEnumerable<UploadLogInformation> logs;
+			using( var importer = new SourceGroupImporter( model, context, parserFactory, descriptions, listener, listener ) ) {
+				var preview = importer.GetPreview();
+				logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
+				if( preview != null ) importer.WriteImport();
+			}
+
+			PrintServer( connection, factory, partPath );
+			return PrintLog( logs, listener ) ? 0 : 1;
+		}
+
+		private static void PrintServer( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
+			using( var database = factory.CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) ) {
+				var rest = database.DataServiceRest;
+				var parts = rest.GetParts( partPath, null, ushort.MaxValue ).Result.OrderBy( p => Format( p.Path ) ).ToList();
+				foreach( var part in parts ) {
+					Console.WriteLine( $"part {Format( part.Path )}{FormatAttributes( part.Attributes )}" );
+					foreach( var characteristic in rest.GetCharacteristics( part.Path, ushort.MaxValue ).Result.OrderBy( c => Format( c.Path ) ) )
+						Console.WriteLine( $"characteristic {Format( characteristic.Path )}{FormatAttributes( characteristic.Attributes )}" );
+				}
+				foreach( var measurement in rest.GetMeasurementValues( partPath, null, true ).Result ) {
+					Console.WriteLine( $"measurement {Format( parts.FirstOrDefault( p => p.Uuid == measurement.PartUuid )?.Path )}{FormatAttributes( measurement.Attributes )}" );
+					foreach( var value in measurement.Characteristics ?? Enumerable.Empty<DataCharacteristic>() )
+						Console.WriteLine( $"  value {Format( value.Path )}{FormatAttributes( value.Value?.Attributes )}" );
+				}
+			}
+		}
+
+		private static bool PrintLog( IEnumerable<UploadLogInformation> logs, ImportViewModelErrorListener listener ) {
+			bool success = true;
+			var problems = listener.UnknownFormatSources.Concat( listener.DetectionErrorSources ).Select( source => (source.GetSourceFullName(), "unknown format") )
+				.Concat( listener.IncompleteSources.Select( source => (source.GetSourceFullName(), "incomplete") ) )
+				.Concat( listener.ReservationErrorSources.Select( source => (source.GetSourceFullName(), "unavailable") ) )
+				.Concat( listener.ControleFileErrorImports.Select( group => (group.InputSources.ListInputFiles(), "invalid control file") ) )
+				.Concat( listener.BadSettingsVersion.Concat( listener.UnavailableSettings ).Concat( listener.UnreadableSettings.Select( g => g.Group ) ).Select( group => (group.InputSources.ListInputFiles(), "import settings unusable") ) )
+				.Concat( listener.FailedLogWriteGroups.Select( group => (group.InputSources.ListInputFiles(), "upload log not written") ) );
+			foreach( var (source, problem) in problems ) {
+				Console.WriteLine( $"log Error {source}: {problem}" );
+				success = false;
+			}
+			foreach( var aborted in listener.AbortedImports ) {
+				Console.WriteLine( $"log Error {aborted.ImportDescription.InputGroup.InputSources.ListInputFiles()}: {aborted.Reason}" );
+				success = false;
+			}
+			foreach( var log in logs ) {
+				var files = string.Join( "; ", log.SourceFilenames ?? Enumerable.Empty<string>() );
+				Console.WriteLine( $"log {log.Status} {files}" );
+				foreach( var importLog in log.ImportLogs.Values ) {
+					foreach( var entry in importLog.LogEntries )
+						Console.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message}" );
+					if( importLog.LogState >= LogState.Error ) success = false;
+				}
+			}
+			return success && !listener.HasInternalError;
+		}
+
+		private static string Format( PathInformation path ) {
+			return path == null ? "" : "/" + string.Join( "/", path.Select( e => e.Value ) );
+		}
+
+		private static string FormatAttributes( IEnumerable<Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute> attributes ) {
+			return attributes == null ? "" : string.Concat( attributes.Select( a => $" [{a.Key}]={a.Value}" ) );
+		}
+	}
+}
