@@ -9,6 +9,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections {
 
 		public static bool IsEmpty<T>(this IEnumerable<T> items) => !items.Any();
 
+		public static bool ContainsIgnoreCase(this string text, string value) => text != null && text.IndexOf(value ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0;
+
 		/// <summary>True when the sequence holds exactly one item.</summary>
 		public static bool IsSingle<T>(this IEnumerable<T> items) => items.Take(2).Count() == 1;
 
