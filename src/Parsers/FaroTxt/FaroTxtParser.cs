@@ -366,7 +366,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.FaroTxt
                     CreateAndAddEmptyMeasurementValue(characteristic, measurement);
                 }
                 else
-                    log.AppendStandardFormatedLogItem(LogState.Warning, "Cannot import row with empty sub characteristic name.", charName.LinePosition, 2);
+                    log.AppendStandardFormatedLogItem(LogState.Warning, "Cannot import row with empty sub characteristic name.", charName.Line + 1, 2);
             }
         }
 

@@ -81,7 +81,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.FaroTxt.FileTable
 
 			// A missing, blank or non-"|" header line rejects the whole table, and its rows are
 			// then skipped as non-table lines.
-			if (!this.CheckTableHeader(line))
+			if (line == null || !this.CheckTableHeader(line))
 			{
 				return null;
 			}
