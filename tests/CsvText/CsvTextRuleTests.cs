@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
+using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText.CsvTextRun;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
+{
+	/// <summary>The rules the CSV and text imports rest on: detection, dialects, separators, qualifiers and the error paths.</summary>
+	public class CsvTextRuleTests
+	{
+		private static IInputSource Text( string name, string content ) => new MemoryInputSource( "/data/" + name, Encoding.UTF8.GetBytes( content ) );
+
+		[Fact]
+		public void DetectionGivesEachTxtFileTheFormatWhoseFilterTakesItFirst()
+		{
+			var files = new[] { "Txt/Metrolog.txt", "Txt/Faro.txt", "Txt/Flex.txt", "Txt/Sample.doa", "Csv/Lorenz.csv" };
+
+			var groups = new InputGroupBuilder().Build( files.Select( file => new FileInputSource( Data( file ), true ) ) ).ToList();
+
+			var formats = groups.ToDictionary( g => Path.GetFileName( g.InputSources.Single().GetSourceName() ), g => g.ImportFormat.FormatIdentifier );
+			Assert.Equal( new Dictionary<string, string> {
+				{ "Flex.txt", "Txt" }, { "Faro.txt", "FaroTxt" }, { "Metrolog.txt", "Metrolog" }, { "Sample.doa", "Datamyte" }, { "Lorenz.csv", "LegacyCsv" }
+			}, formats );
+		}
+
+		[Theory]
+		[InlineData( SolnedorCsvImporterDialect.RalvaLio, "Demo/PL001/PL001.X", "0", "-0.3", "0.5" )]
+		[InlineData( SolnedorCsvImporterDialect.Evlelix, "Demo/PL001/PL001.X", "100", "-0.3", "0.5" )]
+		[InlineData( SolnedorCsvImporterDialect.Lanromex, "Demo/PL001/X", "100", "99.7", "100.5" )]
+		public void SolnedorDialectDecidesNamesActualsAndLimits( SolnedorCsvImporterDialect dialect, string path, string actual, string lower, string upper )
+		{
+			var image = Parse( "LegacyCsv", "Csv/Solnedor.csv", new ImportLog(), Settings( dialect ) );
+
+			var x = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == path );
+			Assert.Equal( "100", x.GetAttributeValue( 2100 ) );
+			Assert.Equal( actual, x.GetAttributeValue( 2101 ) );
+			Assert.Equal( lower, x.GetAttributeValue( 2110 ) );
+			Assert.Equal( upper, x.GetAttributeValue( 2111 ) );
+			// the line with too few columns is left out
+			Assert.DoesNotContain( image.InspectionPlan.Characteristics, c => Name( c.Path ).Contains( "PL003" ) );
+		}
+
+		[Fact]
+		public void CsvStartingLikeSolnedorButShorterThanTenLinesIsReadAsTable()
+		{
+			var image = Parse( "LegacyCsv", Text( "short.csv", "MAP,Body\nMODEL,Door\n1,2\n" ), new ImportLog() );
+
+			Assert.Equal( new[] { "Demo/Body", "Demo/MAP" }, image.InspectionPlan.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
+			Assert.Equal( 2, image.Measurements.Count );
+		}
+
+		[Fact]
+		public void CustomCsvWithOneMeasurementPerRowTakesQualifiedCellsWhole()
+		{
+			var image = Parse( "LegacyCsv", "Csv/MeasurementPerRow.csv", new ImportLog(), adjust: options => UseCustomCsv( options, "OneMeasurementPerRow" ) );
+
+			Assert.Equal( new[] { "Demo/C1", "Demo/C2" }, image.InspectionPlan.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
+			var b2 = image.Measurements.Single( m => m.GetAttributeValue( 6 ) == "B2" );
+			Assert.StartsWith( "2026-12-14T11:00:00", b2.GetAttributeValue( 4 ) );
+			// "x, quoted" is one cell, so C1 stays in its column
+			Assert.Equal( "10.04", Value( image, b2, "Demo/C1" ) );
+			Assert.Null( Value( image, b2, "Demo/C2" ) );
+		}
+
+		[Fact]
+		public void CustomCsvWithOneMeasuredValuePerRowGroupsRowsByKeyAndLogsValuesThatAreNoNumbers()
+		{
+			var log = new ImportLog();
+			var image = Parse( "LegacyCsv", "Csv/ValuePerRow.csv", log, adjust: options => UseCustomCsv( options, "OneMeasuredValuePerRow" ) );
+
+			var c2 = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/C2" );
+			Assert.Equal( "20", c2.GetAttributeValue( 2101 ) );
+			Assert.Equal( "-0.2", c2.GetAttributeValue( 2110 ) );
+			Assert.Equal( "0.2", c2.GetAttributeValue( 2111 ) );
+			Assert.Equal( 2, image.Measurements.Count );
+			var first = image.Measurements.Single( m => m.GetAttributeValue( 4 ).StartsWith( "2026-12-14T10:00:00" ) );
+			Assert.Equal( "10.02", Value( image, first, "Demo/C1" ) );
+			Assert.Null( Value( image, first, "Demo/C2" ) );
+			Assert.Contains( "Info Cannot convert value '19,95' from mapping entry '19,95' to attribute type Double for target 'Value' attribute '1'", Messages( log ) );
+		}
+
+		[Theory]
+		[InlineData( "Part: P-400\nNr;Merkmal;Richtung;Ist;Soll;Abw;UT;OT\n1;B1;X;10.02;10.0;0.02;-0.1;0.1\n" )]
+		[InlineData( "Part= P-400\nNr,Merkmal,Richtung,Ist,Soll,Abw,UT,OT\n1,B1,X,10.02,10.0,0.02,-0.1,0.1\n" )]
+		public void MetrologDetectsItsSeparators( string content )
+		{
+			var image = Parse( "Metrolog", Text( "m.txt", content ), new ImportLog() );
+
+			var x = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/B1/X" );
+			Assert.Equal( "10", x.GetAttributeValue( 2100 ) );
+			Assert.Equal( "0.1", x.GetAttributeValue( 2111 ) );
+			Assert.Equal( "10.02", Value( image, image.Measurements.Single(), "Demo/B1/X" ) );
+		}
+
+		[Fact]
+		public void FlexTxtDelimiterLineSetsTheFieldSeparator()
+		{
+			var image = Parse( "Txt", Text( "d.txt", "Delimiter: ;\n#POINT;Extension;%2101;MeasurementValue\nC1;X;1,5;1,52\n" ), new ImportLog() );
+
+			var x = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/C1/C1.X" );
+			Assert.Equal( "1.5", x.GetAttributeValue( 2101 ) );
+			Assert.Equal( "1.52", Value( image, image.Measurements.Single(), "Demo/C1/C1.X" ) );
+		}
+
+		[Theory]
+		[InlineData( "Datamyte", "e.doa", "Date\tTime\tCollector\nx\n", "Error Line 1, column 11: Expected header 'Collector ID' but found header 'Collector'" )]
+		[InlineData( "FaroTxt", "e.txt", "+--\n| Name |\n| C1 |\n+--\n", "Error Cannot import table from line 2. A table must contain at minimum 2 columns." )]
+		[InlineData( "FaroTxt", "e.txt", "+--\n| Name | Abw | Ist |\n| C1 | X |\n| C2 | X | 1 |\n+--\n", "Error Cannot import line 3 because the number of columns 2 do not match with 3" )]
+		[InlineData( "Metrolog", "e.txt", "Nr;Merkmal;Richtung;Ist;Soll\n1;B1;;10.02;10.0\n2;B2;X;1;1\n", "Warning Line 2 contains no direction name in column 3. Therefore this data line is ignored." )]
+		public void MalformedLinesAreLoggedWithTheirLine( string format, string name, string content, string message )
+		{
+			var log = new ImportLog();
+			Parse( format, Text( name, content ), log );
+
+			Assert.Contains( message, Messages( log ) );
+		}
+
+		private static void UseCustomCsv( ParserOptionsBase options, string layout )
+		{
+			var csvOptions = (CsvParserOptions)options;
+			csvOptions.GeneralCsvFragment.UseCustomCsvImporter = true;
+			csvOptions.CustomCsvFragment.BasicCsvLayout = layout;
+		}
+
+		private static string Value( Zenlelio.WELVIREL.Qdb.Import.Common.ImportData.DataImage image, Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.DataMeasurement measurement, string path )
+		{
+			var characteristic = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == path );
+			return measurement.Characteristics.SingleOrDefault( c => c.Uuid == characteristic.Uuid )?.Value?.GetAttributeValue( 1 );
+		}
+	}
+}
