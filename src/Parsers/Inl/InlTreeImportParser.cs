@@ -274,7 +274,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Inl
                                         var valueNItem = new MeasurementValueTreeItem();
                                         // The N actual is the length of the actual position
                                         // vector, e.g. (3, 4, 0) gives 5, rounded to 3 places.
-                                        valueNItem.AttributeTemplates.Initialize(ValActual, new BasicPositionalString((Math.Round(new System.Windows.Media.Media3D.Vector3D(actualX, actualY, actualZ).Length, 3).ToString(CultureInfo.InvariantCulture)), null));
+                                        valueNItem.AttributeTemplates.Initialize(ValActual, new BasicPositionalString((Math.Round(VectorLength(actualX, actualY, actualZ), 3).ToString(CultureInfo.InvariantCulture)), null));
                                         // Token 19 is taken as the normal deviation for N lines.
                                         valueNItem.AttributeTemplates.Initialize(ValDeviation, new BasicPositionalString(values[19], null));
 
@@ -305,8 +305,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Inl
                                         else
                                         {
                                             var valueNItem2 = new MeasurementValueTreeItem();
-                                            valueNItem2.AttributeTemplates.Initialize(ValActual, new BasicPositionalString((Math.Round(new System.Windows.Media.Media3D.Vector3D(actualX, actualY, actualZ).Length, 3).ToString(CultureInfo.InvariantCulture)), null));
-                                            valueNItem2.AttributeTemplates.Initialize(ValDeviation, new BasicPositionalString((Math.Round(new System.Windows.Media.Media3D.Vector3D(deviationX, deviationY, deviationZ).Length, 3).ToString(CultureInfo.InvariantCulture)), null));
+                                            valueNItem2.AttributeTemplates.Initialize(ValActual, new BasicPositionalString((Math.Round(VectorLength(actualX, actualY, actualZ), 3).ToString(CultureInfo.InvariantCulture)), null));
+                                            valueNItem2.AttributeTemplates.Initialize(ValDeviation, new BasicPositionalString((Math.Round(VectorLength(deviationX, deviationY, deviationZ), 3).ToString(CultureInfo.InvariantCulture)), null));
                                             measurement.MeasurementValues.Add(characteristicNItem, valueNItem2);
                                         }
 
@@ -390,6 +390,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Inl
             result.InspectionPlanTreeRoot = pathRuleHandler.ApplyPathRules(result.InspectionPlanTreeRoot);
 
             return result;
+        }
+
+        /// <summary>
+        /// The length of a vector, kept out of DoParse so that only the lines that need it load
+        /// PresentationCore (which Mono lacks).
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static double VectorLength(double x, double y, double z)
+        {
+            return new System.Windows.Media.Media3D.Vector3D(x, y, z).Length;
         }
 
         #endregion
