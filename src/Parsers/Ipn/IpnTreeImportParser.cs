@@ -1103,7 +1103,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
         /// Fills only missing attributes. Allowances are derived from limits first, and limits are
         /// then derived from allowances, so whichever pair is given completes the other. Example:
         /// target 10 and upper limit 10.5 give an upper allowance of 0.5. Target 10 and lower limit
-        /// 9.8 give a lower allowance of 0.2.
+        /// 9.8 give a lower allowance of -0.2.
         /// </summary>
         private static void SupplementCharacteristic(InspectionPlanTreeItem featureCharacteristic)
         {
@@ -1130,7 +1130,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
                     TargetValue,
                     featureCharacteristic.AttributeTemplates,
                     LowerLimitValue,
-                    (x, y) => x - y);
+                    (x, y) => y - x);
                 if (lowerAllowance != null)
                 {
                     featureCharacteristic.AttributeTemplates.Initialize(LowerAllowance, lowerAllowance);
