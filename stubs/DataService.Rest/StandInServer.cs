@@ -142,8 +142,8 @@ namespace DataService.Rest {
 
 		void CheckNewPath(PathInformation path, Entity entity) {
 			if (PathInformation.IsNullOrRoot(path)) throw new ArgumentException("An entity needs a path below the root.");
-			var type = entity == Entity.Part ? InspectionPlanEntity.Part : InspectionPlanEntity.Characteristic;
-			if (path.Type != type) throw new ArgumentException($"The path {path} does not end in a {entity}.");
+			// A characteristic's path may end in any element that is not a part (characteristic, feature, datum).
+			if ((path.Type == InspectionPlanEntity.Part) != (entity == Entity.Part)) throw new ArgumentException($"The path {path} does not end in a {entity}.");
 			if (path.ParentPath.Any(e => e.Type != InspectionPlanEntity.Part) && entity == Entity.Part) throw new ArgumentException($"The part {path} lies below a characteristic.");
 			if (_ByPath.ContainsKey(path)) throw new InvalidOperationException($"An entity with the path {path} exists already.");
 			if (!path.ParentPath.IsRoot && !_ByPath.ContainsKey(path.ParentPath)) throw new InvalidOperationException($"The parent of {path} does not exist.");
