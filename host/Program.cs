@@ -17,6 +17,8 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 	/// <summary>
@@ -88,16 +90,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 			optionsFactories.AddFactory( new HierarchicDefaultImportOptionsSourceFactory() );
 			var descriptions = ImportDescriptionHelper.BuildDescriptions( groups, optionsFactories, listener );
 
-			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			IEnumerable<UploadLogInformation> logs;
+			// The CSV settings the settings dialogs use when the host gives none.
+			var csvSettings = new CsvSettings { SolnedorCsvImporterDialect = SolnedorCsvImporterDialect.RalvaLio, MirrorSolnedorCharacteristics = true, NotMirrorableSolnedorChars = new string[0] };
+			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, csvSettings, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
 			using( var importer = new SourceGroupImporter( model, context, parserFactory, descriptions, listener, listener ) ) {
 				var preview = importer.GetPreview();
-				logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
+				var logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
 				if( preview != null ) importer.WriteImport();
-			}
 
-			PrintServer( connection, factory, partPath );
-			return PrintLog( logs, listener ) ? 0 : 1;
+				// Printed before the importer is disposed: disposing clears the import logs.
+				PrintServer( connection, factory, partPath );
+				return PrintLog( logs, listener ) ? 0 : 1;
+			}
 		}
 
 		private static void PrintServer( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
