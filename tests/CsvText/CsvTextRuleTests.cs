@@ -31,10 +31,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		}
 
 		[Theory]
-		[InlineData( SolnedorCsvImporterDialect.RalvaLio, "Demo/PL001/PL001.X", "0", "-0.3", "0.5" )]
-		[InlineData( SolnedorCsvImporterDialect.Evlelix, "Demo/PL001/PL001.X", "100", "-0.3", "0.5" )]
-		[InlineData( SolnedorCsvImporterDialect.Lanromex, "Demo/PL001/X", "100", "99.7", "100.5" )]
-		public void SolnedorDialectDecidesNamesActualsAndLimits( SolnedorCsvImporterDialect dialect, string path, string actual, string lower, string upper )
+		[InlineData( SolnedorCsvImporterDialect.RalvaLio, "Demo/PL001/PL001.X", "0", "-0.3", "0.5", "A1" )]
+		[InlineData( SolnedorCsvImporterDialect.Evlelix, "Demo/PL001/PL001.X", "100", "-0.3", "0.5", null )]
+		[InlineData( SolnedorCsvImporterDialect.Lanromex, "Demo/PL001/X", "100", "99.7", "100.5", null )]
+		public void SolnedorDialectDecidesNamesActualsLimitsAndAlignments( SolnedorCsvImporterDialect dialect, string path, string actual, string lower, string upper, string alignment )
 		{
 			var image = Parse( "LegacyCsv", "Csv/Solnedor.csv", new ImportLog(), Settings( dialect ) );
 
@@ -43,6 +43,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( actual, x.GetAttributeValue( 2101 ) );
 			Assert.Equal( lower, x.GetAttributeValue( 2110 ) );
 			Assert.Equal( upper, x.GetAttributeValue( 2111 ) );
+			// RalvaLio reads the alignment block; Evlelix and Lanromex use the alignment parser that reads none
+			Assert.Equal( alignment, x.GetAttributeValue( 2511 ) );
 			// the line with too few columns is left out
 			Assert.DoesNotContain( image.InspectionPlan.Characteristics, c => Name( c.Path ).Contains( "PL003" ) );
 		}
