@@ -50,6 +50,20 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		}
 
 		[Fact]
+		public void SolnedorDistanceOperationGetsFormulaAndNominalsFromItsPoints()
+		{
+			var content = File.ReadAllText( Data( "Csv/Solnedor.csv" ) ) + "opr,D1,DIST,2,PL001,CL002\ndist,D1,0,0,0,0,0,0,,,,,,,outer,T2,S1\n";
+
+			var image = Parse( "LegacyCsv", Text( "opr.csv", content ), new ImportLog(), Settings( SolnedorCsvImporterDialect.Evlelix ) );
+
+			var y = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/D1/D1.Y" );
+			Assert.Equal( "PT_DIST({../PL001};{../CL002};\"Y\")", y.GetAttributeValue( 2021 ) );
+			// PL001 lies at (100, -512.5, 30), CL002 at (200, -400, 40)
+			Assert.Equal( "112.5", y.GetAttributeValue( 2100 ) );
+			Assert.Equal( "100", image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/D1/D1.X" ).GetAttributeValue( 2100 ) );
+		}
+
+		[Fact]
 		public void CsvStartingLikeSolnedorButShorterThanTenLinesIsReadAsTable()
 		{
 			var image = Parse( "LegacyCsv", Text( "short.csv", "MAP,Body\nMODEL,Door\n1,2\n" ), new ImportLog() );
