@@ -14,6 +14,8 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
+using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
@@ -56,6 +58,43 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			for( var step = parser.ImportStep( context, ImportRequestHints.Measurements | ImportRequestHints.RawData, log ); !step.IsEmpty(); step = parser.ImportStep( context, ImportRequestHints.Measurements | ImportRequestHints.RawData, log ) )
 				image.AddDataFromImage( step );
 			return image;
+		}
+
+		/// <summary>
+		/// Imports the files into the stand-in server as the host does: groups by format, options from the
+		/// part and the built-in defaults, preview, write. Returns the import logs' entries; the listener
+		/// holds what the import view would be told.
+		/// </summary>
+		public static List<string> Import( InspectionPlanModel model, PathInformation partPath, out ImportViewModelErrorListener listener, params string[] files )
+		{
+			listener = new ImportViewModelErrorListener( model );
+			var groups = new InputGroupBuilder( listener ).Build( files.Select( file => new FileInputSource( file, true ) ) );
+			var optionsFactories = new HierarchicImportOptionsSourceFactory();
+			optionsFactories.AddFactory( new InspectionPlanModelImportOptionsSourceFactory( partPath, model ) );
+			optionsFactories.AddFactory( new HierarchicDefaultImportOptionsSourceFactory() );
+			var descriptions = ImportDescriptionHelper.BuildDescriptions( groups, optionsFactories, listener );
+			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
+			using( var importer = new SourceGroupImporter( model, new ImportContext( partPath ), parserFactory, descriptions, listener, listener ) )
+			{
+				var preview = importer.GetPreview();
+				importer.WriteImport();
+				return preview.UploadLogs.SelectMany( log => log.ImportLogs.Values ).SelectMany( log => log.LogEntries ).Select( entry => entry.State + " " + entry.Message ).ToList();
+			}
+		}
+
+		/// <summary>The characteristics the server holds below the part, with the values of its measurements.</summary>
+		public static Dictionary<string, List<string>> Written( InspectionPlanModel model, PathInformation partPath )
+		{
+			var server = Server( model );
+			var characteristics = server.GetParts( partPath, null, ushort.MaxValue ).Result.Select( p => p.Path ).Concat( new[] { partPath } ).Distinct()
+				.SelectMany( part => server.GetCharacteristics( part ).Result ).ToList();
+			var values = server.GetMeasurementValues( partPath, null, true ).Result.SelectMany( m => m.Characteristics ).ToList();
+			return characteristics.ToDictionary( Name, c => values.Where( v => v.Uuid == c.Uuid ).Select( v => v.Value.GetAttributeValue( 1 ) ).ToList() );
+		}
+
+		public static global::DataService.Rest.IInternalDataServiceRestClient Server( InspectionPlanModel model )
+		{
+			return model.QualityDatabaseFactory.CreateQualityDatabase( model.Connection, EmptyLoginRequestHandler.Instance ).DataServiceRest;
 		}
 
 		public static string Name( InspectionPlanBase entity )
