@@ -147,7 +147,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 				} else {
 					if (guidMap != null)
 						guidMap[overlayEntity.Uuid] = baseEntity.Uuid;
-					if (IsChanged(baseEntity, merged))
+					// The root is no entity of the server: it is never written.
+					if (!overlayEntity.Path.IsRoot && IsChanged(baseEntity, merged))
 						updated.Add(SimpleInspectionPlanEntity.From(merged));
 				}
 			}
