@@ -598,9 +598,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
       try
       {
         int number = int.Parse(contents);
-        // The token's position points just past the last digit, not at its start, e.g. digits at
-        // offsets 1 to 3 give a position of 4.
-        result = sourceLine.TokenProvider.Create(sourceLine.Position + endIndex, sourceLine.Line, endIndex - position, sourceLine.LinePosition + endIndex, number);
+        result = sourceLine.TokenProvider.Create(sourceLine.Position + position, sourceLine.Line, endIndex - position, sourceLine.LinePosition + position, number);
         position = endIndex;
         return true;
       }
@@ -642,7 +640,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
       {
         // Key numbers above 65535 overflow here and are reported instead of being truncated.
         ushort number = ushort.Parse(contents);
-        result = sourceLine.TokenProvider.Create(sourceLine.Position + endIndex, sourceLine.Line, endIndex - position, sourceLine.LinePosition + endIndex, number);
+        result = sourceLine.TokenProvider.Create(sourceLine.Position + position, sourceLine.Line, endIndex - position, sourceLine.LinePosition + position, number);
         position = endIndex;
         return true;
       }
