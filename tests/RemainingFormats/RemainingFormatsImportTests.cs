@@ -1,5 +1,8 @@
 using System.Linq;
+using System.Text;
 using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
 using static Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats.FormatRun;
@@ -40,6 +43,23 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 				return;
 			}
 			Assert.Equal( values.Split( new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries ), written[ characteristic ] );
+		}
+
+		[Fact]
+		public void AHarmlessMistakeIsInTheUploadLogWithFileAndLine()
+		{
+			var model = Connect();
+
+			FormatRun.Import( model, Demo, out var listener, Data( "WeldetroTransfer", "shaft.dfq" ) );
+
+			// The import log goes into the raw data of the database root as the upload log.
+			using( var database = model.QualityDatabaseFactory.CreateQualityDatabase( model.Connection, EmptyLoginRequestHandler.Instance ) )
+			{
+				var info = database.RawDataServiceRest.ListRawData( RawDataEntity.Part ).Result.Single();
+				var text = Encoding.UTF8.GetString( database.RawDataServiceRest.GetRawData( info.Target, info.Key ).Result );
+				Assert.Contains( "File: " + Data( "WeldetroTransfer", "shaft.dfq" ), text );
+				Assert.Contains( "Warning: Line 10, column 2: Unknown K field 7000; it is ignored.", text );
+			}
 		}
 
 		[Fact]

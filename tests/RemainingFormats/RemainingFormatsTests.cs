@@ -27,12 +27,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			Assert.Equal( 2, image.Measurements.Count );
 			Assert.Equal( "10.02", Value( image, 0, "Shaft/Diameter" ) );
 			Assert.Equal( "49.9", Value( image, 1, "Shaft/Length" ) );
-			// The unknown key is reported with its line and a column within that line.
-			var message = Assert.Single( Messages( log ) );
-			Assert.StartsWith( "Warning Line 10, column ", message );
-			Assert.EndsWith( ": Unknown K field 7000; it is ignored.", message );
-			Assert.Equal( 10, log.LogEntries.Single().Line );
-			Assert.True( log.LogEntries.Single().Column <= "K7000 x".Length );
+			// The unknown key is reported with its line and the column where its number starts.
+			Assert.Equal( "Warning Line 10, column 2: Unknown K field 7000; it is ignored.", Assert.Single( Messages( log ) ) );
 		}
 
 		[Fact]
