@@ -21,7 +21,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		[Theory]
 		[InlineData( "WeldetroTransfer/shaft.dfq", "Demo/Shaft/Diameter", "10.02 10.05" )]
 		[InlineData( "WeldetroTransfer/pair.dfd WeldetroTransfer/pair.dfx", "Demo/Shaft/Length", "50.1 49.9" )]
-		[InlineData( "LegacyHgvXml/door.xml", "Demo/Hole1/Hole1.Y", "20.05 20.05" )]
+		[InlineData( "LegacyHgvXml/door.xml", "Demo/Hole1/Hole1.Y", "19.9 20.05" )]
 		[InlineData( "ValviviaZwi/body.zwi", "Demo/P1/P1.X", "0.12 0.15" )]
 		[InlineData( "Qdb/block.qdb", "Demo/Block/Bore", "12.03 11.98" )]
 		[InlineData( "TestDummy/sample.dummy", "Demo/Root/MP1", "20" )]

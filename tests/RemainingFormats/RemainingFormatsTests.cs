@@ -94,7 +94,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			Assert.Equal( "-0.3", x.GetAttributeValue( 2110 ) );
 			Assert.Equal( new[] { "SN-1", "SN-2" }, image.Measurements.Select( m => m.GetAttributeValue( 6 ) ) );
 			Assert.Equal( "2020-03-12T08:15:30.0000000", image.Measurements[ 0 ].GetAttributeValue( 4 ) );
-			Assert.Equal( "10.1", Value( image, 1, "Hole1/Hole1.X" ) );
+			// Each measurement has the actual value it holds in the file.
+			Assert.Equal( new[] { "10.25", "10.1" }, new[] { 0, 1 }.Select( i => Value( image, i, "Hole1/Hole1.X" ) ) );
 			// DEV that is not ACT - NOM is reported for the sub characteristic.
 			Assert.Contains( "Warning Constistency error on sub characteristic 'Hole1.X': actual (10.1) - nomial (10) != deviation (0.25)!", Messages( log ) );
 		}

@@ -328,7 +328,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.LegacyHgvXmlParser
 					}
 
 					characteristicNode.AddChild( subCharacteristicNode );
-					CreateAndAddEmptyMeasurementValue( subCharacteristicNode, measurement );
+					CreateAndAddEmptyMeasurementValue( subCharacteristicNode, measurement, childCharacteristic.Attributes );
 				}
 			}
 		}
@@ -391,16 +391,22 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.LegacyHgvXmlParser
 			}
 		}
 
-		private void CreateAndAddEmptyMeasurementValue( InspectionPlanTreeItem node, MeasurementTreeItem measurement )
+		private void CreateAndAddEmptyMeasurementValue( InspectionPlanTreeItem node, MeasurementTreeItem measurement, Dictionary<string, GeneralToken<string>> attributes )
 		{
 			// A measurement gets at most one value per node, so a repeated sub-characteristic name
-			// keeps its first empty value instead of throwing on a duplicate key.
+			// keeps its first value instead of throwing on a duplicate key.
 			if( measurement.MeasurementValues.ContainsKey( node ) )
 			{
 				return;
 			}
 
+			// The value holds this measurement's attributes (ACT, DEV, ...): the shared
+			// characteristic node holds those of the last measurement only.
 			MeasurementValueTreeItem measurementValueTreeItem = new MeasurementValueTreeItem();
+			foreach( KeyValuePair<string, GeneralToken<string>> attribute in attributes )
+			{
+				measurementValueTreeItem.AttributeTemplates.Replace( attribute.Key, attribute.Value );
+			}
 			measurement.MeasurementValues.Add( node, measurementValueTreeItem );
 		}
 
