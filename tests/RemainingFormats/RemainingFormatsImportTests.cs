@@ -1,5 +1,8 @@
 using System.Linq;
+using System.Text;
 using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
 using static Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats.FormatRun;
@@ -18,7 +21,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		[Theory]
 		[InlineData( "WeldetroTransfer/shaft.dfq", "Demo/Shaft/Diameter", "10.02 10.05" )]
 		[InlineData( "WeldetroTransfer/pair.dfd WeldetroTransfer/pair.dfx", "Demo/Shaft/Length", "50.1 49.9" )]
-		[InlineData( "LegacyHgvXml/door.xml", "Demo/Hole1/Hole1.Y", "20.05 20.05" )]
+		[InlineData( "LegacyHgvXml/door.xml", "Demo/Hole1/Hole1.Y", "19.9 20.05" )]
 		[InlineData( "ValviviaZwi/body.zwi", "Demo/P1/P1.X", "0.12 0.15" )]
 		[InlineData( "Qdb/block.qdb", "Demo/Block/Bore", "12.03 11.98" )]
 		[InlineData( "TestDummy/sample.dummy", "Demo/Root/MP1", "20" )]
@@ -40,6 +43,23 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 				return;
 			}
 			Assert.Equal( values.Split( new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries ), written[ characteristic ] );
+		}
+
+		[Fact]
+		public void AHarmlessMistakeIsInTheUploadLogWithFileAndLine()
+		{
+			var model = Connect();
+
+			FormatRun.Import( model, Demo, out var listener, Data( "WeldetroTransfer", "shaft.dfq" ) );
+
+			// The import log goes into the raw data of the database root as the upload log.
+			using( var database = model.QualityDatabaseFactory.CreateQualityDatabase( model.Connection, EmptyLoginRequestHandler.Instance ) )
+			{
+				var info = database.RawDataServiceRest.ListRawData( RawDataEntity.Part ).Result.Single();
+				var text = Encoding.UTF8.GetString( database.RawDataServiceRest.GetRawData( info.Target, info.Key ).Result );
+				Assert.Contains( "File: " + Data( "WeldetroTransfer", "shaft.dfq" ), text );
+				Assert.Contains( "Warning: Line 10, column 2: Unknown K field 7000; it is ignored.", text );
+			}
 		}
 
 		[Fact]
