@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			var measurement = PipelineRun.Measurements( server ).Single();
 			Assert.Equal( "Shift A", measurement.GetAttributeValue( 3 ) );
 			Assert.Equal( "Miller", measurement.GetAttributeValue( 8 ) );
-			Assert.DoesNotContain( PipelineRun.Messages( logs ), m => m.StartsWith( "Error" ) );
+			Assert.DoesNotContain( logs, m => m.StartsWith( "Error" ) );
 		}
 
 		[Fact]
@@ -50,6 +50,23 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 
 			Assert.Equal( p1Type, PipelineRun.Characteristic( server, "/Demo/Bracket/Left/P1" ).GetAttributeValue( 2342 ) );
 			Assert.Equal( p2Exists, PipelineRun.Characteristic( server, "/Demo/Bracket/Left/P2" ) != null );
+		}
+	
+		[Theory]
+		[InlineData( true, ItemsAction.MergeNew, "Drill,Lathe", "2", null )]
+		[InlineData( false, ItemsAction.Ignore, "Drill", null, "Warning Catalog Tools does not allow the entries: 'Lathe'" )]
+		[InlineData( false, ItemsAction.Reject, "Drill", null, "Error Catalog Tools does not allow the entries: 'Lathe'" )]
+		public void NewCatalogEntryIsAddedOnlyToAnExtendableCatalog( bool extendable, ItemsAction action, string entries, string tool, string message )
+		{
+			var catalog = Guid.NewGuid();
+			var server = PipelineRun.ServerWithToolCatalog( catalog );
+
+			var logs = PipelineRun.Import( server, o => o.MergeOptions.CatalogsOptions.Add( new CatalogOptions( catalog, extendable, action ) ), "bracket.txt" );
+
+			var catalogEntries = DataService.Rest.StandInServer.Get( server ).GetAllCatalogs().Result[ catalog ].CatalogEntries;
+			Assert.Equal( entries, string.Join( ",", catalogEntries.Select( e => e.Attributes.Single().Value ) ) );
+			Assert.Equal( tool, PipelineRun.Measurements( server ).Single().GetAttributeValue( 10 ) );
+			Assert.Equal( message != null, logs.Contains( message ) );
 		}
 	}
 }

@@ -38,7 +38,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			}
 		}
 
-		public static List<UploadLogInformation> Import( string server, Action<ImportOptionsBase> change, params string[] files )
+		/// <summary>Imports the files to /Demo and gives the entries of the import logs ("state message"), taken before the
+		/// importer is disposed (which clears them).</summary>
+		public static List<string> Import( string server, Action<ImportOptionsBase> change, params string[] files )
 		{
 			var model = new InspectionPlanModel( new QualityDatabaseFactory() );
 			model.Connect( new DatabaseConnection( server ), EmptyLoginRequestHandler.Instance );
@@ -51,7 +53,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			{
 				var preview = importer.GetPreview();
 				importer.WriteImport();
-				return preview.UploadLogs.ToList();
+				return preview.UploadLogs.SelectMany( l => l.ImportLogs.Values ).SelectMany( l => l.LogEntries ).Select( e => e.State + " " + e.Message ).ToList();
 			}
 		}
 
@@ -71,6 +73,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			return server;
 		}
 
+		/// <summary>A stand-in server whose measurement attribute K10 (the tool) is a catalog "Tools" holding "Drill".</summary>
+		public static string ServerWithToolCatalog( Guid catalog )
+		{
+			var server = StandInServer.Get( NewServer() );
+			server.CreateAttributeDefinitions( Entity.Catalog, new[] { new AttributeDefinition( 4092, "Name", AttributeType.AlphaNumeric, 255 ) } ).Wait();
+			server.CreateCatalogs( new[] { new Catalog { Uuid = catalog, Name = "Tools", ValidAttributes = new ushort[] { 4092 }, CatalogEntries = new[] {
+				new CatalogEntry { Key = 1, Attributes = new[] { new Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute( 4092, "Drill" ) } } } } } ).Wait();
+			server.DeleteAttributeDefinitions( Entity.Measurement, new ushort[] { 10 } ).Wait();
+			server.CreateAttributeDefinitions( Entity.Measurement, new[] { new CatalogAttributeDefinition( 10, "Tool", catalog ) } ).Wait();
+			return server.ServiceAddress;
+		}
+
 		public static InspectionPlanBase Characteristic( string server, string path ) =>
 			StandInServer.Get( server ).GetParts( null, null, ushort.MaxValue ).Result
 				.SelectMany( p => StandInServer.Get( server ).GetCharacteristics( p.Path, ushort.MaxValue ).Result ).SingleOrDefault( c => TxtRun.Name( c ) == path );
@@ -84,8 +98,5 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 
 		public static List<DataMeasurement> Measurements( string server ) =>
 			StandInServer.Get( server ).GetMeasurementValues( null, null, true ).Result.ToList();
-
-		public static List<string> Messages( IEnumerable<UploadLogInformation> logs ) =>
-			logs.SelectMany( l => l.ImportLogs.Values ).SelectMany( l => l.LogEntries ).Select( e => e.State + " " + e.Message ).ToList();
 	}
 }
