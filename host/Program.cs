@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Zenlelio.WELVIREL.NGPS;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Environment;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
@@ -29,6 +31,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 
 		[STAThread]
 		public static int Main( string[] args ) {
+			return Run( args, Console.Out );
+		}
+
+		/// <summary>Runs a command; what it prints goes to output.</summary>
+		public static int Run( string[] args, TextWriter output ) {
 			var rest = new List<string>();
 			string format = null, server = "memory://stand-in";
 			for( int i = 0; i < args.Length; i++ ) {
@@ -41,7 +48,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 			var connection = new DatabaseConnection( server );
 			var factory = new QualityDatabaseFactory();
 			if( rest.Count >= 3 && rest[ 0 ] == "import" )
-				return Import( connection, factory, ParsePartPath( rest[ 1 ] ), rest.Skip( 2 ).ToList(), format );
+				return Import( connection, factory, ParsePartPath( rest[ 1 ] ), rest.Skip( 2 ).ToList(), format, output );
 			if( rest.Count >= 1 && rest[ 0 ] == "configure" )
 				return Configure( connection, factory, rest.Count > 1 ? ParsePartPath( rest[ 1 ] ) : null );
 
@@ -71,7 +78,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 		/// Does what the import view does: groups the files, resolves their options (part, settings folders,
 		/// built-in defaults), previews and writes.
 		/// </summary>
-		private static int Import( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath, List<string> files, string format ) {
+		private static int Import( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath, List<string> files, string format, TextWriter output ) {
 			var model = new InspectionPlanModel( factory );
 			model.Connect( connection, EmptyLoginRequestHandler.Instance );
 
@@ -96,28 +103,41 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				if( preview != null ) importer.WriteImport();
 			}
 
-			PrintServer( connection, factory, partPath );
-			return PrintLog( logs, listener ) ? 0 : 1;
+			PrintServer( connection, factory, partPath, output );
+			return PrintLog( logs, listener, output ) ? 0 : 1;
 		}
 
-		private static void PrintServer( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
+		private static void PrintServer( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath, TextWriter output ) {
 			using( var database = factory.CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) ) {
 				var rest = database.DataServiceRest;
 				var parts = rest.GetParts( partPath, null, ushort.MaxValue ).Result.OrderBy( p => Format( p.Path ) ).ToList();
-				foreach( var part in parts ) {
-					Console.WriteLine( $"part {Format( part.Path )}{FormatAttributes( part.Attributes )}" );
-					foreach( var characteristic in rest.GetCharacteristics( part.Path, ushort.MaxValue ).Result.OrderBy( c => Format( c.Path ) ) )
-						Console.WriteLine( $"characteristic {Format( characteristic.Path )}{FormatAttributes( characteristic.Attributes )}" );
+				output.WriteLine( "part /" );
+				PrintRawData( database, RawDataTargetEntity.CreateForPart( Guid.Empty ), "  ", output );
+				foreach( var part in parts.Where( part => !part.Path.IsRoot ) ) {
+					output.WriteLine( $"part {Format( part.Path )}{FormatAttributes( part.Attributes )}" );
+					PrintRawData( database, RawDataTargetEntity.CreateForPart( part.Uuid ), "  ", output );
+					foreach( var characteristic in rest.GetCharacteristics( part.Path, ushort.MaxValue ).Result.OrderBy( c => Format( c.Path ) ) ) {
+						output.WriteLine( $"characteristic {Format( characteristic.Path )}{FormatAttributes( characteristic.Attributes )}" );
+						PrintRawData( database, new RawDataTargetEntity( RawDataEntity.Characteristic, characteristic.Uuid.ToString() ), "  ", output );
+					}
 				}
 				foreach( var measurement in rest.GetMeasurementValues( partPath, null, true ).Result ) {
-					Console.WriteLine( $"measurement {Format( parts.FirstOrDefault( p => p.Uuid == measurement.PartUuid )?.Path )}{FormatAttributes( measurement.Attributes )}" );
-					foreach( var value in measurement.Characteristics ?? Enumerable.Empty<DataCharacteristic>() )
-						Console.WriteLine( $"  value {Format( value.Path )}{FormatAttributes( value.Value?.Attributes )}" );
+					output.WriteLine( $"measurement {Format( parts.FirstOrDefault( p => p.Uuid == measurement.PartUuid )?.Path )}{FormatAttributes( measurement.Attributes )}" );
+					PrintRawData( database, RawDataTargetEntity.CreateForMeasurement( measurement.Uuid ), "  ", output );
+					foreach( var value in measurement.Characteristics ?? Enumerable.Empty<DataCharacteristic>() ) {
+						output.WriteLine( $"  value {Format( value.Path )}{FormatAttributes( value.Value?.Attributes )}" );
+						PrintRawData( database, RawDataTargetEntity.CreateForValue( measurement.Uuid, value.Uuid ), "    ", output );
+					}
 				}
 			}
 		}
 
-		private static bool PrintLog( IEnumerable<UploadLogInformation> logs, ImportViewModelErrorListener listener ) {
+		private static void PrintRawData( IQualityDatabase database, RawDataTargetEntity target, string indent, TextWriter output ) {
+			foreach( var information in database.RawDataServiceRest.ListRawData( target.Entity, new[] { target.Uuid } ).Result.OrderBy( i => i.FileName ) )
+				output.WriteLine( $"{indent}raw data {information.FileName} ({information.Size} bytes)" );
+		}
+
+		private static bool PrintLog( IEnumerable<UploadLogInformation> logs, ImportViewModelErrorListener listener, TextWriter output ) {
 			bool success = true;
 			var problems = listener.UnknownFormatSources.Concat( listener.DetectionErrorSources ).Select( source => (source.GetSourceFullName(), "unknown format") )
 				.Concat( listener.IncompleteSources.Select( source => (source.GetSourceFullName(), "incomplete") ) )
@@ -126,19 +146,20 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				.Concat( listener.BadSettingsVersion.Concat( listener.UnavailableSettings ).Concat( listener.UnreadableSettings.Select( g => g.Group ) ).Select( group => (group.InputSources.ListInputFiles(), "import settings unusable") ) )
 				.Concat( listener.FailedLogWriteGroups.Select( group => (group.InputSources.ListInputFiles(), "upload log not written") ) );
 			foreach( var (source, problem) in problems ) {
-				Console.WriteLine( $"log Error {source}: {problem}" );
+				output.WriteLine( $"log Error {source}: {problem}" );
 				success = false;
 			}
 			foreach( var aborted in listener.AbortedImports ) {
-				Console.WriteLine( $"log Error {aborted.ImportDescription.InputGroup.InputSources.ListInputFiles()}: {aborted.Reason}" );
+				output.WriteLine( $"log Error {aborted.ImportDescription.InputGroup.InputSources.ListInputFiles()}: {aborted.Reason}" );
 				success = false;
 			}
 			foreach( var log in logs ) {
 				var files = string.Join( "; ", log.SourceFilenames ?? Enumerable.Empty<string>() );
-				Console.WriteLine( $"log {log.Status} {files}" );
+				var aborted = listener.AbortedImports.Any( a => a.ImportDescription == log.ImportDescription );
+				output.WriteLine( $"log {( aborted ? "Aborted" : log.Status.ToString() )} {files}" );
 				foreach( var importLog in log.ImportLogs.Values ) {
 					foreach( var entry in importLog.LogEntries )
-						Console.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message}" );
+						output.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message}" );
 					if( importLog.LogState >= LogState.Error ) success = false;
 				}
 			}
