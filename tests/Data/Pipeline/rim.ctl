@@ -1,0 +1,1 @@
+x/rim-note.txt:
