@@ -62,7 +62,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 				"  value /Demo/Root/MP1 [1]=20",
 				"measurement /Demo/Root",
 				"  raw data plate-note.txt (8 bytes)",
-				"log Uploaded " + Data( "plate.dummy" ) }, lines.Where( ( line, index ) => index != 1 ) );
+				"log Uploaded " + Data( "plate.dummy" ) }, lines.Where( ( line, index ) => index != 1 ).TakeWhile( line => !line.StartsWith( "log DataStreaming" ) ) );
+			Assert.Contains( "log DataStreaming Info " + Data( "plate.dummy" ) + ": New characteristic: /Demo/Root/MP1/Y", lines );
 		}
 
 		[Theory]
