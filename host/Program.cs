@@ -64,16 +64,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 
 		private static int Configure( DatabaseConnection connection, IQualityDatabaseFactory factory, PathInformation partPath ) {
 			Application.EnableVisualStyles();
-#if CONFIGURE_DIALOG_BUILT
 			using( var dialog = new UploadConfigurationDialog() ) {
 				dialog.Initialize( new NullDatabaseFileHandling(), factory, partPath, connection );
 				dialog.ShowDialog();
 			}
 			return 0;
-#else
-			Console.Error.WriteLine( "UploadConfigurationDialog is not in the build yet (its WPF options control is left out)." );
-			return 3;
-#endif
 		}
 
 		/// <summary>
