@@ -99,10 +99,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 	/// <summary>Parses inputs with a format's built-in default options (optionally changed), as the import's parse step does.</summary>
 	public static class MachineParse
 	{
-		public static DataImage Run( string formatId, ImportLog log, Action<ParserOptionsBase> configure, params IInputSource[] sources )
+		public static DataImage Run( string formatId, ImportLog log, Action<ParserOptionsBase> configure, params IInputSource[] sources ) =>
+			RunOn( new DatabaseConnection( "memory://" + Guid.NewGuid() ), formatId, log, configure, sources );
+
+		public static DataImage RunOn( DatabaseConnection connection, string formatId, ImportLog log, Action<ParserOptionsBase> configure, params IInputSource[] sources )
 		{
 			var server = new QualityDatabaseFactory();
-			var connection = new DatabaseConnection( "memory://" + Guid.NewGuid() );
 			var model = new InspectionPlanModel( server );
 			model.Connect( connection, EmptyLoginRequestHandler.Instance );
 			var options = DefaultImportOptionsBuilder.Build( ImportFormatCollection.GetFormat( formatId ) ).GetParserOptions();
