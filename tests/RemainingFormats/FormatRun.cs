@@ -31,6 +31,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			return Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "Data", format, file );
 		}
 
+		/// <summary>Writes a variant of a sample into a fresh folder and returns its path.</summary>
+		public static string Temp( string fileName, string content )
+		{
+			var folder = Path.Combine( Path.GetTempPath(), "qdb-import-tests", Guid.NewGuid().ToString( "N" ) );
+			Directory.CreateDirectory( folder );
+			var path = Path.Combine( folder, fileName );
+			File.WriteAllText( path, content, System.Text.Encoding.GetEncoding( 1252 ) );
+			return path;
+		}
+
 		public static InspectionPlanModel Connect()
 		{
 			var model = new InspectionPlanModel( new QualityDatabaseFactory() );
