@@ -158,7 +158,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				output.WriteLine( $"log {( aborted ? "Aborted" : log.Status.ToString() )} {files}" );
 				foreach( var importLog in log.ImportLogs.Values ) {
 					foreach( var entry in importLog.LogEntries )
-						output.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message}" );
+						output.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message.TrimEnd().Replace( Environment.NewLine, Environment.NewLine + "    " )}" );
 					if( importLog.LogState >= LogState.Error ) success = false;
 				}
 			}
