@@ -5,6 +5,7 @@ using Xunit;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories.Exceptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
@@ -107,6 +108,24 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 
 			var expectedToken = JToken.Parse( expected );
 			Assert.True( expectedToken.Type == JTokenType.Null ? actual == null : JToken.DeepEquals( expectedToken, actual ), path + " = " + actual );
+		}
+
+		[Theory]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_GeneralCsvFragment.json", "GeneralCsvFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_CustomCsvFragment.json", "CustomCsvFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_MandatoryFieldFragment.json", "MandatoryFieldFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_MappingFragment.json", "MappingFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_PathRuleFragment.json", "PathRuleFragment" )]
+		[InlineData( "From_7_0_2_to_7_0_3", "Csv_GeneralHeaderSynthesisConfiguration.json", "GeneralHeaderSynthesisConfiguration" )]
+		[InlineData( "From_7_0_2_to_7_0_3", "Csv_ColumnCharacteristicNameConfiguration.json", "ColumnCharacteristicNameConfiguration" )]
+		[InlineData( "From_7_0_3_to_7_0_4", "Csv_ColumnAttributeTypesOneMeasuredValuePerRow.json", "ColumnAttributeTypes" )]
+		[InlineData( "From_7_0_3_to_7_0_4", "Csv_ColumnAttributeTypesOneMeasurementPerRow.json", "ColumnAttributeTypes" )]
+		[InlineData( "From_7_0_4_to_7_0_5", "Dmo_DmoFragment.json", "UseDeviationConsistencyCheck" )]
+		public void TheStepsFindTheirJsonSnippets( string step, string file, string token )
+		{
+			var snippet = JsonSnippetReader.ReadEmbeddedResource( typeof( AbstractMigrationStep ).Assembly, "Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Resources.JsonSnippets." + step, file );
+
+			Assert.NotNull( snippet?.SelectToken( token ) );
 		}
 
 		[Theory]

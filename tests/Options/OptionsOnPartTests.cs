@@ -33,6 +33,21 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		}
 
 		[Fact]
+		public void EditsNotYetInTheSourceAreOverlaidBeforeTheCommit()
+		{
+			var run = new OptionsRun( "Demo" );
+			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "loaded" ) ) );
+
+			// The dialog folds the control's pending edits into the loaded source, then commits the result.
+			var edited = Load( run, "Demo" ).CopyAndOverlay( OptionsRun.TxtOptions( "edited", "Lot7" ) );
+			run.Commit( OptionsRun.Part( "Demo" ), "Txt", edited.CopyTree() );
+			var paths = run.Import( OptionsRun.Part( "Demo" ), run.HostChain( OptionsRun.Part( "Demo" ) ), OptionsRun.Data( "part.txt" ) );
+
+			Assert.Equal( "edited", Load( run, "Demo" ).GetComment() );
+			Assert.Contains( "/Demo/Lot7/C1", paths );
+		}
+
+		[Fact]
 		public void ACommitReplacesTheStoredOptionsAndADeleteRemovesThem()
 		{
 			var run = new OptionsRun( "Demo" );
