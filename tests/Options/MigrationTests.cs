@@ -41,6 +41,44 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		}
 
 		[Theory]
+		[InlineData( "1.0" )]
+		[InlineData( "2.0" )]
+		[InlineData( "3.0" )]
+		[InlineData( "4.0.0.0" )]
+		[InlineData( "4.1.0.0" )]
+		[InlineData( "4.1.1.0" )]
+		[InlineData( "4.1.2.0" )]
+		[InlineData( "4.1.3.0" )]
+		[InlineData( "4.1.4.0" )]
+		[InlineData( "5.0.0.0" )]
+		[InlineData( "5.0.1.0" )]
+		[InlineData( "5.0.2.0" )]
+		[InlineData( "6.0.0.0" )]
+		[InlineData( "6.0.1.0" )]
+		[InlineData( "6.0.2.0" )]
+		[InlineData( "6.0.3.0" )]
+		[InlineData( "7.0.0.0" )]
+		[InlineData( "7.0.1.0" )]
+		[InlineData( "7.0.2.0" )]
+		[InlineData( "7.0.3.0" )]
+		[InlineData( "7.0.4.0" )]
+		[InlineData( "7.0.5.0" )]
+		[InlineData( "7.0.6.0" )]
+		public void OptionsStoredAtEachStepVersionImport( string version )
+		{
+			var tree = JObject.Parse( "{ 'ImportFormat': 'Txt', 'ParserOptions': { 'PathRuleFragment': { 'Policy': 'BuildHierarchyOnImportRoot', 'Rules': [ { 'Value': 'Lot7' } ] } } }" );
+			tree.AddFirst( new JProperty( "Version", version ) );
+			var file = OptionsRun.SaveFile( Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".ImportOptions" ), tree );
+			var run = new OptionsRun();
+
+			var paths = run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+
+			Assert.Empty( run.SettingsErrors );
+			Assert.Contains( "/Demo/Lot7/C1/C1.X", paths );
+			File.Delete( file );
+		}
+
+		[Theory]
 		[InlineData( "csv-1.0.json", "LegacyCsv" )]
 		[InlineData( "txt-1.0.json", "Txt" )]
 		[InlineData( "dmo-2.0.json", "Dmo" )]
