@@ -1,7 +1,11 @@
+using Newtonsoft.Json.Linq;
 using System.Linq;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
+using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.ConfigurationLocations;
+using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.StreamConverters;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
@@ -45,6 +49,31 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 
 			Assert.Equal( "edited", Load( run, "Demo" ).GetComment() );
 			Assert.Contains( "/Demo/Lot7/C1", paths );
+		}
+
+		[Theory]
+		[InlineData( true, "/Demo/Sub/OnDemo/C1", null )]
+		[InlineData( false, null, "Could not load import options for import of {0}: Unable to read parser options: " )]
+		public void RawDataThatHoldsNoOptionsIsPassedOverOrReported( bool zipWithoutOptions, string expectedPath, string expectedError )
+		{
+			var run = new OptionsRun( "Demo", "Demo/Sub" );
+			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "parent", "OnDemo" ) ) );
+			var bytes = new byte[] { 1, 2, 3 };
+			if( zipWithoutOptions ) {
+				var location = new BufferConfigurationLocation( null, new ZipStreamConverter( "Other.json", new TextJsonStreamConverter() ), null );
+				location.Save( new JObject() );
+				bytes = location.Buffer;
+			}
+			var sub = run.Model[ OptionsRun.Part( "Demo", "Sub" ) ];
+			var information = new RawDataInformation( RawDataTargetEntity.CreateForPart( sub.Uuid ), -1 ) { FileName = "Txt.ImportOptions" };
+			run.Model.RawDataModel.WriteRawDataAsync( new[] { RawDataHelper.CreateRawDataEntry( bytes, information ) } ).Wait();
+
+			var paths = run.Import( OptionsRun.Part( "Demo", "Sub" ), run.HostChain( OptionsRun.Part( "Demo", "Sub" ) ), OptionsRun.Data( "part.txt" ) );
+
+			if( expectedPath != null )
+				Assert.Contains( expectedPath, paths );
+			else
+				Assert.StartsWith( string.Format( expectedError, OptionsRun.Data( "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
 		}
 
 		[Fact]
