@@ -77,5 +77,111 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			Uuid = Guid.NewGuid(),
 			Path = new PathInformation( path.Split( '/' ).Select( name => new PathElement( InspectionPlanEntity.Part, name ) ) )
 		};
+
+		[Theory]
+		[InlineData( true )]
+		[InlineData( false )]
+		public void InsComponentWithoutToleranceIsKeptOnlyWhenTheOptionsSaySo( bool createWithoutTolerance )
+		{
+			var image = MachineParse.Run( "Ins", new ImportLog(), options => ( (InsParserOptions)options ).InsFragment.CreatePosCharacteristicsWithoutTolerance = createWithoutTolerance, MachineParse.File( "sample.ins" ) );
+
+			Assert.Equal( createWithoutTolerance, MachineParse.Entity( image, "P1/P1.N" ) != null );
+			Assert.NotNull( MachineParse.Entity( image, "P1/P1.X" ) );
+		}
+
+		[Fact]
+		public void InsFileWithoutHeaderIsWarnedAndItsEntriesStillRead()
+		{
+			var log = new ImportLog();
+			var lines = System.IO.File.ReadAllLines( MachineImport.Sample( "sample.ins" ) ).SkipWhile( l => !l.StartsWith( "-----" ) ).ToArray();
+
+			var image = MachineParse.Run( "Ins", log, null, MachineParse.Text( "noheader.ins", lines ) );
+
+			var entry = Assert.Single( log.LogEntries, e => e.State == LogState.Warning );
+			Assert.Equal( 1, entry.Line );
+			Assert.Contains( "header", entry.Message );
+			Assert.Equal( "5.5", MachineImport.Attr( MachineParse.Entity( image, "P2/P2.Z" ), 2100 ) );
+		}
+
+		[Fact]
+		public void InlCoordinateLineWithoutCreatedNormalRunsWithoutWpfAndTakesDeviationsAndAllowancesFromTheirTokens()
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Inl", log, options => ( (InlParserOptions)options ).InlFragment.CreateMissingCharacteristics = false, MachineParse.File( "sample.inl" ) );
+
+			Assert.Null( MachineParse.Entity( image, "P1/P1.N" ) );
+			Assert.Equal( "0.02", MachineParse.Value( image, "P1/P1.X" ) );
+			Assert.Equal( "-0.03", MachineParse.Value( image, "P1/P1.Y" ) );
+			var y = MachineParse.Entity( image, "P1/P1.Y" );
+			Assert.Equal( "-0.04", MachineImport.Attr( y, 2112 ) );
+			Assert.Equal( "0.05", MachineImport.Attr( y, 2113 ) );
+			// The N line keeps only its normal, whose length needs WPF where present.
+			Assert.Null( MachineParse.Entity( image, "S1/S1.X" ) );
+			Assert.DoesNotContain( log.LogEntries, e => e.Message.Contains( "'NAME: P1" ) );
+		}
+
+		[Theory]
+		[InlineData( "AUTO", true, null, null )]
+		[InlineData( "MAN", false, LogState.Info, "configured to be ignored" )]
+		[InlineData( "HAND", false, LogState.Error, "data type 'HAND' is unknown" )]
+		[InlineData( "", false, LogState.Error, "data type is undefined" )]
+		public void IpnDataTypeDecidesWhetherTheMeasurementIsImported( string dataType, bool imported, LogState? state, string message )
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Ipn", log, null, MachineParse.Text( "type.ipn", "GAUGE ID\tDATA TYPE\tD P1 X", "G-1\t" + dataType + "\t0.25" ) );
+
+			Assert.NotNull( MachineParse.Entity( image, "P1/P1.X" ) );
+			Assert.Equal( imported ? "0.25" : null, MachineParse.Value( image, "P1/P1.X" ) );
+			if( state != null )
+				Assert.Equal( state, Assert.Single( log.LogEntries, e => e.Message.Contains( message ) ).State );
+		}
+
+		[Fact]
+		public void IpnWithoutDataLineIsReportedAndGivesNothing()
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Ipn", log, null, MachineParse.Text( "nodata.ipn", "GAUGE ID\tD P1 X" ) );
+
+			Assert.Equal( LogState.Warning, Assert.Single( log.LogEntries, e => e.Message.Contains( "contains no data" ) ).State );
+			Assert.Empty( image.Measurements );
+		}
+
+		[Theory]
+		[InlineData( "101 1 \"P1\" 1.0 2.0 3.0", "1", null, "1.1" )]
+		[InlineData( "101 1 \"P1\" 1.0 2.0 3.0 -0.1 0.1 -0.1 0.1 -0.1 0.1 -0.2 0.2", "1", "-0.1", "1.1" )]
+		[InlineData( "101 1 \"P1\" 1.0 2.0 3.0 -0.1", null, null, "1.1" )]
+		public void HolosAsciiNominalTakesElementsAloneOrWithAllTolerancesAndRejectsOtherCounts( string nominal, string target, string lowerAllowance, string actual )
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "HolosAscii", log, null,
+				MachineParse.Text( "a.nom", "401 \"Werkstueck\" \"W1\"", nominal ),
+				MachineParse.Text( "a.act", "101 1 \"P1\" 1.1 2.0 3.0 0.1 0 0 0.1" ) );
+
+			var x = MachineParse.Entity( image, "W1/P1/P1.X" );
+			Assert.Equal( target, MachineImport.Attr( x, 2101 ) );
+			Assert.Equal( lowerAllowance, MachineImport.Attr( x, 2112 ) );
+			Assert.Equal( actual, MachineParse.Value( image, "W1/P1/P1.X" ) );
+			Assert.Equal( target == null, log.LogEntries.Any( e => e.Message.Contains( "Unexpected argument count for measurement point 'P1': expected 3 or 11 but found 4" ) && e.Line == 2 ) );
+		}
+
+		[Theory]
+		[InlineData( "0.000", true, "P.N" )]
+		[InlineData( "0.000", false, "P.D" )]
+		[InlineData( "12.000", true, "P.D" )]
+		public void HolosEvlelixDiameterWithZeroNominalIsNamedNormalUnderTheSpecialExtensionRule( string nominal, bool useRule, string expectedName )
+		{
+			var image = MachineParse.Run( "HolosEvlelix", new ImportLog(), options => ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment.UseSpecialExtensionRule = useRule,
+				MachineParse.Text( "rule.hol",
+					"Teil       : T1",
+					"Nr.|Name        |A |Ist       |Soll      |OT     |UT     |Abw    |Tend",
+					"  1 P",
+					$"{"",17}D  {nominal,10} {nominal,10} {"0.040",7} {"-0.040",7} {"0.000",7}" ) );
+
+			Assert.NotNull( MachineParse.Entity( image, "P/" + expectedName ) );
+		}
 	}
 }
