@@ -50,6 +50,28 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			Assert.Equal( "0.05", MachineParse.Value( image, "CIR1/CIR1.D" ) );
 		}
 
+		[Fact]
+		public void DmoStatementContinuedWithDollarIsJoinedAndLaterLinesKeepTheirFileLineNumbers()
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Dmo", log, null, MachineParse.Text( "wrapped.dmo",
+				"FILNAM/'HOUSING',4.0",
+				"$$ a comment",
+				"F(CIR1)=FEAT/CIRCLE,INNER,CART,$",
+				"10,20,0,0,0,1,5",
+				"T(DIAM1)=TOL/DIAM,-0.1,0.1",
+				"OUTPUT/F(CIR1),T(DIAM1)",
+				"FA(CIR1)=FEAT/CIRCLE,INNER,CART,10.01,20.02,0,0,0,1,5.05",
+				"TA(DIAM1)=TOL/DIAM,0.05,INTOL",
+				"OUTPUT/FA(CIR1),TA(DIAM1)",
+				"OUTPUT/T(DIAM1)" ) );
+
+			Assert.Equal( "5", MachineImport.Attr( MachineParse.Entity( image, "CIR1/CIR1.D" ), 2100 ) );
+			Assert.Equal( "0.05", MachineParse.Value( image, "CIR1/CIR1.D" ) );
+			Assert.Equal( 10, Assert.Single( log.LogEntries ).Line );
+		}
+
 		[Theory]
 		[InlineData( true, "Line/CIR1/CIR1.D" )]
 		[InlineData( false, "CIR1/CIR1.D" )]
