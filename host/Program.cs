@@ -98,7 +98,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 			using( var importer = new SourceGroupImporter( model, context, parserFactory, descriptions, listener, listener ) ) {
 				var preview = importer.GetPreview();
 				var logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
-				if( preview != null ) importer.WriteImport();
+				if( preview != null ) {
+					foreach( var entity in preview.InspectionPlan.GetItemsToAdd( EnumerationMode.Recursive ) )
+						output.WriteLine( $"preview add {Format( entity.Path )}" );
+					foreach( var entity in preview.InspectionPlan.GetItemsToUpdate( EnumerationMode.Recursive ) )
+						output.WriteLine( $"preview update {Format( entity.Path )}" );
+					output.WriteLine( $"preview {preview.Measurements.Count} measurements" );
+					importer.WriteImport();
+				}
 
 				// Printed before the importer is disposed: disposing clears the import logs.
 				PrintServer( connection, factory, partPath, output );

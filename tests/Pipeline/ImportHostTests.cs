@@ -49,8 +49,15 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 			var result = Run( out var lines, "--server", NewServer(), "import", "/Demo", Data( "plate.dummy" ), Data( "plate.ctl" ) );
 
 			Assert.Equal( 0, result );
-			Assert.StartsWith( "  raw data UploadLog.txt", lines[ 1 ] );
+			Assert.StartsWith( "  raw data UploadLog.txt", lines[ 8 ] );
 			Assert.Equal( new[] {
+				"preview add /Demo",
+				"preview add /Demo/Root",
+				"preview add /Demo/Root/MP1",
+				"preview add /Demo/Root/MP1/X",
+				"preview add /Demo/Root/MP1/Y",
+				"preview add /Demo/Root/MP1/Z",
+				"preview 2 measurements",
 				"part /",
 				"part /Demo",
 				"part /Demo/Root",
@@ -62,7 +69,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 				"  value /Demo/Root/MP1 [1]=20",
 				"measurement /Demo/Root",
 				"  raw data plate-note.txt (8 bytes)",
-				"log Uploaded " + Data( "plate.dummy" ) }, lines.Where( ( line, index ) => index != 1 ).TakeWhile( line => !line.StartsWith( "log DataStreaming" ) ) );
+				"log Uploaded " + Data( "plate.dummy" ) }, lines.Where( ( line, index ) => index != 8 ).TakeWhile( line => !line.StartsWith( "log DataStreaming" ) ) );
 			Assert.Contains( "log DataStreaming Info " + Data( "plate.dummy" ) + ": New characteristic: /Demo/Root/MP1/Y", lines );
 		}
 
@@ -115,9 +122,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 			}
 
 			Run( out var first, "--server", server, "import", "/Demo", Data( "plate.dummy" ) );
+			using( var database = factory.CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) )
+			{
+				var y = database.DataServiceRest.GetCharacteristics( PathInformation.Combine( demo, new PathElement( InspectionPlanEntity.Part, "Root" ) ), ushort.MaxValue ).Result.Single( c => c.Path.Name == "Y" );
+				y.Attributes = new[] { new PiWeb.Api.DataService.Rest.Attribute( 2022, "changed" ) };
+				database.DataServiceRest.UpdateCharacteristics( new[] { y } ).Wait();
+			}
 			var result = Run( out var second, "--server", server, "import", "/Demo", Data( "plate.dummy" ) );
 
 			Assert.Equal( 0, result );
+			// The preview lists nothing to add and the changed characteristic to update; the write restores it.
+			Assert.Equal( new[] { "preview update /Demo/Root/MP1/Y", "preview 2 measurements" }, second.TakeWhile( line => line.StartsWith( "preview" ) ) );
+			Assert.Contains( "characteristic /Demo/Root/MP1/Y [2022]=hkjsf [13020]=X123 - Foobar - Y", second );
 			Assert.Equal( first.Count( line => line.StartsWith( "characteristic " ) ), second.Count( line => line.StartsWith( "characteristic " ) ) );
 			Assert.Equal( measurements, second.Count( line => line.StartsWith( "measurement " ) ) );
 			// The upload log kept on the server lists each import with its file.
