@@ -1,0 +1,187 @@
+using System;
+using System.Linq;
+using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers;
+
+namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
+{
+	/// <summary>The rules and error paths the measuring-machine parsers' results rest on.</summary>
+	public class MachineFormatRuleTests
+	{
+		private static readonly string[] DmoDefinitions =
+		{
+			"FILNAM/'HOUSING',4.0",
+			"F(CIR1)=FEAT/CIRCLE,INNER,CART,10,20,0,0,0,1,5",
+			"T(DIAM1)=TOL/DIAM,-0.1,0.1",
+			"FA(CIR1)=FEAT/CIRCLE,INNER,CART,10.01,20.02,0,0,0,1,5.05",
+			"TA(DIAM1)=TOL/DIAM,0.05,INTOL",
+		};
+
+		[Theory]
+		[InlineData( "OUTPUT/FA(CIR1),T(DIAM1)", LogState.Warning, "cannot have feature actuals if nominal tolerances are defined" )]
+		[InlineData( "OUTPUT/F(CIR1),T(DIAM1),TA(D9)", LogState.Warning, "either have nominal tolerances or tolerance actuals but not both" )]
+		[InlineData( "OUTPUT/F(CIR1),TA(DIAM1)", LogState.Warning, "requires at least one feature actual" )]
+		[InlineData( "OUTPUT/F(CIR1),F(CIR1)", LogState.Warning, "defined multiple times as feature" )]
+		[InlineData( "OUTPUT/X(CIR1)", LogState.Info, "Unsupported label 'X(CIR1)'" )]
+		[InlineData( "F(PL1)=FEAT/BOGUS,CART,1,2,3", LogState.Warning, "the parameter 'BOGUS' is not supported" )]
+		[InlineData( "T(D2)=TOL/DIAM", LogState.Warning, "has not enough arguments" )]
+		public void DmoStatementBreakingARuleIsLoggedWithItsLineAndAddsNoValue( string statement, LogState state, string message )
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Dmo", log, null, MachineParse.Text( "rule.dmo", DmoDefinitions.Concat( new[] { statement } ).ToArray() ) );
+
+			var entry = Assert.Single( log.LogEntries, e => e.Message.Contains( message ) );
+			Assert.Equal( state, entry.State );
+			Assert.Equal( DmoDefinitions.Length + 1, entry.Line );
+			Assert.Empty( image.Measurements.SelectMany( m => m.Characteristics ) );
+		}
+
+		[Fact]
+		public void DmoActualOutputWithoutNominalOutputStillGivesItsValue()
+		{
+			var image = MachineParse.Run( "Dmo", new ImportLog(), null, MachineParse.Text( "actual.dmo", DmoDefinitions.Concat( new[] { "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray() ) );
+
+			Assert.Equal( "0.05", MachineParse.Value( image, "CIR1/CIR1.D" ) );
+		}
+
+		[Theory]
+		[InlineData( true, "Line/CIR1/CIR1.D" )]
+		[InlineData( false, "CIR1/CIR1.D" )]
+		public void DmoPartIdSearchPlacesThePlanBelowThePartFoundOnTheServer( bool serverHasPid, string expectedPath )
+		{
+			var connection = new DatabaseConnection( "memory://" + Guid.NewGuid() );
+			if( serverHasPid ) {
+				using( var database = new QualityDatabaseFactory().CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) ) {
+					database.DataServiceRest.CreateParts( new[] { "Line", "Line/ProgrammID", "Line/ProgrammID/HOUSING" }.Select( Part ).ToArray() ).Wait();
+				}
+			}
+			var log = new ImportLog();
+
+			var image = MachineParse.RunOn( connection, "Dmo", log, options => {
+				var dmo = (DmoParserOptions)options;
+				dmo.PidFragment.EnablePidSearch = true;
+				dmo.PidFragment.PidExpression = ImportParserHelper.SysExp( "PartName" );
+			}, MachineParse.Text( "pid.dmo", DmoDefinitions.Concat( new[] { "OUTPUT/F(CIR1),T(DIAM1)", "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray() ) );
+
+			Assert.Equal( "0.05", MachineParse.Value( image, expectedPath ) );
+			Assert.Equal( serverHasPid, !log.LogEntries.Any( e => e.State >= LogState.Warning ) );
+		}
+
+		private static InspectionPlanPart Part( string path ) => new InspectionPlanPart {
+			Uuid = Guid.NewGuid(),
+			Path = new PathInformation( path.Split( '/' ).Select( name => new PathElement( InspectionPlanEntity.Part, name ) ) )
+		};
+
+		[Theory]
+		[InlineData( true )]
+		[InlineData( false )]
+		public void InsComponentWithoutToleranceIsKeptOnlyWhenTheOptionsSaySo( bool createWithoutTolerance )
+		{
+			var image = MachineParse.Run( "Ins", new ImportLog(), options => ( (InsParserOptions)options ).InsFragment.CreatePosCharacteristicsWithoutTolerance = createWithoutTolerance, MachineParse.File( "sample.ins" ) );
+
+			Assert.Equal( createWithoutTolerance, MachineParse.Entity( image, "P1/P1.N" ) != null );
+			Assert.NotNull( MachineParse.Entity( image, "P1/P1.X" ) );
+		}
+
+		[Fact]
+		public void InsFileWithoutHeaderIsWarnedAndItsEntriesStillRead()
+		{
+			var log = new ImportLog();
+			var lines = System.IO.File.ReadAllLines( MachineImport.Sample( "sample.ins" ) ).SkipWhile( l => !l.StartsWith( "-----" ) ).ToArray();
+
+			var image = MachineParse.Run( "Ins", log, null, MachineParse.Text( "noheader.ins", lines ) );
+
+			var entry = Assert.Single( log.LogEntries, e => e.State == LogState.Warning );
+			Assert.Equal( 1, entry.Line );
+			Assert.Contains( "header", entry.Message );
+			Assert.Equal( "5.5", MachineImport.Attr( MachineParse.Entity( image, "P2/P2.Z" ), 2100 ) );
+		}
+
+		[Fact]
+		public void InlCoordinateLineWithoutCreatedNormalRunsWithoutWpfAndTakesDeviationsAndAllowancesFromTheirTokens()
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Inl", log, options => ( (InlParserOptions)options ).InlFragment.CreateMissingCharacteristics = false, MachineParse.File( "sample.inl" ) );
+
+			Assert.Null( MachineParse.Entity( image, "P1/P1.N" ) );
+			Assert.Equal( "0.02", MachineParse.Value( image, "P1/P1.X" ) );
+			Assert.Equal( "-0.03", MachineParse.Value( image, "P1/P1.Y" ) );
+			var y = MachineParse.Entity( image, "P1/P1.Y" );
+			Assert.Equal( "-0.04", MachineImport.Attr( y, 2112 ) );
+			Assert.Equal( "0.05", MachineImport.Attr( y, 2113 ) );
+			// The N line keeps only its normal, whose length needs WPF where present.
+			Assert.Null( MachineParse.Entity( image, "S1/S1.X" ) );
+			Assert.DoesNotContain( log.LogEntries, e => e.Message.Contains( "'NAME: P1" ) );
+		}
+
+		[Theory]
+		[InlineData( "AUTO", true, null, null )]
+		[InlineData( "MAN", false, LogState.Info, "configured to be ignored" )]
+		[InlineData( "HAND", false, LogState.Error, "data type 'HAND' is unknown" )]
+		[InlineData( "", false, LogState.Error, "data type is undefined" )]
+		public void IpnDataTypeDecidesWhetherTheMeasurementIsImported( string dataType, bool imported, LogState? state, string message )
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Ipn", log, null, MachineParse.Text( "type.ipn", "GAUGE ID\tDATA TYPE\tD P1 X", "G-1\t" + dataType + "\t0.25" ) );
+
+			Assert.NotNull( MachineParse.Entity( image, "P1/P1.X" ) );
+			Assert.Equal( imported ? "0.25" : null, MachineParse.Value( image, "P1/P1.X" ) );
+			if( state != null )
+				Assert.Equal( state, Assert.Single( log.LogEntries, e => e.Message.Contains( message ) ).State );
+		}
+
+		[Fact]
+		public void IpnWithoutDataLineIsReportedAndGivesNothing()
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "Ipn", log, null, MachineParse.Text( "nodata.ipn", "GAUGE ID\tD P1 X" ) );
+
+			Assert.Equal( LogState.Warning, Assert.Single( log.LogEntries, e => e.Message.Contains( "contains no data" ) ).State );
+			Assert.Empty( image.Measurements );
+		}
+
+		[Theory]
+		[InlineData( "101 1 \"P1\" 1.0 2.0 3.0", "1", null, "1.1" )]
+		[InlineData( "101 1 \"P1\" 1.0 2.0 3.0 -0.1 0.1 -0.1 0.1 -0.1 0.1 -0.2 0.2", "1", "-0.1", "1.1" )]
+		[InlineData( "101 1 \"P1\" 1.0 2.0 3.0 -0.1", null, null, "1.1" )]
+		public void HolosAsciiNominalTakesElementsAloneOrWithAllTolerancesAndRejectsOtherCounts( string nominal, string target, string lowerAllowance, string actual )
+		{
+			var log = new ImportLog();
+
+			var image = MachineParse.Run( "HolosAscii", log, null,
+				MachineParse.Text( "a.nom", "401 \"Werkstueck\" \"W1\"", nominal ),
+				MachineParse.Text( "a.act", "101 1 \"P1\" 1.1 2.0 3.0 0.1 0 0 0.1" ) );
+
+			var x = MachineParse.Entity( image, "W1/P1/P1.X" );
+			Assert.Equal( target, MachineImport.Attr( x, 2101 ) );
+			Assert.Equal( lowerAllowance, MachineImport.Attr( x, 2112 ) );
+			Assert.Equal( actual, MachineParse.Value( image, "W1/P1/P1.X" ) );
+			Assert.Equal( target == null, log.LogEntries.Any( e => e.Message.Contains( "Unexpected argument count for measurement point 'P1': expected 3 or 11 but found 4" ) && e.Line == 2 ) );
+		}
+
+		[Theory]
+		[InlineData( "0.000", true, "P.N" )]
+		[InlineData( "0.000", false, "P.D" )]
+		[InlineData( "12.000", true, "P.D" )]
+		public void HolosEvlelixDiameterWithZeroNominalIsNamedNormalUnderTheSpecialExtensionRule( string nominal, bool useRule, string expectedName )
+		{
+			var image = MachineParse.Run( "HolosEvlelix", new ImportLog(), options => ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment.UseSpecialExtensionRule = useRule,
+				MachineParse.Text( "rule.hol",
+					"Teil       : T1",
+					"Nr.|Name        |A |Ist       |Soll      |OT     |UT     |Abw    |Tend",
+					"  1 P",
+					$"{"",17}D  {nominal,10} {nominal,10} {"0.040",7} {"-0.040",7} {"0.000",7}" ) );
+
+			Assert.NotNull( MachineParse.Entity( image, "P/" + expectedName ) );
+		}
+	}
+}
