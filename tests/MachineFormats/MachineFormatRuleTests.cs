@@ -205,5 +205,28 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 
 			Assert.NotNull( MachineParse.Entity( image, "P/" + expectedName ) );
 		}
+
+		[Theory]
+		[InlineData( false, null, null )]
+		[InlineData( false, "Kontur", "P/P.X" )]
+		[InlineData( true, "Kontur", "Links/P/P.X" )]
+		public void HolosEvlelixSectionsOutsideTheWhiteListAreDroppedAndLabelsMakeSubpartsWhenAsked( bool subpartPerLabel, string whiteListed, string expectedPath )
+		{
+			var image = MachineParse.Run( "HolosEvlelix", new ImportLog(), options => {
+				var fragment = ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment;
+				fragment.CreateSubpartPerLabel = subpartPerLabel;
+				if( whiteListed != null ) fragment.SectionNameWhiteList.Add( whiteListed );
+			}, MachineParse.Text( "sections.hol",
+				"Teil       : T1",
+				"Nr.|Name        |A |Ist       |Soll      |OT     |UT     |Abw    |Tend",
+				"Links:",
+				"Kontur",
+				"  1 P",
+				$"{"",17}X  {"1.010",10} {"1.000",10} {"0.040",7} {"-0.040",7} {"0.010",7}" ) );
+
+			Assert.Equal( expectedPath, image.InspectionPlan.Select( e => MachineImport.Name( e.Path ) ).SingleOrDefault( n => n.EndsWith( "P.X" ) ) );
+			// A point left without coordinates is dropped.
+			Assert.DoesNotContain( image.InspectionPlan, e => MachineImport.Name( e.Path ).EndsWith( "P" ) && expectedPath == null );
+		}
 	}
 }
