@@ -226,7 +226,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 
 			Assert.Equal( expectedPath, image.InspectionPlan.Select( e => MachineImport.Name( e.Path ) ).SingleOrDefault( n => n.EndsWith( "P.X" ) ) );
 			// A point left without coordinates is dropped.
-			Assert.DoesNotContain( image.InspectionPlan, e => MachineImport.Name( e.Path ).EndsWith( "P" ) && expectedPath == null );
+			Assert.Equal( expectedPath != null, image.InspectionPlan.Any( e => e.Path.Name == "P" ) );
 		}
 	}
 }
