@@ -21,7 +21,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
         /// <summary>
         /// The singleton instance of the import format.
         /// </summary>
-        private static T ImportFormat { get; set; }
+        private static T _ImportFormat;
 
         /// <summary>
         /// Gets the singleton instance of the import format. On first time
@@ -29,16 +29,17 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportFormats
         /// </summary>
         public AbstractImportFormat GetFormat()
         {
-            // The static property exists once per closed generic type, so each T keeps one
+            // The static field exists once per closed generic type, so each T keeps one
             // instance shared by every provider object for that T.
-            var result = ImportFormat;
+            var result = _ImportFormat;
 
             // CreateFormat runs only while no instance is stored. After that, the stored instance
-            // is always returned.
+            // is always returned; of two threads that create one at the same time, the first
+            // stored wins (the format register is built by concurrent first readers).
             if( null == result )
             {
-                result = CreateFormat();
-                ImportFormat = result;
+                System.Threading.Interlocked.CompareExchange( ref _ImportFormat, CreateFormat(), null );
+                result = _ImportFormat;
             }
 
             return result;
