@@ -98,7 +98,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 			using( var importer = new SourceGroupImporter( model, context, parserFactory, descriptions, listener, listener ) ) {
 				var preview = importer.GetPreview();
 				var logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
-				if( preview != null ) importer.WriteImport();
+				if( preview != null ) {
+					foreach( var entity in preview.InspectionPlan.GetItemsToAdd( EnumerationMode.Recursive ) )
+						output.WriteLine( $"preview add {Format( entity.Path )}" );
+					foreach( var entity in preview.InspectionPlan.GetItemsToUpdate( EnumerationMode.Recursive ) )
+						output.WriteLine( $"preview update {Format( entity.Path )}" );
+					output.WriteLine( $"preview {preview.Measurements.Count} measurements" );
+					importer.WriteImport();
+				}
 
 				// Printed before the importer is disposed: disposing clears the import logs.
 				PrintServer( connection, factory, partPath, output );
@@ -158,7 +165,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				output.WriteLine( $"log {( aborted ? "Aborted" : log.Status.ToString() )} {files}" );
 				foreach( var importLog in log.ImportLogs.Values ) {
 					foreach( var entry in importLog.LogEntries )
-						output.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message}" );
+						output.WriteLine( $"log {importLog.ImportLogType} {entry.State} {files}{( entry.Line.HasValue ? $"({entry.Line})" : "" )}: {entry.Message.TrimEnd().Replace( Environment.NewLine, Environment.NewLine + "    " )}" );
 					if( importLog.LogState >= LogState.Error ) success = false;
 				}
 			}
