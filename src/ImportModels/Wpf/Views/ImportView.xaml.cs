@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
+using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 
 // ReSharper disable once CheckNamespace
 namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.Views
@@ -113,6 +114,22 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.Views
 			this.SetBinding(IsExistingItemSelectedProperty, new Binding("PreviewViewModel.IsExistingItemSelected"));
 			this.SetBinding(IsUpdatedItemSelectedProperty, new Binding("PreviewViewModel.IsUpdatedItemSelected"));
 			this.SetBinding(PreferencesItemsProperty, new Binding("FormatSettingsViewModels"));
+			this.DataContextChanged += this.ImportView_OnDataContextChanged;
+		}
+
+		/// <summary>
+		/// The view side of the view model's messenger: long-running work runs to its end before Send
+		/// returns (the view model reads its results right after), forms are shown modally, and a close
+		/// request closes the window.
+		/// </summary>
+		private void ImportView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			if (!(e.NewValue is ViewModels.ImportViewModel viewModel))
+				return;
+
+			viewModel.ViewMessenger.Register<DoLongRunningMethodMessage>(this, message => message.Method(new TaskNotifier(), new CancelEventArgs()));
+			viewModel.ViewMessenger.Register<ShowWindowsFormMessage>(this, message => message.Callback?.Invoke(message.Form, message.Form.ShowDialog()));
+			viewModel.ViewMessenger.Register<CloseViewMessage>(this, message => this.Close());
 		}
 
 		/// <summary>
