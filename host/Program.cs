@@ -83,7 +83,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 			var listener = new ImportViewModelErrorListener( model );
 			var groupBuilder = new InputGroupBuilder( listener );
 			if( format != null ) {
-				groupBuilder.AllowedFormats = new List<AbstractImportFormat> { ImportFormatCollection.GetFormat( format ) };
+				var allowed = ImportFormatCollection.GetFormat( format );
+				if( allowed == null ) {
+					Console.Error.WriteLine( $"unknown format {format}; known: {string.Join( ", ", ImportFormatCollection.KnownFormats.Select( f => f.FormatIdentifier ) )}" );
+					return 2;
+				}
+				groupBuilder.AllowedFormats = new List<AbstractImportFormat> { allowed };
 			}
 			var groups = groupBuilder.Build( files.Select( file => new FileInputSource( file, true ) ) );
 
