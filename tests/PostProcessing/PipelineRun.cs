@@ -40,7 +40,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 
 		/// <summary>Imports the files to /Demo and gives the entries of the import logs ("state message"), taken before the
 		/// importer is disposed (which clears them).</summary>
-		public static List<string> Import( string server, Action<ImportOptionsBase> change, params string[] files )
+		public static List<string> Import( string server, Action<ImportOptionsBase> change, params string[] files ) => Import( server, change, null, files );
+
+		/// <summary>As <see cref="Import(string, Action{ImportOptionsBase}, string[])"/>, with the default attributes the host hands
+		/// the import context.</summary>
+		public static List<string> Import( string server, Action<ImportOptionsBase> change, Dictionary<ushort, object> defaultAttributes, params string[] files )
 		{
 			var model = new InspectionPlanModel( new QualityDatabaseFactory() );
 			model.Connect( new DatabaseConnection( server ), EmptyLoginRequestHandler.Instance );
@@ -49,7 +53,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			var groups = new InputGroupBuilder( listener ).Build( files.Select( file => new FileInputSource( TxtRun.Data( file ), true ) ) );
 			var descriptions = ImportDescriptionHelper.BuildDescriptions( groups, new ChangedDefaults { Change = change }, listener );
 			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			using( var importer = new SourceGroupImporter( model, new ImportContext( partPath ), parserFactory, descriptions, listener, listener ) )
+			using( var importer = new SourceGroupImporter( model, defaultAttributes == null ? new ImportContext( partPath ) : new ImportContext( partPath, defaultAttributes ), parserFactory, descriptions, listener, listener ) )
 			{
 				var preview = importer.GetPreview();
 				importer.WriteImport();
