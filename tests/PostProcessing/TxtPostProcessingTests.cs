@@ -44,6 +44,24 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		}
 
 		[Theory]
+		[InlineData( true, "Night" )]
+		[InlineData( false, null )]
+		public void AutomapFillsAttributesFromTemplatesNamedByKey( bool automap, string expected )
+		{
+			var image = TxtRun.Parse( o => o.MappingFragment.Automap = automap, new ImportLog() );
+
+			Assert.Equal( expected, MeasurementAttribute( image, 6 ) );
+		}
+
+		[Fact]
+		public void FilePropertiesAreTemplatesForMapping()
+		{
+			var image = TxtRun.Parse( o => o.MappingFragment.Mappings.Add( new MappingEntry( "Measurement", 9, new MappingValue( "${FilePath} in ${SourceFolder}" ) ) ), new ImportLog() );
+
+			Assert.Equal( TxtRun.Data( "bracket.txt" ) + " in " + System.IO.Path.GetDirectoryName( TxtRun.Data( "bracket.txt" ) ), MeasurementAttribute( image, 9 ) );
+		}
+
+		[Theory]
 		[InlineData( "Mill*", "Smith", "Smith" )]
 		[InlineData( "miller", "Smith", "Smith" )]
 		[InlineData( "Mayer", "Smith", "Miller" )]
