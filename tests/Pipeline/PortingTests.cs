@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
@@ -50,6 +51,32 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 			Assert.Single( catalogs[ Colors ].CatalogEntries );
 			Assert.Single( image.Catalogs[ Grades ].CatalogEntries );
 			Assert.Equal( new[] { LogState.Info, LogState.Warning, LogState.Info, LogState.Error }, log.LogEntries.Select( entry => entry.State ).ToArray() );
+		}
+
+		[Fact]
+		public void FallbackValuesArePortedLikeParsedValues()
+		{
+			var configuration = new Configuration
+			{
+				CharacteristicAttributes = new AbstractAttributeDefinition[] { new CatalogAttributeDefinition( 2000, "Color", Colors ) },
+				CatalogAttributes = new AbstractAttributeDefinition[] { new AttributeDefinition( 4000, "Text", AttributeType.AlphaNumeric, 0 ) }
+			};
+			var catalogs = new CatalogCollection( new[] { new Catalog { Uuid = Colors, Name = "Colors", ValidAttributes = new ushort[] { 4000 }, CatalogEntries = new[] { new CatalogEntry { Key = 1, Attributes = new[] { new Attribute( 4000, "green" ) } } } } } );
+			var image = new DataImage();
+			var painted = new InspectionPlanCharacteristic { Path = Path( "P", "C1" ), Uuid = Guid.NewGuid(), Attributes = new[] { new Attribute( 2000, "green" ) } };
+			var bare = new InspectionPlanCharacteristic { Path = Path( "P", "C2" ), Uuid = Guid.NewGuid() };
+			image.InspectionPlan.AddRange( new InspectionPlanBase[] { painted, bare } );
+			var options = new CatalogOptionsInformation { CatalogsImportMessageType = { { Colors, ItemsAction.Add } } };
+			var log = new ImportLog();
+			ImportState.CleanUpDataImage( image, configuration, catalogs, options, log );
+
+			ImportState.ApplyFallbackValues( image, new ReadOnlyList<AttributeFallbackValue>( new List<AttributeFallbackValue> { new AttributeFallbackValue( 2000, "blue" ) } ),
+				new ImportContext( PathInformation.Root ), options, log );
+
+			// Only the characteristic without a color gets the fallback, which becomes a new catalog entry.
+			Assert.Equal( (short)1, painted.Attributes.Single().RawValue );
+			Assert.Equal( (short)2, bare.Attributes.Single().RawValue );
+			Assert.Equal( "blue", image.Catalogs[ Colors ][ 2 ].Attributes.Single().Value );
 		}
 
 		private static PathInformation Path( params string[] names )
