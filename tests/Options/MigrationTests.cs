@@ -5,6 +5,7 @@ using Xunit;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migration;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories.Exceptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
@@ -36,6 +37,44 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 			// The path rule of 1.0 (its value mapping renamed at 3.0) builds the part Lot-A below the import root.
 			Assert.Equal( new[] { "/Demo", "/Demo/Lot-A", "/Demo/Lot-A/C1", "/Demo/Lot-A/C1/C1.X", "/Demo/Lot-A/C1/C1.Y" }, paths );
 			Assert.Equal( "stored at 1.0", FileImportOptionsSourceFactory.Create( file ).GetComment() );
+			File.Delete( file );
+		}
+
+		[Theory]
+		[InlineData( "1.0" )]
+		[InlineData( "2.0" )]
+		[InlineData( "3.0" )]
+		[InlineData( "4.0.0.0" )]
+		[InlineData( "4.1.0.0" )]
+		[InlineData( "4.1.1.0" )]
+		[InlineData( "4.1.2.0" )]
+		[InlineData( "4.1.3.0" )]
+		[InlineData( "4.1.4.0" )]
+		[InlineData( "5.0.0.0" )]
+		[InlineData( "5.0.1.0" )]
+		[InlineData( "5.0.2.0" )]
+		[InlineData( "6.0.0.0" )]
+		[InlineData( "6.0.1.0" )]
+		[InlineData( "6.0.2.0" )]
+		[InlineData( "6.0.3.0" )]
+		[InlineData( "7.0.0.0" )]
+		[InlineData( "7.0.1.0" )]
+		[InlineData( "7.0.2.0" )]
+		[InlineData( "7.0.3.0" )]
+		[InlineData( "7.0.4.0" )]
+		[InlineData( "7.0.5.0" )]
+		[InlineData( "7.0.6.0" )]
+		public void OptionsStoredAtEachStepVersionImport( string version )
+		{
+			var tree = JObject.Parse( "{ 'ImportFormat': 'Txt', 'ParserOptions': { 'PathRuleFragment': { 'Policy': 'BuildHierarchyOnImportRoot', 'Rules': [ { 'Value': 'Lot7' } ] } } }" );
+			tree.AddFirst( new JProperty( "Version", version ) );
+			var file = OptionsRun.SaveFile( Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".ImportOptions" ), tree );
+			var run = new OptionsRun();
+
+			var paths = run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+
+			Assert.Empty( run.SettingsErrors );
+			Assert.Contains( "/Demo/Lot7/C1/C1.X", paths );
 			File.Delete( file );
 		}
 
@@ -107,6 +146,24 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 
 			var expectedToken = JToken.Parse( expected );
 			Assert.True( expectedToken.Type == JTokenType.Null ? actual == null : JToken.DeepEquals( expectedToken, actual ), path + " = " + actual );
+		}
+
+		[Theory]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_GeneralCsvFragment.json", "GeneralCsvFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_CustomCsvFragment.json", "CustomCsvFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_MandatoryFieldFragment.json", "MandatoryFieldFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_MappingFragment.json", "MappingFragment" )]
+		[InlineData( "From_7_0_1_to_7_0_2", "Csv_PathRuleFragment.json", "PathRuleFragment" )]
+		[InlineData( "From_7_0_2_to_7_0_3", "Csv_GeneralHeaderSynthesisConfiguration.json", "GeneralHeaderSynthesisConfiguration" )]
+		[InlineData( "From_7_0_2_to_7_0_3", "Csv_ColumnCharacteristicNameConfiguration.json", "ColumnCharacteristicNameConfiguration" )]
+		[InlineData( "From_7_0_3_to_7_0_4", "Csv_ColumnAttributeTypesOneMeasuredValuePerRow.json", "ColumnAttributeTypes" )]
+		[InlineData( "From_7_0_3_to_7_0_4", "Csv_ColumnAttributeTypesOneMeasurementPerRow.json", "ColumnAttributeTypes" )]
+		[InlineData( "From_7_0_4_to_7_0_5", "Dmo_DmoFragment.json", "UseDeviationConsistencyCheck" )]
+		public void TheStepsFindTheirJsonSnippets( string step, string file, string token )
+		{
+			var snippet = JsonSnippetReader.ReadEmbeddedResource( typeof( AbstractMigrationStep ).Assembly, "Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Resources.JsonSnippets." + step, file );
+
+			Assert.NotNull( snippet?.SelectToken( token ) );
 		}
 
 		[Theory]
