@@ -48,14 +48,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[IomapFact]
 		public void AnOptionsFileInTheUserFolderChangesTheImport()
 		{
-			var settingsBase = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString() );
-			Store( settingsBase, "User", "Lot7" );
+			// The README's example: Data/Options/settings/User/ImportOptions/Txt.ImportOptions holds txt-1.0.json,
+			// a path rule stored at version 1.0.
 			var run = new OptionsRun( "Demo" );
 
-			var paths = run.Import( OptionsRun.Part( "Demo" ), Chain( run, "Demo", settingsBase ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( OptionsRun.Part( "Demo" ), Chain( run, "Demo", Path.GetDirectoryName( OptionsRun.Data( "settings/User" ) ) ), OptionsRun.Data( "part.txt" ) );
 
-			Assert.Equal( new[] { "/Demo", "/Demo/Lot7", "/Demo/Lot7/C1", "/Demo/Lot7/C1/C1.X", "/Demo/Lot7/C1/C1.Y" }, paths );
-			Directory.Delete( settingsBase, true );
+			Assert.Equal( new[] { "/Demo", "/Demo/Lot-A", "/Demo/Lot-A/C1", "/Demo/Lot-A/C1/C1.X", "/Demo/Lot-A/C1/C1.Y" }, paths );
 		}
 
 		[IomapTheory]
