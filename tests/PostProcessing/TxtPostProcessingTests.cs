@@ -73,13 +73,20 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		}
 
 		[Theory]
-		[InlineData( CreateParentPartPolicy.BuildHierarchyOnImportRoot, "/Demo/Bracket/Left/P1" )]
-		[InlineData( CreateParentPartPolicy.BuildHierarchyOnRoot, "/Bracket/Left/P1" )]
-		[InlineData( CreateParentPartPolicy.AlwaysCreateParentPart, "/Demo/bracket/P1" )]
-		[InlineData( CreateParentPartPolicy.CreateParentPartForRootImportOnly, "/Demo/P1" )]
-		public void ParentPartPolicyDecidesWhereThePartGoes( CreateParentPartPolicy policy, string characteristic )
+		[InlineData( CreateParentPartPolicy.BuildHierarchyOnImportRoot, true, false, "/Demo/Bracket/Left/P1" )]
+		[InlineData( CreateParentPartPolicy.BuildHierarchyOnRoot, true, false, "/Bracket/Left/P1" )]
+		[InlineData( CreateParentPartPolicy.AlwaysCreateParentPart, true, false, "/Demo/bracket/P1" )]
+		[InlineData( CreateParentPartPolicy.CreateParentPartForRootImportOnly, true, false, "/Demo/P1" )]
+		[InlineData( CreateParentPartPolicy.BuildHierarchyOnRoot, false, false, "/P1" )]
+		[InlineData( CreateParentPartPolicy.BuildHierarchyOnRoot, false, true, "/bracket/P1" )]
+		public void ParentPartPolicyDecidesWhereThePartGoes( CreateParentPartPolicy policy, bool rules, bool moveRootCharacteristics, string characteristic )
 		{
-			var image = TxtRun.Parse( o => o.PathRuleFragment.Policy = policy.ToString(), new ImportLog() );
+			var image = TxtRun.Parse( o => {
+				o.PathRuleFragment.Policy = policy.ToString();
+				o.PathRuleFragment.MoveRootCharacteristics = moveRootCharacteristics;
+				if( !rules )
+					o.PathRuleFragment.Rules.Clear();
+			}, new ImportLog() );
 
 			Assert.Contains( characteristic, TxtRun.Paths( image ) );
 		}
