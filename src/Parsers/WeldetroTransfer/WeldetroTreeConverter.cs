@@ -111,11 +111,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
             foreach (var attribute in weldetroItem.GetAttributes())
             {
                 // Field keys are cached as "K" plus the attribute number, e.g. attribute 1001
-                // becomes "K1001". The cache is a plain static Dictionary shared by all calls.
-                if (!_KValueFieldCache.TryGetValue(attribute.Key, out var fieldKey))
-                {
-                    fieldKey = _KValueFieldCache[attribute.Key] = String.Format("K{0}", attribute.Key);
-                }
+                // becomes "K1001". The cache is shared by the parallel conversion of all measurements.
+                var fieldKey = _KValueFieldCache.GetOrAdd(attribute.Key, key => String.Format("K{0}", key));
                 targetItem.AttributeTemplates.Initialize(fieldKey, attribute.Value);
             }
         }
@@ -250,6 +247,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
             }
         }
 
-        private static Dictionary<UInt16, string> _KValueFieldCache = new Dictionary<UInt16, string>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<UInt16, string> _KValueFieldCache = new System.Collections.Concurrent.ConcurrentDictionary<UInt16, string>();
     }
 }
