@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TreeMerging;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 {
@@ -43,6 +44,39 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 
 			Assert.Equal( new[] { measurement }, part.GetMeasurements() );
 			Assert.Equal( kept, string.Join( ",", measurement.MeasurementValues.Keys.Select( c => c.Name ).OrderBy( n => n ) ) );
+		}
+
+		/// <summary>A tree Root/Part with the characteristic C (child X) and one measurement of X with the value.</summary>
+		private static TreeDataImage MeasuredTree( double value, string extra )
+		{
+			var root = new InspectionPlanTreeItem( InspectionPlanItemType.Part, "Root" );
+			var part = new InspectionPlanTreeItem( InspectionPlanItemType.Part, "Part" );
+			var c = new InspectionPlanTreeItem( InspectionPlanItemType.Characteristic, "C" );
+			var x = new InspectionPlanTreeItem( InspectionPlanItemType.Characteristic, "X" );
+			root.AddChild( part );
+			part.AddChild( c );
+			c.AddChild( x );
+			c.AddChild( new InspectionPlanTreeItem( InspectionPlanItemType.Characteristic, extra ) );
+			var measurement = new MeasurementTreeItem();
+			var measured = new MeasurementValueTreeItem();
+			measured.Attributes[ 1 ] = value;
+			measurement.MeasurementValues.Add( x, measured );
+			part.AddMeasurement( measurement );
+			return new TreeDataImage { InspectionPlanTreeRoot = root };
+		}
+
+		[Fact]
+		public void MergedFilesShareTheirCharacteristicsAndKeepEachMeasurement()
+		{
+			var merged = MeasuredTree( 1.5, "Y" );
+
+			TreeMerger.MergeImages( merged, MeasuredTree( 2.5, "Z" ) );
+
+			var part = merged.InspectionPlanTreeRoot.GetChildren().Single();
+			var c = part.GetChildren().Single();
+			Assert.Equal( new[] { "X", "Y", "Z" }, c.GetChildren().Select( i => i.Name ).OrderBy( n => n ) );
+			var x = c.GetChildren().Single( i => i.Name == "X" );
+			Assert.Equal( new object[] { 1.5, 2.5 }, part.GetMeasurements().Select( m => m.MeasurementValues[ x ].Attributes[ 1 ] ) );
 		}
 
 		[Fact]
