@@ -98,5 +98,23 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			Assert.Equal( expected, value is IDictionary<ushort, object> columns ? string.Join( ",", columns.Select( c => c.Key + "=" + c.Value ) ) : value );
 			Assert.Equal( message != null, log.LogEntries.Any( e => e.State == LogState.Warning && e.Message.EndsWith( message ?? "" ) ) );
 		}
+	
+		[Theory]
+		[InlineData( "${ Match(\"TI*\") }", "13:45:10" )]
+		[InlineData( "${ Match(\"no?e\", 2) }", "second" )]
+		[InlineData( "${ NOTE(2) } / ${ NOTE(-2) }", "second / first" )]
+		[InlineData( "${ $NOTE }", "first" )]
+		[InlineData( "${ NOTE(3) }", null )]
+		[InlineData( "${ MISSING }", null )]
+		public void TemplateVariablesFindTheValuesByNameIndexAndPattern( string expression, string expected )
+		{
+			var (image, measurement) = Image( ("TIME", "13:45:10"), ("NOTE", "first"), ("NOTE", "second") );
+
+			var log = Map( image, expression, 9 );
+
+			measurement.Attributes.TryGetValue( 9, out var value );
+			Assert.Equal( expected, value );
+			Assert.True( log.IsEmpty(), log.LogMessage );
+		}
 	}
 }
