@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
-using static Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText.CsvTextRun;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 {
@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		[Fact]
 		public void SolnedorCsvGivesFeaturesWithCoordinatesNominalsAndTolerances()
 		{
-			var result = CsvTextRun.Import( "Csv/Solnedor.csv" );
+			var result = ImportIntoNewServer( Demo, "Csv/Solnedor.csv" );
 
 			Assert.Equal( new[] { "LegacyCsv" }, result.Formats );
 			Assert.Equal( new[] { "Demo/CL002", "Demo/CL002/CL002.D", "Demo/CL002/CL002.X", "Demo/CL002/CL002.Y", "Demo/CL002/CL002.Z",
@@ -34,7 +34,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		[Fact]
 		public void CsvTableGivesOneMeasurementPerRow()
 		{
-			var result = CsvTextRun.Import( "Csv/Lorenz.csv" );
+			var result = ImportIntoNewServer( Demo, "Csv/Lorenz.csv" );
 
 			Assert.Equal( new[] { "LegacyCsv" }, result.Formats );
 			Assert.Equal( new[] { "Demo/Bohrung", "Demo/Laenge" }, result.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
@@ -48,7 +48,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		[Fact]
 		public void PiWebCsvGivesCharacteristicAttributesByKeyColumns()
 		{
-			var result = CsvTextRun.Import( "Csv/PiWeb.csv" );
+			var result = ImportIntoNewServer( Demo, "Csv/PiWeb.csv" );
 
 			Assert.Equal( new[] { "Demo/C1", "Demo/C2" }, result.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
 			var c2 = result.Characteristic( "Demo/C2" );
@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		[Fact]
 		public void FlexTxtGivesFeaturesWithExtensionsAndOneMeasurement()
 		{
-			var result = CsvTextRun.Import( "Txt/Flex.txt" );
+			var result = ImportIntoNewServer( Demo, "Txt/Flex.txt" );
 
 			Assert.Equal( new[] { "Txt" }, result.Formats );
 			Assert.Equal( new[] { "Demo/C1", "Demo/C1/C1.X", "Demo/C1/C1.Y", "Demo/C2", "Demo/C2/C2.D" }, result.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
@@ -75,13 +75,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.StartsWith( "2026-12-14T11:30:00", measurement.GetAttributeValue( 4 ) );
 			Assert.Equal( "10.05", result.Value( 0, "Demo/C1/C1.X" ) );
 			Assert.Equal( "5.52", result.Value( 0, "Demo/C2/C2.D" ) );
-			Assert.Contains( "Warning Line 9: There are too many attribute definitions in this line (max: 6); ignored everything after ' 5.52 '", result.Log );
+			Assert.Contains( "Warning Line 9: There are too many attribute definitions in this line (max: 6); ignored everything after ' 5.52 '", result.Messages );
 		}
 
 		[Fact]
 		public void FaroTxtGivesTableRowsAsSubCharacteristics()
 		{
-			var result = CsvTextRun.Import( "Txt/Faro.txt" );
+			var result = ImportIntoNewServer( Demo, "Txt/Faro.txt" );
 
 			Assert.Equal( new[] { "FaroTxt" }, result.Formats );
 			Assert.Equal( new[] { "Demo/C1", "Demo/C1/C1.X", "Demo/C1/C1.Y", "Demo/C2", "Demo/C2/C2.D" }, result.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
@@ -93,13 +93,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( "Lang", measurement.GetAttributeValue( 8 ) );
 			Assert.Equal( "10.1", result.Value( 0, "Demo/C1/C1.X" ) );
 			Assert.Equal( "5.01", result.Value( 0, "Demo/C2/C2.D" ) );
-			Assert.Contains( "Error Cannot import line 9 because characteristic name is empty.", result.Log );
+			Assert.Contains( "Error Cannot import line 9 because characteristic name is empty.", result.Messages );
 		}
 
 		[Fact]
 		public void MetrologGivesFeaturesWithDirectionsAndLimits()
 		{
-			var result = CsvTextRun.Import( "Txt/Metrolog.txt" );
+			var result = ImportIntoNewServer( Demo, "Txt/Metrolog.txt" );
 
 			Assert.Equal( new[] { "Metrolog" }, result.Formats );
 			Assert.Equal( new[] { "Demo/Bohrung1", "Demo/Bohrung1/X", "Demo/Bohrung1/Y", "Demo/Flaeche", "Demo/Flaeche/N" }, result.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
@@ -112,13 +112,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Single( result.Measurements );
 			Assert.Equal( "19.97", result.Value( 0, "Demo/Bohrung1/Y" ) );
 			Assert.Equal( "0.01", result.Value( 0, "Demo/Flaeche/N" ) );
-			Assert.Contains( "Warning Line 6 contains no characteristic name in column 2. Therefore this data line is ignored.", result.Log );
+			Assert.Contains( "Warning Line 6 contains no characteristic name in column 2. Therefore this data line is ignored.", result.Messages );
 		}
 
 		[Fact]
 		public void DatamyteGivesOneMeasurementPerLine()
 		{
-			var result = CsvTextRun.Import( "Txt/Sample.doa" );
+			var result = ImportIntoNewServer( Demo, "Txt/Sample.doa" );
 
 			Assert.Equal( new[] { "Datamyte" }, result.Formats );
 			Assert.Equal( new[] { "Demo/D1", "Demo/L2" }, result.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
@@ -130,7 +130,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( "25.5", result.Value( first, "Demo/L2" ) );
 			Assert.Equal( "10.04", result.Value( 1 - first, "Demo/D1" ) );
 			Assert.Null( result.Value( 1 - first, "Demo/L2" ) );
-			Assert.Contains( "Warning Line 3, column 51: Too many measurement value entries in this line", result.Log );
+			Assert.Contains( "Warning Line 3, column 51: Too many measurement value entries in this line", result.Messages );
 		}
 	}
 }

@@ -1,14 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
+using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv;
-using static Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText.CsvTextRun;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 {
@@ -16,6 +19,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 	public class CsvTextRuleTests
 	{
 		private static IInputSource Text( string name, string content ) => new MemoryInputSource( "/data/" + name, Encoding.UTF8.GetBytes( content ) );
+
+		/// <summary>Parses one input to /Demo with the format's built-in default options (changed where a test says so).</summary>
+		private static DataImage Parse( string formatId, IInputSource source, ImportLog log, CsvSettings settings = null, Action<ParserOptionsBase> adjust = null ) =>
+			TestImport.Parse( Connect(), formatId, adjust, log, new[] { source }, Demo, settings );
 
 		[Fact]
 		public void DetectionGivesEachTxtFileTheFormatWhoseFilterTakesItFirst()
@@ -36,7 +43,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		[InlineData( SolnedorCsvImporterDialect.Lanromex, "Demo/PL001/X", "100", "99.7", "100.5", null )]
 		public void SolnedorDialectDecidesNamesActualsLimitsAndAlignments( SolnedorCsvImporterDialect dialect, string path, string actual, string lower, string upper, string alignment )
 		{
-			var image = Parse( "LegacyCsv", "Csv/Solnedor.csv", new ImportLog(), Settings( dialect ) );
+			var image = Parse( "LegacyCsv", Sample( "Csv/Solnedor.csv" ), new ImportLog(), Settings( dialect ) );
 
 			var x = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == path );
 			Assert.Equal( "100", x.GetAttributeValue( 2100 ) );
@@ -75,7 +82,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		[Fact]
 		public void CustomCsvWithOneMeasurementPerRowTakesQualifiedCellsWhole()
 		{
-			var image = Parse( "LegacyCsv", "Csv/MeasurementPerRow.csv", new ImportLog(), adjust: options => UseCustomCsv( options, "OneMeasurementPerRow" ) );
+			var image = Parse( "LegacyCsv", Sample( "Csv/MeasurementPerRow.csv" ), new ImportLog(), adjust: options => UseCustomCsv( options, "OneMeasurementPerRow" ) );
 
 			Assert.Equal( new[] { "Demo/C1", "Demo/C2" }, image.InspectionPlan.Characteristics.Select( c => Name( c.Path ) ).OrderBy( n => n ) );
 			var b2 = image.Measurements.Single( m => m.GetAttributeValue( 6 ) == "B2" );
@@ -89,7 +96,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		public void CustomCsvWithOneMeasuredValuePerRowGroupsRowsByKeyAndLogsValuesThatAreNoNumbers()
 		{
 			var log = new ImportLog();
-			var image = Parse( "LegacyCsv", "Csv/ValuePerRow.csv", log, adjust: options => UseCustomCsv( options, "OneMeasuredValuePerRow" ) );
+			var image = Parse( "LegacyCsv", Sample( "Csv/ValuePerRow.csv" ), log, adjust: options => UseCustomCsv( options, "OneMeasuredValuePerRow" ) );
 
 			var c2 = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/C2" );
 			Assert.Equal( "20", c2.GetAttributeValue( 2101 ) );
@@ -143,12 +150,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			var csvOptions = (CsvParserOptions)options;
 			csvOptions.GeneralCsvFragment.UseCustomCsvImporter = true;
 			csvOptions.CustomCsvFragment.BasicCsvLayout = layout;
-		}
-
-		private static string Value( Zenlelio.WELVIREL.Qdb.Import.Common.ImportData.DataImage image, Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.DataMeasurement measurement, string path )
-		{
-			var characteristic = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == path );
-			return measurement.Characteristics.SingleOrDefault( c => c.Uuid == characteristic.Uuid )?.Value?.GetAttributeValue( 1 );
 		}
 	}
 }
