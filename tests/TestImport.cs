@@ -276,6 +276,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 			image.Measurements.SelectMany( m => m.Characteristics ).SingleOrDefault( c => Name( c.Path ) == path )?.Value?.GetAttributeValue( 1 );
 
 		/// <summary>The value (K1) the measurement holds for the characteristic at the path, or null.</summary>
+		public static string Value( DataImage image, int measurement, string path ) => Value( image, image.Measurements[ measurement ], path );
+
 		public static string Value( DataImage image, DataMeasurement measurement, string path )
 		{
 			var characteristic = image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == path );

@@ -5,7 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
-using static Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats.FormatRun;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 {
@@ -14,9 +14,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 	/// </summary>
 	public class RemainingFormatsImportTests
 	{
-		private static readonly PathInformation Demo = new PathInformation( new PathElement( InspectionPlanEntity.Part, "Demo" ) );
-
-		private static string[] Files( string files ) => files.Split( ' ' ).Select( file => Data( file.Split( '/' )[ 0 ], file.Split( '/' )[ 1 ] ) ).ToArray();
+		private static string[] Files( string files ) => files.Split( ' ' ).Select( file => Data( file ) ).ToArray();
 
 		[Theory]
 		[InlineData( "WeldetroTransfer/shaft.dfq", "Demo/Shaft/Diameter", "10.02 10.05" )]
@@ -31,7 +29,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		{
 			var model = Connect();
 
-			FormatRun.Import( model, Demo, out var listener, Files( files ) );
+			TestImport.Import( model, Demo, out var listener, Files( files ) );
 
 			Assert.Empty( listener.AbortedImports );
 			Assert.Empty( listener.UnreadableSettings );
@@ -50,7 +48,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		{
 			var model = Connect();
 
-			FormatRun.Import( model, Demo, out var listener, Data( "WeldetroTransfer", "shaft.dfq" ) );
+			TestImport.Import( model, Demo, out var listener, Data( "WeldetroTransfer", "shaft.dfq" ) );
 
 			// The import log goes into the raw data of the database root as the upload log.
 			using( var database = model.QualityDatabaseFactory.CreateQualityDatabase( model.Connection, EmptyLoginRequestHandler.Instance ) )
@@ -67,7 +65,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		{
 			var model = Connect();
 
-			FormatRun.Import( model, Demo, out var listener, Files( "StatSvn/repo.statsvn" ) );
+			TestImport.Import( model, Demo, out var listener, Files( "StatSvn/repo.statsvn" ) );
 
 			Assert.Empty( listener.UnknownFormatSources );
 			Assert.Single( listener.UnreadableSettings );
@@ -79,7 +77,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		{
 			var model = Connect();
 
-			FormatRun.Import( model, Demo, out var listener, Files( "Prf/drawing.prf" ) );
+			TestImport.Import( model, Demo, out var listener, Files( "Prf/drawing.prf" ) );
 
 			Assert.Equal( "drawing.prf", listener.IncompleteSources.Single().GetSourceName() );
 			Assert.Empty( Written( model, Demo ) );
@@ -91,7 +89,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			if( System.Type.GetType( "Mono.Runtime" ) == null ) return;
 			var model = Connect();
 
-			FormatRun.Import( model, Demo, out var listener, Files( "Prf/drawing.prf Prf/drawing.png" ) );
+			TestImport.Import( model, Demo, out var listener, Files( "Prf/drawing.prf Prf/drawing.png" ) );
 
 			// The drawing is read with WPF's BitmapImage (PresentationCore), which Mono does not have.
 			Assert.Contains( "PresentationCore", listener.AbortedImports.Single().Reason );

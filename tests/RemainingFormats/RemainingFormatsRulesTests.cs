@@ -9,7 +9,7 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Pars
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
-using static Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats.FormatRun;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 {
