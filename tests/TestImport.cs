@@ -129,6 +129,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 			return image;
 		}
 
+		public static DataImage Parse( InspectionPlanModel model, string formatId, ImportLog log, Action<ParserOptionsBase> change, params IInputSource[] sources ) =>
+			Parse( model, formatId, change, log, sources );
+
+		public static DataImage Parse( string formatId, ImportLog log, Action<ParserOptionsBase> change, params IInputSource[] sources ) =>
+			Parse( Connect(), formatId, change, log, sources );
+
 		public static DataImage Parse( InspectionPlanModel model, ParserOptionsBase options, ImportLog log, params string[] files ) =>
 			Parse( model, options, log, Files( files ) );
 

@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 {
@@ -34,7 +35,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var log = new ImportLog();
 
-			var image = MachineParse.Run( "Dmo", log, null, MachineParse.Text( "rule.dmo", DmoDefinitions.Concat( new[] { statement } ).ToArray() ) );
+			var image = Parse( "Dmo", log, null, Text( "rule.dmo", DmoDefinitions.Concat( new[] { statement } ).ToArray() ) );
 
 			var entry = Assert.Single( log.LogEntries, e => e.Message.Contains( message ) );
 			Assert.Equal( state, entry.State );
@@ -45,9 +46,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		[Fact]
 		public void DmoActualOutputWithoutNominalOutputStillGivesItsValue()
 		{
-			var image = MachineParse.Run( "Dmo", new ImportLog(), null, MachineParse.Text( "actual.dmo", DmoDefinitions.Concat( new[] { "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray() ) );
+			var image = Parse( "Dmo", new ImportLog(), null, Text( "actual.dmo", DmoDefinitions.Concat( new[] { "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray() ) );
 
-			Assert.Equal( "0.05", MachineParse.Value( image, "CIR1/CIR1.D" ) );
+			Assert.Equal( "0.05", Value( image, "CIR1/CIR1.D" ) );
 		}
 
 		[Fact]
@@ -55,7 +56,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var log = new ImportLog();
 
-			var image = MachineParse.Run( "Dmo", log, null, MachineParse.Text( "wrapped.dmo",
+			var image = Parse( "Dmo", log, null, Text( "wrapped.dmo",
 				"FILNAM/'HOUSING',4.0",
 				"$$ a comment",
 				"F(CIR1)=FEAT/CIRCLE,INNER,CART,$",
@@ -67,8 +68,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 				"OUTPUT/FA(CIR1),TA(DIAM1)",
 				"OUTPUT/T(DIAM1)" ) );
 
-			Assert.Equal( "5", MachineImport.Attr( MachineParse.Entity( image, "CIR1/CIR1.D" ), 2100 ) );
-			Assert.Equal( "0.05", MachineParse.Value( image, "CIR1/CIR1.D" ) );
+			Assert.Equal( "5", AttributeValue( Entity( image, "CIR1/CIR1.D" ), 2100 ) );
+			Assert.Equal( "0.05", Value( image, "CIR1/CIR1.D" ) );
 			Assert.Equal( 10, Assert.Single( log.LogEntries ).Line );
 		}
 
@@ -77,21 +78,21 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		[InlineData( false, "CIR1/CIR1.D" )]
 		public void DmoPartIdSearchPlacesThePlanBelowThePartFoundOnTheServer( bool serverHasPid, string expectedPath )
 		{
-			var connection = new DatabaseConnection( "memory://" + Guid.NewGuid() );
+			var server = NewServer();
 			if( serverHasPid ) {
-				using( var database = new QualityDatabaseFactory().CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) ) {
+				using( var database = new QualityDatabaseFactory().CreateQualityDatabase( new DatabaseConnection( server ), EmptyLoginRequestHandler.Instance ) ) {
 					database.DataServiceRest.CreateParts( new[] { "Line", "Line/ProgrammID", "Line/ProgrammID/HOUSING" }.Select( Part ).ToArray() ).Wait();
 				}
 			}
 			var log = new ImportLog();
 
-			var image = MachineParse.RunOn( connection, "Dmo", log, options => {
+			var image = Parse( Connect( server ), "Dmo", log, options => {
 				var dmo = (DmoParserOptions)options;
 				dmo.PidFragment.EnablePidSearch = true;
 				dmo.PidFragment.PidExpression = ImportParserHelper.SysExp( "PartName" );
-			}, MachineParse.Text( "pid.dmo", DmoDefinitions.Concat( new[] { "OUTPUT/F(CIR1),T(DIAM1)", "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray() ) );
+			}, Text( "pid.dmo", DmoDefinitions.Concat( new[] { "OUTPUT/F(CIR1),T(DIAM1)", "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray() ) );
 
-			Assert.Equal( "0.05", MachineParse.Value( image, expectedPath ) );
+			Assert.Equal( "0.05", Value( image, expectedPath ) );
 			Assert.Equal( serverHasPid, !log.LogEntries.Any( e => e.State >= LogState.Warning ) );
 		}
 
@@ -105,24 +106,24 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		[InlineData( false )]
 		public void InsComponentWithoutToleranceIsKeptOnlyWhenTheOptionsSaySo( bool createWithoutTolerance )
 		{
-			var image = MachineParse.Run( "Ins", new ImportLog(), options => ( (InsParserOptions)options ).InsFragment.CreatePosCharacteristicsWithoutTolerance = createWithoutTolerance, MachineParse.File( "sample.ins" ) );
+			var image = Parse( "Ins", new ImportLog(), options => ( (InsParserOptions)options ).InsFragment.CreatePosCharacteristicsWithoutTolerance = createWithoutTolerance, Sample( "MachineFormats", "sample.ins" ) );
 
-			Assert.Equal( createWithoutTolerance, MachineParse.Entity( image, "P1/P1.N" ) != null );
-			Assert.NotNull( MachineParse.Entity( image, "P1/P1.X" ) );
+			Assert.Equal( createWithoutTolerance, Entity( image, "P1/P1.N" ) != null );
+			Assert.NotNull( Entity( image, "P1/P1.X" ) );
 		}
 
 		[Fact]
 		public void InsFileWithoutHeaderIsWarnedAndItsEntriesStillRead()
 		{
 			var log = new ImportLog();
-			var lines = System.IO.File.ReadAllLines( MachineImport.Sample( "sample.ins" ) ).SkipWhile( l => !l.StartsWith( "-----" ) ).ToArray();
+			var lines = System.IO.File.ReadAllLines( Data( "MachineFormats", "sample.ins" ) ).SkipWhile( l => !l.StartsWith( "-----" ) ).ToArray();
 
-			var image = MachineParse.Run( "Ins", log, null, MachineParse.Text( "noheader.ins", lines ) );
+			var image = Parse( "Ins", log, null, Text( "noheader.ins", lines ) );
 
 			var entry = Assert.Single( log.LogEntries, e => e.State == LogState.Warning );
 			Assert.Equal( 1, entry.Line );
 			Assert.Contains( "header", entry.Message );
-			Assert.Equal( "5.5", MachineImport.Attr( MachineParse.Entity( image, "P2/P2.Z" ), 2100 ) );
+			Assert.Equal( "5.5", AttributeValue( Entity( image, "P2/P2.Z" ), 2100 ) );
 		}
 
 		[Fact]
@@ -130,16 +131,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var log = new ImportLog();
 
-			var image = MachineParse.Run( "Inl", log, options => ( (InlParserOptions)options ).InlFragment.CreateMissingCharacteristics = false, MachineParse.File( "sample.inl" ) );
+			var image = Parse( "Inl", log, options => ( (InlParserOptions)options ).InlFragment.CreateMissingCharacteristics = false, Sample( "MachineFormats", "sample.inl" ) );
 
-			Assert.Null( MachineParse.Entity( image, "P1/P1.N" ) );
-			Assert.Equal( "0.02", MachineParse.Value( image, "P1/P1.X" ) );
-			Assert.Equal( "-0.03", MachineParse.Value( image, "P1/P1.Y" ) );
-			var y = MachineParse.Entity( image, "P1/P1.Y" );
-			Assert.Equal( "-0.04", MachineImport.Attr( y, 2112 ) );
-			Assert.Equal( "0.05", MachineImport.Attr( y, 2113 ) );
+			Assert.Null( Entity( image, "P1/P1.N" ) );
+			Assert.Equal( "0.02", Value( image, "P1/P1.X" ) );
+			Assert.Equal( "-0.03", Value( image, "P1/P1.Y" ) );
+			var y = Entity( image, "P1/P1.Y" );
+			Assert.Equal( "-0.04", AttributeValue( y, 2112 ) );
+			Assert.Equal( "0.05", AttributeValue( y, 2113 ) );
 			// The N line keeps only its normal, whose length needs WPF where present.
-			Assert.Null( MachineParse.Entity( image, "S1/S1.X" ) );
+			Assert.Null( Entity( image, "S1/S1.X" ) );
 			Assert.DoesNotContain( log.LogEntries, e => e.Message.Contains( "'NAME: P1" ) );
 		}
 
@@ -152,10 +153,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var log = new ImportLog();
 
-			var image = MachineParse.Run( "Ipn", log, null, MachineParse.Text( "type.ipn", "GAUGE ID\tDATA TYPE\tD P1 X", "G-1\t" + dataType + "\t0.25" ) );
+			var image = Parse( "Ipn", log, null, Text( "type.ipn", "GAUGE ID\tDATA TYPE\tD P1 X", "G-1\t" + dataType + "\t0.25" ) );
 
-			Assert.NotNull( MachineParse.Entity( image, "P1/P1.X" ) );
-			Assert.Equal( imported ? "0.25" : null, MachineParse.Value( image, "P1/P1.X" ) );
+			Assert.NotNull( Entity( image, "P1/P1.X" ) );
+			Assert.Equal( imported ? "0.25" : null, Value( image, "P1/P1.X" ) );
 			if( state != null )
 				Assert.Equal( state, Assert.Single( log.LogEntries, e => e.Message.Contains( message ) ).State );
 		}
@@ -165,7 +166,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var log = new ImportLog();
 
-			var image = MachineParse.Run( "Ipn", log, null, MachineParse.Text( "nodata.ipn", "GAUGE ID\tD P1 X" ) );
+			var image = Parse( "Ipn", log, null, Text( "nodata.ipn", "GAUGE ID\tD P1 X" ) );
 
 			Assert.Equal( LogState.Warning, Assert.Single( log.LogEntries, e => e.Message.Contains( "contains no data" ) ).State );
 			Assert.Empty( image.Measurements );
@@ -179,14 +180,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var log = new ImportLog();
 
-			var image = MachineParse.Run( "HolosAscii", log, null,
-				MachineParse.Text( "a.nom", "401 \"Werkstueck\" \"W1\"", nominal ),
-				MachineParse.Text( "a.act", "101 1 \"P1\" 1.1 2.0 3.0 0.1 0 0 0.1" ) );
+			var image = Parse( "HolosAscii", log, null,
+				Text( "a.nom", "401 \"Werkstueck\" \"W1\"", nominal ),
+				Text( "a.act", "101 1 \"P1\" 1.1 2.0 3.0 0.1 0 0 0.1" ) );
 
-			var x = MachineParse.Entity( image, "W1/P1/P1.X" );
-			Assert.Equal( target, MachineImport.Attr( x, 2101 ) );
-			Assert.Equal( lowerAllowance, MachineImport.Attr( x, 2112 ) );
-			Assert.Equal( actual, MachineParse.Value( image, "W1/P1/P1.X" ) );
+			var x = Entity( image, "W1/P1/P1.X" );
+			Assert.Equal( target, AttributeValue( x, 2101 ) );
+			Assert.Equal( lowerAllowance, AttributeValue( x, 2112 ) );
+			Assert.Equal( actual, Value( image, "W1/P1/P1.X" ) );
 			Assert.Equal( target == null, log.LogEntries.Any( e => e.Message.Contains( "Unexpected argument count for measurement point 'P1': expected 3 or 11 but found 4" ) && e.Line == 2 ) );
 		}
 
@@ -196,14 +197,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		[InlineData( "12.000", true, "P.D" )]
 		public void HolosEvlelixDiameterWithZeroNominalIsNamedNormalUnderTheSpecialExtensionRule( string nominal, bool useRule, string expectedName )
 		{
-			var image = MachineParse.Run( "HolosEvlelix", new ImportLog(), options => ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment.UseSpecialExtensionRule = useRule,
-				MachineParse.Text( "rule.hol",
+			var image = Parse( "HolosEvlelix", new ImportLog(), options => ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment.UseSpecialExtensionRule = useRule,
+				Text( "rule.hol",
 					"Teil       : T1",
 					"Nr.|Name        |A |Ist       |Soll      |OT     |UT     |Abw    |Tend",
 					"  1 P",
 					$"{"",17}D  {nominal,10} {nominal,10} {"0.040",7} {"-0.040",7} {"0.000",7}" ) );
 
-			Assert.NotNull( MachineParse.Entity( image, "P/" + expectedName ) );
+			Assert.NotNull( Entity( image, "P/" + expectedName ) );
 		}
 
 		[Theory]
@@ -212,11 +213,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		[InlineData( true, "Kontur", "Links/P/P.X" )]
 		public void HolosEvlelixSectionsOutsideTheWhiteListAreDroppedAndLabelsMakeSubpartsWhenAsked( bool subpartPerLabel, string whiteListed, string expectedPath )
 		{
-			var image = MachineParse.Run( "HolosEvlelix", new ImportLog(), options => {
+			var image = Parse( "HolosEvlelix", new ImportLog(), options => {
 				var fragment = ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment;
 				fragment.CreateSubpartPerLabel = subpartPerLabel;
 				if( whiteListed != null ) fragment.SectionNameWhiteList.Add( whiteListed );
-			}, MachineParse.Text( "sections.hol",
+			}, Text( "sections.hol",
 				"Teil       : T1",
 				"Nr.|Name        |A |Ist       |Soll      |OT     |UT     |Abw    |Tend",
 				"Links:",
@@ -224,7 +225,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 				"  1 P",
 				$"{"",17}X  {"1.010",10} {"1.000",10} {"0.040",7} {"-0.040",7} {"0.010",7}" ) );
 
-			Assert.Equal( expectedPath, image.InspectionPlan.Select( e => MachineImport.Name( e.Path ) ).SingleOrDefault( n => n.EndsWith( "P.X" ) ) );
+			Assert.Equal( expectedPath, image.InspectionPlan.Select( e => Name( e.Path ) ).SingleOrDefault( n => n.EndsWith( "P.X" ) ) );
 			// A point left without coordinates is dropped.
 			Assert.Equal( expectedPath != null, image.InspectionPlan.Any( e => e.Path.Name == "P" ) );
 		}
