@@ -202,7 +202,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 		}
 
 		/// <summary>Imports the files (below the Data folder) into /Demo of the stand-in server with the format's built-in options
-		/// changed by <paramref name="change"/>, and the default attributes the host hands the import context when given.</summary>
+		/// changed by <paramref name="change"/>; gives the import logs' entries as "state message".</summary>
+		public static List<string> ImportWithChangedDefaults( string server, Action<ImportOptionsBase> change, params string[] files ) =>
+			ImportWithChangedDefaults( server, change, null, files );
+
+		/// <summary>As above, with the default attributes the host hands the import context.</summary>
 		public static List<string> ImportWithChangedDefaults( string server, Action<ImportOptionsBase> change, Dictionary<ushort, object> defaultAttributes, params string[] files ) =>
 			Messages( Import( Connect( server ), Demo, ChangedDefaults( change ), out _, files.Select( file => Data( file ) ), defaultAttributes: defaultAttributes ) );
 
@@ -275,7 +279,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 		/// <summary>The paths ("/Demo/Sub") of the parts and characteristics of the image.</summary>
 		public static List<string> Paths( DataImage image ) => image.InspectionPlan.Parts.Cast<InspectionPlanBase>().Concat( image.InspectionPlan.Characteristics ).Select( AbsoluteName ).OrderBy( p => p ).ToList();
 
-		public static InspectionPlanBase Entity( DataImage image, string path ) => image.InspectionPlan.SingleOrDefault( e => Name( e.Path ) == path );
+		public static InspectionPlanBase EntityAt( DataImage image, string path ) => image.InspectionPlan.SingleOrDefault( e => Name( e.Path ) == path );
 
 		/// <summary>The measured value (K1) of the characteristic at the path, over all measurements of the image, or null.</summary>
 		public static string Value( DataImage image, string path ) =>

@@ -68,7 +68,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 				"OUTPUT/FA(CIR1),TA(DIAM1)",
 				"OUTPUT/T(DIAM1)" ) );
 
-			Assert.Equal( "5", AttributeValue( Entity( image, "CIR1/CIR1.D" ), 2100 ) );
+			Assert.Equal( "5", AttributeValue( EntityAt( image, "CIR1/CIR1.D" ), 2100 ) );
 			Assert.Equal( "0.05", Value( image, "CIR1/CIR1.D" ) );
 			Assert.Equal( 10, Assert.Single( log.LogEntries ).Line );
 		}
@@ -108,8 +108,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		{
 			var image = Parse( "Ins", new ImportLog(), options => ( (InsParserOptions)options ).InsFragment.CreatePosCharacteristicsWithoutTolerance = createWithoutTolerance, Sample( "MachineFormats", "sample.ins" ) );
 
-			Assert.Equal( createWithoutTolerance, Entity( image, "P1/P1.N" ) != null );
-			Assert.NotNull( Entity( image, "P1/P1.X" ) );
+			Assert.Equal( createWithoutTolerance, EntityAt( image, "P1/P1.N" ) != null );
+			Assert.NotNull( EntityAt( image, "P1/P1.X" ) );
 		}
 
 		[Fact]
@@ -123,7 +123,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			var entry = Assert.Single( log.LogEntries, e => e.State == LogState.Warning );
 			Assert.Equal( 1, entry.Line );
 			Assert.Contains( "header", entry.Message );
-			Assert.Equal( "5.5", AttributeValue( Entity( image, "P2/P2.Z" ), 2100 ) );
+			Assert.Equal( "5.5", AttributeValue( EntityAt( image, "P2/P2.Z" ), 2100 ) );
 		}
 
 		[Fact]
@@ -133,14 +133,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 
 			var image = Parse( "Inl", log, options => ( (InlParserOptions)options ).InlFragment.CreateMissingCharacteristics = false, Sample( "MachineFormats", "sample.inl" ) );
 
-			Assert.Null( Entity( image, "P1/P1.N" ) );
+			Assert.Null( EntityAt( image, "P1/P1.N" ) );
 			Assert.Equal( "0.02", Value( image, "P1/P1.X" ) );
 			Assert.Equal( "-0.03", Value( image, "P1/P1.Y" ) );
-			var y = Entity( image, "P1/P1.Y" );
+			var y = EntityAt( image, "P1/P1.Y" );
 			Assert.Equal( "-0.04", AttributeValue( y, 2112 ) );
 			Assert.Equal( "0.05", AttributeValue( y, 2113 ) );
 			// The N line keeps only its normal, whose length needs WPF where present.
-			Assert.Null( Entity( image, "S1/S1.X" ) );
+			Assert.Null( EntityAt( image, "S1/S1.X" ) );
 			Assert.DoesNotContain( log.LogEntries, e => e.Message.Contains( "'NAME: P1" ) );
 		}
 
@@ -155,7 +155,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 
 			var image = Parse( "Ipn", log, null, Text( "type.ipn", "GAUGE ID\tDATA TYPE\tD P1 X", "G-1\t" + dataType + "\t0.25" ) );
 
-			Assert.NotNull( Entity( image, "P1/P1.X" ) );
+			Assert.NotNull( EntityAt( image, "P1/P1.X" ) );
 			Assert.Equal( imported ? "0.25" : null, Value( image, "P1/P1.X" ) );
 			if( state != null )
 				Assert.Equal( state, Assert.Single( log.LogEntries, e => e.Message.Contains( message ) ).State );
@@ -184,7 +184,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 				Text( "a.nom", "401 \"Werkstueck\" \"W1\"", nominal ),
 				Text( "a.act", "101 1 \"P1\" 1.1 2.0 3.0 0.1 0 0 0.1" ) );
 
-			var x = Entity( image, "W1/P1/P1.X" );
+			var x = EntityAt( image, "W1/P1/P1.X" );
 			Assert.Equal( target, AttributeValue( x, 2101 ) );
 			Assert.Equal( lowerAllowance, AttributeValue( x, 2112 ) );
 			Assert.Equal( actual, Value( image, "W1/P1/P1.X" ) );
@@ -204,7 +204,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 					"  1 P",
 					$"{"",17}D  {nominal,10} {nominal,10} {"0.040",7} {"-0.040",7} {"0.000",7}" ) );
 
-			Assert.NotNull( Entity( image, "P/" + expectedName ) );
+			Assert.NotNull( EntityAt( image, "P/" + expectedName ) );
 		}
 
 		[Theory]

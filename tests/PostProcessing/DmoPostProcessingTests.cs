@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 {
@@ -19,14 +20,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		/// <summary>A stand-in server that holds the part /Line/Plan/P17.</summary>
 		private static string ServerWithPid()
 		{
-			var address = "memory://" + Guid.NewGuid();
+			var address = NewServer();
 			var path = new PathInformation( new[] { "Line", "Plan", "P17" }.Select( n => new PathElement( InspectionPlanEntity.Part, n ) ) );
 			StandInServer.Get( address ).CreateParts( Enumerable.Range( 1, 3 ).Select( n => new InspectionPlanPart { Path = new PathInformation( path.Take( n ) ) } ) ).Wait();
 			return address;
 		}
 
 		private static DataImage Parse( Action<DmoParserOptions> change, ImportLog log, string file = "p17.dmo" ) =>
-			TxtRun.Parse( "Dmo", change, log, file, ServerWithPid() );
+			TestImport.Parse( Connect( ServerWithPid() ), "Dmo", change, log, file.Split( ',' ).Select( f => Sample( "PostProcessing", f ) ), Demo );
 
 		[Theory]
 		[InlineData( null, "/Line/Plan/PT1" )]
@@ -41,7 +42,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 				PidMappings = new PidMappingsGroup { RegExMapping = { new PidRegExMappingEntry { FilterRegEx = "(?i)p(\\d+)\\.dmo$", Pid = "P${Capture}" } } }
 			}, log );
 
-			Assert.Contains( characteristic, TxtRun.Paths( image ) );
+			Assert.Contains( characteristic, Paths( image ) );
 			Assert.Equal( pidPartName == "Cell", log.LogEntries.Any( e => e.State == LogState.Error && e.Message == "Could not find pid P17 in database" ) );
 		}
 
@@ -55,7 +56,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 
 			var image = Parse( o => o.PidFragment = new PidFragment { EnablePidSearch = true, PidExpression = expression }, log );
 
-			Assert.Contains( "/Demo/PT1", TxtRun.Paths( image ) );
+			Assert.Contains( "/Demo/PT1", Paths( image ) );
 			Assert.Contains( log.LogEntries, e => e.State == LogState.Error && e.Message.StartsWith( message ) );
 		}
 
@@ -67,7 +68,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var image = Parse( o => o.TruncationFragment = new TruncationFragment { ApplyMpNameRule = apply, MpNameRule = rule }, new ImportLog() );
 
-			Assert.Contains( characteristic, TxtRun.Paths( image ) );
+			Assert.Contains( characteristic, Paths( image ) );
 		}
 
 		[Fact]
@@ -75,7 +76,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var image = Parse( o => { }, new ImportLog(), "p17.dmo,p18.dmo" );
 
-			Assert.Equal( new[] { "/", "/Demo", "/Demo/PT1", "/Demo/PT2" }, TxtRun.Paths( image ) );
+			Assert.Equal( new[] { "/", "/Demo", "/Demo/PT1", "/Demo/PT2" }, Paths( image ) );
 		}
 	}
 }

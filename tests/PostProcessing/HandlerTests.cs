@@ -8,6 +8,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TreeMerging;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 {
@@ -107,13 +108,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var parser = new AttributeFallbackValuesParser();
 			var values = parser.ParseFallbackValues( "K1001=Lot 7; K3 = \"a;b\"", "/Demo" );
-			var server = PipelineRun.NewServer();
+			var server = NewServer();
 
-			PipelineRun.Import( server, o => { }, values, "bracket.txt" );
+			ImportWithChangedDefaults( server, o => { }, values, "PostProcessing/bracket.txt" );
 
 			Assert.Empty( parser.LogEntries );
-			Assert.Equal( "Lot 7", PipelineRun.Part( server, "/Demo/Bracket/Left" ).GetAttributeValue( 1001 ) );
-			Assert.Equal( "a;b", PipelineRun.Measurements( server ).Single().GetAttributeValue( 3 ) );
+			Assert.Equal( "Lot 7", ServerPart( server, "/Demo/Bracket/Left" ).GetAttributeValue( 1001 ) );
+			Assert.Equal( "a;b", ServerMeasurements( server ).Single().GetAttributeValue( 3 ) );
 		}
 
 		[Theory]

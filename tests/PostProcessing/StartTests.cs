@@ -13,6 +13,7 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.Tests.Options;
 using static Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments.ExternalToolsFragment;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 {
@@ -26,10 +27,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		/// <summary>The Txt options with a rule of each kind switched on, and one wrong mapping.</summary>
 		private static ImportOptionsBase Options()
 		{
-			var options = (ImportOptions<TxtParserOptions>)OptionsRun.TxtOptions( "post-processing" );
+			var options = (ImportOptions<TxtParserOptions>)TxtOptions( "post-processing" );
 			var parser = options.ParserOptions;
 			parser.ExternalToolsFragment.ExternalToolConfigurations = new List<ExternalToolConfiguration> {
-				new ExternalToolConfiguration { IsToolUsed = true, ToolPath = TxtRun.Data( "convert.sh" ), ToolArguments = "I $SourcePath $TargetPath" }
+				new ExternalToolConfiguration { IsToolUsed = true, ToolPath = Data( "PostProcessing", "convert.sh" ), ToolArguments = "I $SourcePath $TargetPath" }
 			};
 			parser.MappingFragment.Mappings.Single( m => m.AttributeKey == 8 ).Value.TranslationTable.Add( new ReplacementTableEntry( "Mill*", "Smith" ) );
 			parser.MappingFragment.Mappings.Add( new MappingEntry( "Measurement", 3, new MappingValue( "${ String.Left( TOOL, 3 ) }" ) ) );
@@ -61,9 +62,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		public void OptionsFileSwitchesTheRulesOnInAnImport()
 		{
 			var settings = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString() );
-			OptionsRun.SaveFile( Path.Combine( settings, "User", "ImportOptions", "Txt.ImportOptions" ), OptionsRun.Tree( Options() ) );
+			SaveFile( Path.Combine( settings, "User", "ImportOptions", "Txt.ImportOptions" ), Tree( Options() ) );
 
-			var lines = RunHost( "--settings", settings, "--server", "memory://start", "import", "/Demo", TxtRun.Data( "bracket.txt" ) );
+			var lines = RunHost( "--settings", settings, "--server", "memory://start", "import", "/Demo", Data( "PostProcessing", "bracket.txt" ) );
 			Directory.Delete( settings, true );
 
 			Assert.Contains( "part /Demo/Holder [1001]=Fallback", lines );

@@ -4,11 +4,14 @@ using System.Globalization;
 using System.Linq;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
+using Zenlelio.WELVIREL.Qdb.Import.Common.ImportData;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.MandatoryFields;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.PathRules;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttributeMapping;
+using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using static Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fragments.ExternalToolsFragment;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 {
@@ -17,7 +20,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 	/// </summary>
 	public class TxtPostProcessingTests
 	{
-		private static string MeasurementAttribute( Zenlelio.WELVIREL.Qdb.Import.Common.ImportData.DataImage image, ushort key ) =>
+		/// <summary>Parses bracket.txt to /Demo with the Txt format's built-in options changed by the test.</summary>
+		private static DataImage Parse( Action<TxtParserOptions> change, ImportLog log ) =>
+			TestImport.Parse( Connect(), "Txt", change, log, new[] { Sample( "PostProcessing", "bracket.txt" ) }, Demo );
+
+		private static string MeasurementAttribute( DataImage image, ushort key ) =>
 			image.Measurements.Single().GetAttributeValue( key );
 
 		[Fact]
@@ -25,12 +32,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var log = new ImportLog();
 
-			var image = TxtRun.Parse( o => { }, log );
+			var image = Parse( o => { }, log );
 
 			Assert.Equal( new DateTime( 2024, 3, 5, 13, 45, 10 ), image.Measurements.Single().GetAttribute( 4 ).RawValue );
 			Assert.Equal( "Miller", MeasurementAttribute( image, 8 ) );
-			Assert.Contains( "/Demo/Bracket/Left/P1/P1.X", TxtRun.Paths( image ) );
-			Assert.Empty( TxtRun.Messages( log ) );
+			Assert.Contains( "/Demo/Bracket/Left/P1/P1.X", Paths( image ) );
+			Assert.Empty( Messages( log ) );
 		}
 
 		[Theory]
@@ -38,7 +45,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		[InlineData( "en-US", "2024-05-03" )]
 		public void MappingReadsTheDateInTheEntrysCulture( string culture, string date )
 		{
-			var image = TxtRun.Parse( o => o.MappingFragment.Mappings.Single( m => m.AttributeKey == 4 ).Value.CultureIdent = new MappingCultureItem( CultureInfo.GetCultureInfo( culture ) ), new ImportLog() );
+			var image = Parse( o => o.MappingFragment.Mappings.Single( m => m.AttributeKey == 4 ).Value.CultureIdent = new MappingCultureItem( CultureInfo.GetCultureInfo( culture ) ), new ImportLog() );
 
 			Assert.Equal( DateTime.Parse( date, CultureInfo.InvariantCulture ).Add( new TimeSpan( 13, 45, 10 ) ), image.Measurements.Single().GetAttribute( 4 ).RawValue );
 		}
@@ -48,7 +55,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		[InlineData( false, null )]
 		public void AutomapFillsAttributesFromTemplatesNamedByKey( bool automap, string expected )
 		{
-			var image = TxtRun.Parse( o => o.MappingFragment.Automap = automap, new ImportLog() );
+			var image = Parse( o => o.MappingFragment.Automap = automap, new ImportLog() );
 
 			Assert.Equal( expected, MeasurementAttribute( image, 6 ) );
 		}
@@ -56,9 +63,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		[Fact]
 		public void FilePropertiesAreTemplatesForMapping()
 		{
-			var image = TxtRun.Parse( o => o.MappingFragment.Mappings.Add( new MappingEntry( "Measurement", 9, new MappingValue( "${FilePath} in ${SourceFolder}" ) ) ), new ImportLog() );
+			var image = Parse( o => o.MappingFragment.Mappings.Add( new MappingEntry( "Measurement", 9, new MappingValue( "${FilePath} in ${SourceFolder}" ) ) ), new ImportLog() );
 
-			Assert.Equal( TxtRun.Data( "bracket.txt" ) + " in " + System.IO.Path.GetDirectoryName( TxtRun.Data( "bracket.txt" ) ), MeasurementAttribute( image, 9 ) );
+			Assert.Equal( Data( "PostProcessing", "bracket.txt" ) + " in " + System.IO.Path.GetDirectoryName( Data( "PostProcessing", "bracket.txt" ) ), MeasurementAttribute( image, 9 ) );
 		}
 
 		[Theory]
@@ -67,7 +74,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		[InlineData( "Mayer", "Smith", "Miller" )]
 		public void TranslationTableReplacesMatchingValues( string match, string result, string expected )
 		{
-			var image = TxtRun.Parse( o => o.MappingFragment.Mappings.Single( m => m.AttributeKey == 8 ).Value.TranslationTable.Add( new ReplacementTableEntry( match, result ) ), new ImportLog() );
+			var image = Parse( o => o.MappingFragment.Mappings.Single( m => m.AttributeKey == 8 ).Value.TranslationTable.Add( new ReplacementTableEntry( match, result ) ), new ImportLog() );
 
 			Assert.Equal( expected, MeasurementAttribute( image, 8 ) );
 		}
@@ -81,25 +88,25 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		[InlineData( CreateParentPartPolicy.BuildHierarchyOnRoot, false, true, "/bracket/P1" )]
 		public void ParentPartPolicyDecidesWhereThePartGoes( CreateParentPartPolicy policy, bool rules, bool moveRootCharacteristics, string characteristic )
 		{
-			var image = TxtRun.Parse( o => {
+			var image = Parse( o => {
 				o.PathRuleFragment.Policy = policy.ToString();
 				o.PathRuleFragment.MoveRootCharacteristics = moveRootCharacteristics;
 				if( !rules )
 					o.PathRuleFragment.Rules.Clear();
 			}, new ImportLog() );
 
-			Assert.Contains( characteristic, TxtRun.Paths( image ) );
+			Assert.Contains( characteristic, Paths( image ) );
 		}
 
 		[Fact]
 		public void PathRuleFallsBackToDefaultAndAppliesValueMappings()
 		{
-			var image = TxtRun.Parse( o => o.PathRuleFragment.Rules = new List<PathRule> {
+			var image = Parse( o => o.PathRuleFragment.Rules = new List<PathRule> {
 				new PathRule( "${TYPE}", new[] { new ReplacementTableEntry( "#comment", "" ), new ReplacementTableEntry( "Br?cket", "Holder" ) } ),
 				new PathRule( "${MISSING}" ) { DefaultValue = "Unknown" }
 			}, new ImportLog() );
 
-			Assert.Contains( "/Demo/Holder/Unknown/P1", TxtRun.Paths( image ) );
+			Assert.Contains( "/Demo/Holder/Unknown/P1", Paths( image ) );
 		}
 
 		[Fact]
@@ -107,9 +114,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var log = new ImportLog();
 
-			var image = TxtRun.Parse( o => o.PathRuleFragment.Rules.Insert( 0, new PathRule( "${ Substring( TYPE, }" ) ), log );
+			var image = Parse( o => o.PathRuleFragment.Rules.Insert( 0, new PathRule( "${ Substring( TYPE, }" ) ), log );
 
-			Assert.Contains( "/Demo/Bracket/Left/P1", TxtRun.Paths( image ) );
+			Assert.Contains( "/Demo/Bracket/Left/P1", Paths( image ) );
 			Assert.Contains( log.LogEntries, e => e.State == LogState.Error && e.Message.Contains( "Could not apply path rule" ) );
 		}
 
@@ -124,9 +131,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var log = new ImportLog();
 
-			TxtRun.Parse( o => o.MandatoryFieldFragment.MandatoryFields.Add( new MandatoryFieldEntry { FieldExpression = expression, FieldProperty = property, ImportMessageType = severity, IsActiv = true } ), log );
+			Parse( o => o.MandatoryFieldFragment.MandatoryFields.Add( new MandatoryFieldEntry { FieldExpression = expression, FieldProperty = property, ImportMessageType = severity, IsActiv = true } ), log );
 
-			Assert.Equal( message == null ? new string[0] : new[] { message }, TxtRun.Messages( log ) );
+			Assert.Equal( message == null ? new string[0] : new[] { message }, Messages( log ) );
 		}
 
 		[Fact]
@@ -134,12 +141,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var log = new ImportLog();
 
-			var image = TxtRun.Parse( o => o.ExternalToolsFragment.ExternalToolConfigurations = new List<ExternalToolConfiguration> {
-				new ExternalToolConfiguration { IsToolUsed = true, ToolPath = TxtRun.Data( "convert.sh" ), ToolArguments = "I $SourcePath $TargetPath" }
+			var image = Parse( o => o.ExternalToolsFragment.ExternalToolConfigurations = new List<ExternalToolConfiguration> {
+				new ExternalToolConfiguration { IsToolUsed = true, ToolPath = Data( "PostProcessing", "convert.sh" ), ToolArguments = "I $SourcePath $TargetPath" }
 			}, log );
 
-			Assert.Contains( "/Demo/Converted/Left/P1", TxtRun.Paths( image ) );
-			Assert.Contains( "Info The input source was converted to FlexTxt format.", TxtRun.Messages( log ) );
+			Assert.Contains( "/Demo/Converted/Left/P1", Paths( image ) );
+			Assert.Contains( "Info The input source was converted to FlexTxt format.", Messages( log ) );
 		}
 
 		[Theory]
@@ -150,8 +157,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		{
 			var log = new ImportLog();
 
-			var image = TxtRun.Parse( o => o.ExternalToolsFragment.ExternalToolConfigurations = new List<ExternalToolConfiguration> {
-				new ExternalToolConfiguration { IsToolUsed = true, ToolPath = TxtRun.Data( tool ), ToolArguments = arguments }
+			var image = Parse( o => o.ExternalToolsFragment.ExternalToolConfigurations = new List<ExternalToolConfiguration> {
+				new ExternalToolConfiguration { IsToolUsed = true, ToolPath = Data( "PostProcessing", tool ), ToolArguments = arguments }
 			}, log );
 
 			Assert.Empty( image.InspectionPlan.Characteristics );
