@@ -9,6 +9,7 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Migr
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories.Exceptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 {
@@ -20,7 +21,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 	{
 		private static JObject Upgrade( string file )
 		{
-			var tree = JObject.Parse( File.ReadAllText( OptionsRun.Data( file ) ) );
+			var tree = JObject.Parse( File.ReadAllText( Data( "Options", file ) ) );
 			new ImportOptionsUpgradeHandler().Upgrade( tree );
 			return tree;
 		}
@@ -28,10 +29,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[Fact]
 		public void OptionsStoredAtVersion1AreMigratedAndImport()
 		{
-			var file = OptionsRun.SaveFile( Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".ImportOptions" ), JObject.Parse( File.ReadAllText( OptionsRun.Data( "txt-1.0.json" ) ) ) );
+			var file = SaveFile( Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".ImportOptions" ), JObject.Parse( File.ReadAllText( Data( "Options", "txt-1.0.json" ) ) ) );
 			var run = new OptionsRun();
 
-			var paths = run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( "Demo" ), new FileImportOptionsSourceFactory( file ), Data( "Options", "part.txt" ) );
 
 			Assert.Empty( run.SettingsErrors );
 			// The path rule of 1.0 (its value mapping renamed at 3.0) builds the part Lot-A below the import root.
@@ -68,10 +69,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		{
 			var tree = JObject.Parse( "{ 'ImportFormat': 'Txt', 'ParserOptions': { 'PathRuleFragment': { 'Policy': 'BuildHierarchyOnImportRoot', 'Rules': [ { 'Value': 'Lot7' } ] } } }" );
 			tree.AddFirst( new JProperty( "Version", version ) );
-			var file = OptionsRun.SaveFile( Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".ImportOptions" ), tree );
+			var file = SaveFile( Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".ImportOptions" ), tree );
 			var run = new OptionsRun();
 
-			var paths = run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( "Demo" ), new FileImportOptionsSourceFactory( file ), Data( "Options", "part.txt" ) );
 
 			Assert.Empty( run.SettingsErrors );
 			Assert.Contains( "/Demo/Lot7/C1/C1.X", paths );
@@ -171,7 +172,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[InlineData( "7.1.0.0" )]
 		public void NewerVersionsAreLeftAsTheyAreAndRefused( string version )
 		{
-			var tree = JObject.Parse( File.ReadAllText( OptionsRun.Data( "metrolog-7.0.0.0.json" ) ) );
+			var tree = JObject.Parse( File.ReadAllText( Data( "Options", "metrolog-7.0.0.0.json" ) ) );
 			tree[ "Version" ] = version;
 
 			new ImportOptionsUpgradeHandler().Upgrade( tree );
@@ -184,7 +185,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[Fact]
 		public void AVersionOutsideTheStepChainStopsTheMigration()
 		{
-			var tree = JObject.Parse( File.ReadAllText( OptionsRun.Data( "holos-4.1.0.0.json" ) ) );
+			var tree = JObject.Parse( File.ReadAllText( Data( "Options", "holos-4.1.0.0.json" ) ) );
 			tree[ "Version" ] = "4.1.0";
 
 			var exception = Assert.Throws<InvalidOperationException>( () => new ImportOptionsUpgradeHandler().Upgrade( tree ) );

@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 {
@@ -24,11 +25,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[Fact]
 		public void SavedOptionsLoadBackAndImport()
 		{
-			var file = OptionsRun.SaveFile( TempFile(), OptionsRun.Tree( OptionsRun.TxtOptions( "lot rule", "Lot7" ) ) );
+			var file = SaveFile( TempFile(), Tree( TxtOptions( "lot rule", "Lot7" ) ) );
 
 			var source = FileImportOptionsSourceFactory.Create( file );
 			var run = new OptionsRun();
-			var paths = run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( "Demo" ), new FileImportOptionsSourceFactory( file ), Data( "Options", "part.txt" ) );
 
 			Assert.True( source.IsValidConfiguration() );
 			Assert.Equal( "7.0.6.0", source.GetConfigurationVersion().ToString() );
@@ -45,15 +46,15 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[InlineData( "ImportFormat", "'Nope'", "Cannot read import options for import of {0}: Unknown format identifier: Nope" )]
 		public void AFileTheImportCannotUseIsRefusedWithItsReason( string property, string value, string message )
 		{
-			var tree = OptionsRun.Tree( OptionsRun.TxtOptions( "refused", "Lot7" ) );
+			var tree = Tree( TxtOptions( "refused", "Lot7" ) );
 			tree[ property ] = JToken.Parse( value );
-			var file = OptionsRun.SaveFile( TempFile(), tree );
+			var file = SaveFile( TempFile(), tree );
 			var run = new OptionsRun();
 
-			var paths = run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( "Demo" ), new FileImportOptionsSourceFactory( file ), Data( "Options", "part.txt" ) );
 
 			Assert.Empty( paths );
-			Assert.StartsWith( string.Format( message, OptionsRun.Data( "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
+			Assert.StartsWith( string.Format( message, Data( "Options", "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
 			File.Delete( file );
 		}
 
@@ -67,9 +68,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 				File.WriteAllText( file, content );
 			var run = new OptionsRun();
 
-			run.Import( OptionsRun.Part( "Demo" ), new FileImportOptionsSourceFactory( file ), OptionsRun.Data( "part.txt" ) );
+			run.Import( Part( "Demo" ), new FileImportOptionsSourceFactory( file ), Data( "Options", "part.txt" ) );
 
-			Assert.StartsWith( string.Format( message, OptionsRun.Data( "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
+			Assert.StartsWith( string.Format( message, Data( "Options", "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
 			File.Delete( file );
 		}
 	}

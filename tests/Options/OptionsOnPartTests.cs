@@ -9,6 +9,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 {
@@ -20,7 +21,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 	{
 		private static ImportConfiguration.Models.ImportOptions.ImportOptionsSource Load( OptionsRun run, string part )
 		{
-			return new InspectionPlanModelImportOptionsSourceFactory( OptionsRun.Part( part.Split( '/' ) ), run.Model ).CreateImportOptionsSource( ImportFormatCollection.GetFormat( "Txt" ) );
+			return new InspectionPlanModelImportOptionsSourceFactory( Part( part.Split( '/' ) ), run.Model ).CreateImportOptionsSource( ImportFormatCollection.GetFormat( "Txt" ) );
 		}
 
 		[Fact]
@@ -28,24 +29,24 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		{
 			var run = new OptionsRun( "Demo" );
 
-			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "on the part", "Lot7" ) ) );
+			run.Commit( Part( "Demo" ), "Txt", Tree( TxtOptions( "on the part", "Lot7" ) ) );
 			var source = Load( run, "Demo" );
 
 			Assert.True( source.IsValidConfiguration() );
 			Assert.Equal( "on the part", source.GetComment() );
-			Assert.Equal( OptionsRun.Part( "Demo" ), Assert.IsType<QdbImportSettingsLocation>( source.GetSettingsLocation() ).PartPath );
+			Assert.Equal( Part( "Demo" ), Assert.IsType<QdbImportSettingsLocation>( source.GetSettingsLocation() ).PartPath );
 		}
 
 		[Fact]
 		public void EditsNotYetInTheSourceAreOverlaidBeforeTheCommit()
 		{
 			var run = new OptionsRun( "Demo" );
-			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "loaded" ) ) );
+			run.Commit( Part( "Demo" ), "Txt", Tree( TxtOptions( "loaded" ) ) );
 
 			// The dialog folds the control's pending edits into the loaded source, then commits the result.
-			var edited = Load( run, "Demo" ).CopyAndOverlay( OptionsRun.TxtOptions( "edited", "Lot7" ) );
-			run.Commit( OptionsRun.Part( "Demo" ), "Txt", edited.CopyTree() );
-			var paths = run.Import( OptionsRun.Part( "Demo" ), run.HostChain( OptionsRun.Part( "Demo" ) ), OptionsRun.Data( "part.txt" ) );
+			var edited = Load( run, "Demo" ).CopyAndOverlay( TxtOptions( "edited", "Lot7" ) );
+			run.Commit( Part( "Demo" ), "Txt", edited.CopyTree() );
+			var paths = run.Import( Part( "Demo" ), HostChain( run.Model, Part( "Demo" ) ), Data( "Options", "part.txt" ) );
 
 			Assert.Equal( "edited", Load( run, "Demo" ).GetComment() );
 			Assert.Contains( "/Demo/Lot7/C1", paths );
@@ -57,34 +58,34 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		public void RawDataThatHoldsNoOptionsIsPassedOverOrReported( bool zipWithoutOptions, string expectedPath, string expectedError )
 		{
 			var run = new OptionsRun( "Demo", "Demo/Sub" );
-			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "parent", "OnDemo" ) ) );
+			run.Commit( Part( "Demo" ), "Txt", Tree( TxtOptions( "parent", "OnDemo" ) ) );
 			var bytes = new byte[] { 1, 2, 3 };
 			if( zipWithoutOptions ) {
 				var location = new BufferConfigurationLocation( null, new ZipStreamConverter( "Other.json", new TextJsonStreamConverter() ), null );
 				location.Save( new JObject() );
 				bytes = location.Buffer;
 			}
-			var sub = run.Model[ OptionsRun.Part( "Demo", "Sub" ) ];
+			var sub = run.Model[ Part( "Demo", "Sub" ) ];
 			var information = new RawDataInformation( RawDataTargetEntity.CreateForPart( sub.Uuid ), -1 ) { FileName = "Txt.ImportOptions" };
 			run.Model.RawDataModel.WriteRawDataAsync( new[] { RawDataHelper.CreateRawDataEntry( bytes, information ) } ).Wait();
 
-			var paths = run.Import( OptionsRun.Part( "Demo", "Sub" ), run.HostChain( OptionsRun.Part( "Demo", "Sub" ) ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( "Demo", "Sub" ), HostChain( run.Model, Part( "Demo", "Sub" ) ), Data( "Options", "part.txt" ) );
 
 			if( expectedPath != null )
 				Assert.Contains( expectedPath, paths );
 			else
-				Assert.StartsWith( string.Format( expectedError, OptionsRun.Data( "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
+				Assert.StartsWith( string.Format( expectedError, Data( "Options", "part.txt" ) ), Assert.Single( run.SettingsErrors ) );
 		}
 
 		[Fact]
 		public void ACommitReplacesTheStoredOptionsAndADeleteRemovesThem()
 		{
 			var run = new OptionsRun( "Demo" );
-			var part = run.Model[ OptionsRun.Part( "Demo" ) ];
+			var part = run.Model[ Part( "Demo" ) ];
 			var target = RawDataTargetEntity.CreateForPart( part.Uuid );
 
-			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "first" ) ) );
-			run.Commit( OptionsRun.Part( "Demo" ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( "second" ) ) );
+			run.Commit( Part( "Demo" ), "Txt", Tree( TxtOptions( "first" ) ) );
+			run.Commit( Part( "Demo" ), "Txt", Tree( TxtOptions( "second" ) ) );
 
 			Assert.Equal( "second", Load( run, "Demo" ).GetComment() );
 			using( var database = run.Model.QualityDatabaseFactory.CreateQualityDatabase( run.Connection, EmptyLoginRequestHandler.Instance ) )

@@ -6,6 +6,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Environment;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Factories;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ImportSettingsLocation;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 {
@@ -27,7 +28,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 			// base folder is pointed elsewhere for the scoped factories made here.
 			HierarchicDefaultImportOptionsSourceFactory.Build( ImportFormatCollection.GetFormat( "Txt" ) );
 			var chain = new HierarchicImportOptionsSourceFactory();
-			chain.AddFactory( new InspectionPlanModelImportOptionsSourceFactory( OptionsRun.Part( partPath.Split( '/' ) ), run.Model ) );
+			chain.AddFactory( new InspectionPlanModelImportOptionsSourceFactory( Part( partPath.Split( '/' ) ), run.Model ) );
 			lock( _DirectoriesLock ) {
 				var previous = Directories.SettingsBaseDirectory;
 				Directories.SettingsBaseDirectory = settingsBase;
@@ -42,7 +43,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 
 		private static void Store( string settingsBase, string scope, string rule )
 		{
-			OptionsRun.SaveFile( Path.Combine( settingsBase, scope, "ImportOptions", "Txt.ImportOptions" ), OptionsRun.Tree( OptionsRun.TxtOptions( scope, rule ) ) );
+			SaveFile( Path.Combine( settingsBase, scope, "ImportOptions", "Txt.ImportOptions" ), Tree( TxtOptions( scope, rule ) ) );
 		}
 
 		[IomapFact]
@@ -52,7 +53,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 			// a path rule stored at version 1.0.
 			var run = new OptionsRun( "Demo" );
 
-			var paths = run.Import( OptionsRun.Part( "Demo" ), Chain( run, "Demo", Path.GetDirectoryName( OptionsRun.Data( "settings/User" ) ) ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( "Demo" ), Chain( run, "Demo", Path.GetDirectoryName( Data( "Options", "settings/User" ) ) ), Data( "Options", "part.txt" ) );
 
 			Assert.Equal( new[] { "/Demo", "/Demo/Lot-A", "/Demo/Lot-A/C1", "/Demo/Lot-A/C1/C1.X", "/Demo/Lot-A/C1/C1.Y" }, paths );
 		}
@@ -71,10 +72,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 				Store( settingsBase, scope, scope );
 			var run = new OptionsRun( "Demo", "Demo/Sub" );
 			foreach( var part in parts.Split( new[] { ',' }, StringSplitOptions.RemoveEmptyEntries ) )
-				run.Commit( OptionsRun.Part( part.Split( '/' ) ), "Txt", OptionsRun.Tree( OptionsRun.TxtOptions( part, part == "Demo" ? "OnDemo" : "OnSub" ) ) );
+				run.Commit( Part( part.Split( '/' ) ), "Txt", Tree( TxtOptions( part, part == "Demo" ? "OnDemo" : "OnSub" ) ) );
 			var target = parts == "" ? "Demo" : "Demo/Sub";
 
-			var paths = run.Import( OptionsRun.Part( target.Split( '/' ) ), Chain( run, target, settingsBase ), OptionsRun.Data( "part.txt" ) );
+			var paths = run.Import( Part( target.Split( '/' ) ), Chain( run, target, settingsBase ), Data( "Options", "part.txt" ) );
 
 			Assert.Contains( expected, paths );
 			if( Directory.Exists( settingsBase ) )
