@@ -82,6 +82,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 		public static CsvSettings Settings( SolnedorCsvImporterDialect dialect = SolnedorCsvImporterDialect.RalvaLio ) =>
 			new CsvSettings { SolnedorCsvImporterDialect = dialect, MirrorSolnedorCharacteristics = false, NotMirrorableSolnedorChars = new string[ 0 ] };
 
+		/// <summary>The parser factory the import uses, on the model's server.</summary>
+		public static ImportParserFactory ParserFactory( InspectionPlanModel model, CsvSettings settings = null ) =>
+			new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, settings ?? Settings(), new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
+
 		public static ParserOptionsBase DefaultOptions( string formatId ) => DefaultImportOptionsBuilder.Build( ImportFormatCollection.GetFormat( formatId ) ).GetParserOptions();
 
 		/// <summary>The built-in Txt options with a comment and, when given, one path rule that builds a part below the import root.</summary>
@@ -119,8 +123,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 
 		public static DataImage Parse( InspectionPlanModel model, ParserOptionsBase options, ImportLog log, IEnumerable<IInputSource> sources, PathInformation target = null, CsvSettings settings = null )
 		{
-			var factory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, settings ?? Settings(), new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			var parser = factory.CreateImportParser( sources.ToList(), options );
+			var parser = ParserFactory( model, settings ).CreateImportParser( sources.ToList(), options );
 			var context = new ImportContext( target ?? PathInformation.Root );
 			var hints = ImportRequestHints.Measurements | ImportRequestHints.RawData;
 			var image = parser.ImportStep( context, hints, log );
@@ -188,7 +191,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 		{
 			listener = new ImportViewModelErrorListener( model );
 			var descriptions = Describe( listener, optionsFactory, settingsErrors, formats, files );
-			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, Settings(), new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
+			var parserFactory = ParserFactory( model );
 			var context = defaultAttributes == null ? new ImportContext( partPath ) : new ImportContext( partPath, defaultAttributes );
 			var log = new List<LogEntry>();
 			using( var importer = new SourceGroupImporter( model, context, parserFactory, descriptions, listener, listener ) ) {

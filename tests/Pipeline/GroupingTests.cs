@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 {
@@ -16,11 +17,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 	/// </summary>
 	public class GroupingTests
 	{
-		private static string Data( string file )
-		{
-			return Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "Data", file );
-		}
-
 		[Theory]
 		// Several formats in one call, multi-file formats grouped, the control file bound to its group by name.
 		[InlineData( new[] { "Pipeline/gauge.act", "Prf/drawing.png", "Pipeline/plate.dummy", "WeldetroTransfer/pair.dfx", "Pipeline/notes.xyz",

@@ -16,6 +16,7 @@ using Zenlelio.WELVIREL.Qdb.Import.Common.ImportLogging.Models;
 using Zenlelio.WELVIREL.Qdb.Import.Host;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions;
 using Zenlelio.WELVIREL.Qdb.Import.ImportFormats;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 {
@@ -25,11 +26,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 	/// </summary>
 	public class ImportHostTests
 	{
-		internal static string Data( string file )
-		{
-			return Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "Data", "Pipeline", file );
-		}
-
 		private static int Run( out List<string> lines, params string[] args )
 		{
 			var output = new StringWriter();
@@ -38,15 +34,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 			return result;
 		}
 
-		private static string NewServer()
-		{
-			return "memory://" + Guid.NewGuid();
-		}
-
 		[Fact]
 		public void ImportWritesPlanMeasurementsAndControlFileRawData()
 		{
-			var result = Run( out var lines, "--server", NewServer(), "import", "/Demo", Data( "plate.dummy" ), Data( "plate.ctl" ) );
+			var result = Run( out var lines, "--server", NewServer(), "import", "/Demo", Data( "Pipeline", "plate.dummy" ), Data( "Pipeline", "plate.ctl" ) );
 
 			Assert.Equal( 0, result );
 			Assert.StartsWith( "  raw data UploadLog.txt", lines[ 8 ] );
@@ -69,8 +60,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 				"  value /Demo/Root/MP1 [1]=20",
 				"measurement /Demo/Root",
 				"  raw data plate-note.txt (8 bytes)",
-				"log Uploaded " + Data( "plate.dummy" ) }, lines.Where( ( line, index ) => index != 8 ).TakeWhile( line => !line.StartsWith( "log DataStreaming" ) ) );
-			Assert.Contains( "log DataStreaming Info " + Data( "plate.dummy" ) + ": New characteristic: /Demo/Root/MP1/Y", lines );
+				"log Uploaded " + Data( "Pipeline", "plate.dummy" ) }, lines.Where( ( line, index ) => index != 8 ).TakeWhile( line => !line.StartsWith( "log DataStreaming" ) ) );
+			Assert.Contains( "log DataStreaming Info " + Data( "Pipeline", "plate.dummy" ) + ": New characteristic: /Demo/Root/MP1/Y", lines );
 		}
 
 		[Theory]
@@ -81,17 +72,17 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 		{
 			var args = new List<string> { "--server", NewServer() };
 			if( format != null ) args.AddRange( new[] { "--format", format } );
-			args.AddRange( new[] { "import", "/Demo", Data( failing ), Data( "plate.dummy" ) } );
+			args.AddRange( new[] { "import", "/Demo", Data( "Pipeline", failing ), Data( "Pipeline", "plate.dummy" ) } );
 
 			var result = Run( out var lines, args.ToArray() );
 
 			Assert.Equal( 1, result );
-			Assert.Contains( "log Uploaded " + Data( "plate.dummy" ), lines );
+			Assert.Contains( "log Uploaded " + Data( "Pipeline", "plate.dummy" ), lines );
 			Assert.Contains( "  value /Demo/Root/MP1 [1]=20", lines );
 			var error = Assert.Single( lines, line => line.StartsWith( "log Error " ) );
-			Assert.StartsWith( "log Error " + Data( failing ) + ": " + message, error );
+			Assert.StartsWith( "log Error " + Data( "Pipeline", failing ) + ": " + message, error );
 			// A file that was detected but failed while loading is aborted; the strategy goes on with the next.
-			Assert.Equal( message == null, lines.Contains( "log Aborted " + Data( failing ) ) );
+			Assert.Equal( message == null, lines.Contains( "log Aborted " + Data( "Pipeline", failing ) ) );
 		}
 
 		/// <summary>
@@ -121,14 +112,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 					new RawDataInformation( RawDataTargetEntity.CreateForPart( demoUuid ), -1 ) { FileName = "TestDummy.ImportOptions" } ) ).Wait();
 			}
 
-			Run( out var first, "--server", server, "import", "/Demo", Data( "plate.dummy" ) );
+			Run( out var first, "--server", server, "import", "/Demo", Data( "Pipeline", "plate.dummy" ) );
 			using( var database = factory.CreateQualityDatabase( connection, EmptyLoginRequestHandler.Instance ) )
 			{
 				var y = database.DataServiceRest.GetCharacteristics( PathInformation.Combine( demo, new PathElement( InspectionPlanEntity.Part, "Root" ) ), ushort.MaxValue ).Result.Single( c => c.Path.Name == "Y" );
 				y.Attributes = new[] { new PiWeb.Api.DataService.Rest.Attribute( 2022, "changed" ) };
 				database.DataServiceRest.UpdateCharacteristics( new[] { y } ).Wait();
 			}
-			var result = Run( out var second, "--server", server, "import", "/Demo", Data( "plate.dummy" ) );
+			var result = Run( out var second, "--server", server, "import", "/Demo", Data( "Pipeline", "plate.dummy" ) );
 
 			Assert.Equal( 0, result );
 			// The preview lists nothing to add and the changed characteristic to update; the write restores it.
@@ -142,7 +133,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 				var target = RawDataTargetEntity.CreateForPart( Guid.Empty );
 				var log = database.RawDataServiceRest.ListRawData( target.Entity, new[] { target.Uuid } ).Result.Single( info => info.FileName == UploadLogfileHelper.UploadLogFileName );
 				var text = Encoding.UTF8.GetString( database.RawDataServiceRest.GetRawData( target, log.Key ).Result );
-				Assert.Equal( 2, text.Split( '\n' ).Count( line => line.Trim() == "File: " + Data( "plate.dummy" ) ) );
+				Assert.Equal( 2, text.Split( '\n' ).Count( line => line.Trim() == "File: " + Data( "Pipeline", "plate.dummy" ) ) );
 			}
 		}
 	}

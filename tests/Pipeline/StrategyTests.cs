@@ -13,6 +13,7 @@ using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.Fact
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels;
 using Zenlelio.WELVIREL.Qdb.Import.ImportModels.Strategies;
 using Zenlelio.WELVIREL.Qdb.Import.Parsers;
+using static Zenlelio.WELVIREL.Qdb.Import.Tests.TestImport;
 
 namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 {
@@ -27,19 +28,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 		[InlineData( ImportErrorResumeInstruction.Abort, "broken.qdb: CausedFailure, plate.dummy: AllUnset", 0 )]
 		public void TheStrategyDecidesWhetherTheOtherFilesImport( ImportErrorResumeInstruction instruction, string results, int characteristics )
 		{
-			var model = new InspectionPlanModel( new QualityDatabaseFactory() );
-			model.Connect( new DatabaseConnection( "memory://" + Guid.NewGuid() ), EmptyLoginRequestHandler.Instance );
+			var model = Connect();
 			var finished = new List<string>();
 			var strategy = new CallbackImportStrategy
 			{
 				DecideImportErrorContinuationEvent = ( state, ex ) => instruction,
 				FinishedImportDescriptionEvent = ( state, flags ) => finished.Add( state.ImportDescription.InputGroup.InputSources.Single().GetSourceName() + ": " + flags )
 			};
-			var files = new[] { "broken.qdb", "plate.dummy" }.Select( file => new FileInputSource( ImportHostTests.Data( file ), true ) );
+			var files = new[] { "broken.qdb", "plate.dummy" }.Select( file => new FileInputSource( Data( "Pipeline", file ), true ) );
 			var factories = new HierarchicImportOptionsSourceFactory();
 			factories.AddFactory( new HierarchicDefaultImportOptionsSourceFactory() );
 			var descriptions = ImportDescriptionHelper.BuildDescriptions( new InputGroupBuilder().Build( files ), factories, null );
-			var parserFactory = new ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NullDatabaseFileHandling(), model.QualityDatabaseFactory );
+			var parserFactory = ParserFactory( model );
 
 			using( var importer = new SourceGroupImporter( model, new ImportContext( PathInformation.Root ), parserFactory, descriptions, strategy ) )
 			{

@@ -136,8 +136,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 		public void QdbPreviewLimitedToInitialDataGivesThePlanOnly()
 		{
 			var model = Connect();
-			var factory = new Parsers.ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NGPS.NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			var parser = factory.CreateImportParser( new FileInputSource( Data( "Qdb", "block.qdb" ), true ), DefaultOptions( "LegacyQdb" ) );
+			var parser = ParserFactory( model ).CreateImportParser( new FileInputSource( Data( "Qdb", "block.qdb" ), true ), DefaultOptions( "LegacyQdb" ) );
 			var context = new ImportContext( PathInformation.Root );
 			var hints = Parsers.ImportRequestHints.Measurements | Parsers.ImportRequestHints.RawData | Parsers.ImportRequestHints.LimitToInitialPreviewData;
 
@@ -157,8 +156,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			var options = (QdbImageParserOptions)DefaultOptions( "LegacyQdb" );
 			options.QdbImageFragment.CreateRootAsSubpart = createRootAsSubpart;
 			var model = Connect();
-			var factory = new Parsers.ImportParserFactory( model.Configuration, model.Catalogs, model.Connection, null, new NGPS.NullDatabaseFileHandling(), model.QualityDatabaseFactory );
-			var parser = factory.CreateImportParser( new FileInputSource( Data( "Qdb", "block.qdb" ), true ), options );
+			var parser = ParserFactory( model ).CreateImportParser( new FileInputSource( Data( "Qdb", "block.qdb" ), true ), options );
 			var context = new ImportContext( new PathInformation( new PathElement( InspectionPlanEntity.Part, "Demo" ) ) );
 
 			var plan = parser.ImportStep( context, Parsers.ImportRequestHints.Measurements, new ImportLog() );
