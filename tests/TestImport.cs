@@ -76,9 +76,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 			return model;
 		}
 
-		public static IInternalDataServiceRestClient Server( InspectionPlanModel model ) =>
-			model.QualityDatabaseFactory.CreateQualityDatabase( model.Connection, EmptyLoginRequestHandler.Instance ).DataServiceRest;
-
 		public static CsvSettings Settings( SolnedorCsvImporterDialect dialect = SolnedorCsvImporterDialect.RalvaLio ) =>
 			new CsvSettings { SolnedorCsvImporterDialect = dialect, MirrorSolnedorCharacteristics = false, NotMirrorableSolnedorChars = new string[ 0 ] };
 
@@ -139,12 +136,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 			Parse( Connect(), formatId, change, log, sources );
 
 		public static DataImage Parse( InspectionPlanModel model, ParserOptionsBase options, ImportLog log, params string[] files ) =>
-			Parse( model, options, log, Files( files ) );
+			Parse( model, options, log, FileSources( files ) );
 
 		public static DataImage Parse( string formatId, ImportLog log, params string[] files ) =>
-			Parse( Connect(), DefaultOptions( formatId ), log, Files( files ) );
+			Parse( Connect(), DefaultOptions( formatId ), log, FileSources( files ) );
 
-		public static IEnumerable<IInputSource> Files( params string[] files ) => files.Select( file => (IInputSource)new FileInputSource( file, true ) );
+		private static IEnumerable<IInputSource> FileSources( IEnumerable<string> files ) => files.Select( file => (IInputSource)new FileInputSource( file, true ) );
 
 		/// <summary>The chain the host and the import view use: options on the part and its parents, then the settings folders and built-in defaults.</summary>
 		public static IImportOptionsSourceFactory HostChain( InspectionPlanModel model, PathInformation partPath )
@@ -156,8 +153,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 		}
 
 		/// <summary>The format's built-in options, changed by the test.</summary>
-		public static IImportOptionsSourceFactory ChangedDefaults( Action<ImportOptionsBase> change ) => new ChangedDefaultsFactory { Change = change };
-
 		private sealed class ChangedDefaultsFactory : IImportOptionsSourceFactory
 		{
 			public Action<ImportOptionsBase> Change;
@@ -170,16 +165,6 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 			}
 		}
 
-		public static List<ImportDescription> Describe( InspectionPlanModel model, IImportOptionsSourceFactory optionsFactory, IImportSettingsErrorHandler settingsErrors, params string[] files ) =>
-			Describe( new ImportViewModelErrorListener( model ), optionsFactory, settingsErrors, null, files );
-
-		private static List<ImportDescription> Describe( ImportViewModelErrorListener listener, IImportOptionsSourceFactory optionsFactory, IImportSettingsErrorHandler settingsErrors, List<string> formats, IEnumerable<string> files )
-		{
-			var groups = new InputGroupBuilder( listener ).Build( files.Select( file => new FileInputSource( file, true ) ) ).ToList();
-			formats?.AddRange( groups.Select( group => group.ImportFormat.FormatIdentifier ) );
-			return ImportDescriptionHelper.BuildDescriptions( groups, optionsFactory, settingsErrors ?? listener );
-		}
-
 		/// <summary>Imports the files into the part with the host's options chain. Returns the import logs' entries (taken
 		/// before the importer is disposed, which clears them); the listener holds what the import view would be told.</summary>
 		public static List<LogEntry> Import( InspectionPlanModel model, PathInformation partPath, out ImportViewModelErrorListener listener, params string[] files ) =>
@@ -190,7 +175,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 			IImportSettingsErrorHandler settingsErrors = null, Dictionary<ushort, object> defaultAttributes = null, List<string> formats = null )
 		{
 			listener = new ImportViewModelErrorListener( model );
-			var descriptions = Describe( listener, optionsFactory, settingsErrors, formats, files );
+			var groups = new InputGroupBuilder( listener ).Build( files.Select( file => new FileInputSource( file, true ) ) ).ToList();
+			formats?.AddRange( groups.Select( group => group.ImportFormat.FormatIdentifier ) );
+			var descriptions = ImportDescriptionHelper.BuildDescriptions( groups, optionsFactory, settingsErrors ?? listener );
 			var parserFactory = ParserFactory( model );
 			var context = defaultAttributes == null ? new ImportContext( partPath ) : new ImportContext( partPath, defaultAttributes );
 			var log = new List<LogEntry>();
@@ -211,7 +198,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests
 
 		/// <summary>As above, with the default attributes the host hands the import context.</summary>
 		public static List<string> ImportWithChangedDefaults( string server, Action<ImportOptionsBase> change, Dictionary<ushort, object> defaultAttributes, params string[] files ) =>
-			Messages( Import( Connect( server ), Demo, ChangedDefaults( change ), out _, files.Select( file => Data( file ) ), defaultAttributes: defaultAttributes ) );
+			Messages( Import( Connect( server ), Demo, new ChangedDefaultsFactory { Change = change }, out _, files.Select( file => Data( file ) ), defaultAttributes: defaultAttributes ) );
 
 		/// <summary>Imports the files (below the Data folder) into the part of a fresh stand-in server with the host's options chain,
 		/// and reads back what the server holds below the part.</summary>
