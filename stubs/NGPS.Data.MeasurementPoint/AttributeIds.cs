@@ -14,7 +14,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint {
 
 	/// <summary>Operations of the Solnedor format's operation lines.</summary>
 	public enum CharacteristicOperationType {
-		Ang, Circle, Cornerpoint, Cutpoint, Dist, Distance, Ln, Mov, Pln, Proj, Sym,
+		Ang, Circle, Cornerpoint, Cutpoint, Dist, Distance = Dist, Ln, Mov, Pln, Proj, Sym,
 		Center2CenterDistance, ConcentricityDeviation, Object2CenterDistance, Object2CenterGap,
 		PositionDistance, PositionObject2CenterDistance, PositionOnly,
 		VwgRef, VwgDistPtPln, VwgDistPt2pt, VwgDistPt3pts, VwgPosSquare, VwgProfile, VwgWorst, VwgCirCurve

@@ -71,6 +71,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		}
 
 		[Fact]
+		public void RalvaLioNamesTheDistanceOfADistOperationByItsStrategy()
+		{
+			var content = File.ReadAllText( Data( "Csv/Solnedor.csv" ) ) + "opr,D1,DIST,2,PL001,CL002\ndist,D1,0,0,0,0,0,0,,,,,,,outer,T2,S1\n";
+
+			var image = Parse( "LegacyCsv", Text( "opr.csv", content ), new ImportLog(), Settings( SolnedorCsvImporterDialect.RalvaLio ) );
+
+			Assert.Contains( image.InspectionPlan.Characteristics, c => Name( c.Path ) == "Demo/D1/D1.E" );
+		}
+
+		[Fact]
 		public void CsvStartingLikeSolnedorButShorterThanTenLinesIsReadAsTable()
 		{
 			var image = Parse( "LegacyCsv", Text( "short.csv", "MAP,Body\nMODEL,Door\n1,2\n" ), new ImportLog() );
