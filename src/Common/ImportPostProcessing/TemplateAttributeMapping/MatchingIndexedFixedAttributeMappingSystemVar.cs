@@ -7,23 +7,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
 	/// <summary>
 	/// $Name(index): the index-th value (1-based, negative counts from the end) of the attribute template with the fixed name given at construction.
 	/// </summary>
-	public class MatchingIndexedFixedAttributeMappingSystemVar : AbstractAttributeMappingSystemVar
+	public class MatchingIndexedFixedAttributeMappingSystemVar : FixedAttributeMappingSystemVar
 	{
-		private readonly string _TemplateName;
-
-		public MatchingIndexedFixedAttributeMappingSystemVar(string name, SystemVarCategory category, string title, string templateName) : base(name, category, title)
+		public MatchingIndexedFixedAttributeMappingSystemVar(string name, SystemVarCategory category, string title, string templateName) : base(name, category, title, templateName)
 		{
-			_TemplateName = templateName;
-		}
-
-		protected override string GetMappingKey(object[] parameters)
-		{
-			return _TemplateName;
-		}
-
-		protected override MatchStrategies GetMatchStrategy()
-		{
-			return MatchStrategies.Equality;
 		}
 
 		protected override int? GetMappingIndex(object[] parameters)
