@@ -154,7 +154,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				.Concat( listener.IncompleteSources.Select( source => (source.GetSourceFullName(), "incomplete") ) )
 				.Concat( listener.ReservationErrorSources.Select( source => (source.GetSourceFullName(), "unavailable") ) )
 				.Concat( listener.ControleFileErrorImports.Select( group => (group.InputSources.ListInputFiles(), "invalid control file") ) )
-				.Concat( listener.BadSettingsVersion.Concat( listener.UnavailableSettings ).Concat( listener.UnreadableSettings.Select( g => g.Group ) ).Select( group => (group.InputSources.ListInputFiles(), "import settings unusable") ) )
+				.Concat( listener.BadSettingsVersion.Select( group => (group.InputSources.ListInputFiles(), "import settings of a newer version") ) )
+				.Concat( listener.UnavailableSettings.Select( group => (group.InputSources.ListInputFiles(), "import settings unavailable") ) )
+				.Concat( listener.UnreadableSettings.Select( g => (g.Group.InputSources.ListInputFiles(), $"import settings unreadable: {g.SettingsLocation?.GetLocationDescription()}") ) )
 				.Concat( listener.FailedLogWriteGroups.Select( group => (group.InputSources.ListInputFiles(), "upload log not written") ) );
 			foreach( var (source, problem) in problems ) {
 				output.WriteLine( $"log Error {source}: {problem}" );
