@@ -142,6 +142,26 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( "1.52", Value( image, image.Measurements.Single(), "Demo/C1/C1.X" ) );
 		}
 
+		[Fact]
+		public void FlexTxtEmptyMeasuredValueStaysEmptyWhileAgreedAttributesGoToTheParent()
+		{
+			var image = Parse( "Txt", Text( "e.txt", "Delimiter: ;\n$POINT ; Extension ; $2101 ; $1\nC1 ; X ; 10 ; 0.5\nC1 ; Y ; 10 ; \n" ), new ImportLog() );
+
+			Assert.Equal( "10", image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/C1" ).GetAttributeValue( 2101 ) );
+			Assert.Equal( "0.5", Value( image, image.Measurements.Single(), "Demo/C1/C1.X" ) );
+			Assert.Null( Value( image, image.Measurements.Single(), "Demo/C1/C1.Y" ) );
+		}
+
+		[Fact]
+		public void DatamyteHeaderNamedTwiceTakesTheLaterColumnsValue()
+		{
+			var log = new ImportLog();
+			var image = Parse( "Datamyte", Text( "e.doa", "Date\tTime\tCollector ID\tOPERATOR\tSHIFT\tPART\tASSY\tMODEL\tGap1\tGap1\n12/14/2026\t10:15:00\tC7\tMeier\t1\tP-100\tA1\tM1\t1.5\t2.5\n" ), log );
+
+			Assert.Equal( "2.5", Value( image, image.Measurements.Single(), "Demo/Gap1" ) );
+			Assert.Contains( "Warning Line 1, column 60: Header 'Gap1' is redefined; measurement values will be overwritten", Messages( log ) );
+		}
+
 		[Theory]
 		[InlineData( "Datamyte", "e.doa", "Date\tTime\tCollector\nx\n", "Error Line 1, column 11: Expected header 'Collector ID' but found header 'Collector'" )]
 		[InlineData( "FaroTxt", "e.txt", "+--\n| Name |\n| C1 |\n+--\n", "Error Cannot import table from line 2. A table must contain at minimum 2 columns." )]

@@ -129,7 +129,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			var image = Parse( Connect(), options, new ImportLog(), file );
 
 			Assert.Equal( new[] { "Dia", "Wid" }, image.InspectionPlan.Characteristics.Select( Name ) );
-			Assert.Equal( "9.9", image.InspectionPlan.Characteristics.First().GetAttributeValue( 2111 ) );
+			Assert.Equal( "9.9", image.InspectionPlan.Characteristics.First().GetAttributeValue( 2110 ) );
 		}
 
 		[Fact]

@@ -127,7 +127,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 
 			Assert.Equal( new[] { "F1_Dia", "F2_Len" }, image.InspectionPlan.Characteristics.Select( Name ) );
 			var len = image.InspectionPlan.Characteristics.Single( c => Name( c ) == "F2_Len" );
-			Assert.Equal( new[] { "25.5", "25.3", "25.8" }, new ushort[] { 2101, 2111, 2110 }.Select( len.GetAttributeValue ) );
+			Assert.Equal( new[] { "25.5", "25.3", "25.8" }, new ushort[] { 2101, 2110, 2111 }.Select( len.GetAttributeValue ) );
 			Assert.Equal( "12", image.InspectionPlan.Characteristics.Single( c => Name( c ) == "F1_Dia" ).GetAttributeValue( 2101 ) );
 			Assert.Contains( "Warning Line 3: The characteristic F1_Dia is defined again and replaces the earlier one.", Messages( log ) );
 		}

@@ -268,7 +268,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Datamyte
 										// for navigation back to the file.
 										measurementValue.FilePositionInfos.Add(fieldValue.GetAbsoluteFilePositions().FirstOrDefault());
 										measurementValue.AttributeTemplates.Initialize(ValActual, fieldValue);
-										rowItem.MeasurementValues.Add(characteristic, measurementValue);
+										rowItem.MeasurementValues[characteristic] = measurementValue;
 									}
 								}
 							}

@@ -378,8 +378,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.EvlelixTxt
                                     targetTmplAttrs.Replace( mangledTemplAttr, v );
                                     // A '$' column on a child is gathered per parent name, so that
                                     // after all rows a value shared by every child can be lifted
-                                    // onto the parent.
-                                    if (tmplAttr.GetValue().StartsWith( "$" ) && parentCharTreeItem.Parent != null)
+                                    // onto the parent; the measured value ($1) stays with its own row.
+                                    if (tmplAttr.GetValue().StartsWith( "$" ) && kvalue != 1 && parentCharTreeItem.Parent != null)
                                     {
                                         Dictionary<string, string> pdict;
                                         parentHash.TryGetValue( parentCharTreeItem.Parent.Name, out pdict );

@@ -264,15 +264,15 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Prf
                         // plus offset. With nominal 10 and lower tolerance -0.2 the lower limit is
                         // 9.8. Without a nominal the limit is NaN and so stored as null.
                         var lowerTole = fields[6].ParseDouble(double.NaN);
-                        Insert(characteristic, 2113, lowerTole);
-                        Insert(characteristic, 2111, nominal + lowerTole);
+                        Insert(characteristic, 2112, lowerTole);
+                        Insert(characteristic, 2110, nominal + lowerTole);
                     }
                     // handle upper tolerance
                     if (fields.Length >= 8 && !string.IsNullOrEmpty(fields[7]))
                     {
                         var upperTole = fields[7].ParseDouble(double.NaN);
-                        Insert(characteristic, 2112, upperTole);
-                        Insert(characteristic, 2110, nominal + upperTole);
+                        Insert(characteristic, 2113, upperTole);
+                        Insert(characteristic, 2111, nominal + upperTole);
                     }
                     // handle feature name
                     Insert(characteristic, 2809, prfFeatureName);
