@@ -104,10 +104,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Host {
 				var preview = importer.GetPreview();
 				var logs = preview?.UploadLogs.ToList() ?? new List<UploadLogInformation>();
 				if( preview != null ) {
-					foreach( var entity in preview.InspectionPlan.GetItemsToAdd( EnumerationMode.Recursive ) )
-						output.WriteLine( $"preview add {Format( entity.Path )}" );
-					foreach( var entity in preview.InspectionPlan.GetItemsToUpdate( EnumerationMode.Recursive ) )
-						output.WriteLine( $"preview update {Format( entity.Path )}" );
+					// One merging model per group, each on the one before: each link answers for its own group.
+					var links = new List<MergingInspectionPlanModel>();
+					for( var link = preview.InspectionPlan; link != null; link = link.BaseModel as MergingInspectionPlanModel )
+						links.Insert( 0, link );
+					foreach( var link in links ) {
+						foreach( var entity in link.GetItemsToAdd( EnumerationMode.Recursive ) )
+							output.WriteLine( $"preview add {Format( entity.Path )}" );
+						foreach( var entity in link.GetItemsToUpdate( EnumerationMode.Recursive ) )
+							output.WriteLine( $"preview update {Format( entity.Path )}" );
+					}
 					output.WriteLine( $"preview {preview.Measurements.Count} measurements" );
 					importer.WriteImport();
 				}

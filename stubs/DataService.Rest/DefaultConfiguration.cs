@@ -14,14 +14,16 @@ namespace DataService.Rest {
 		};
 
 		static readonly ushort[] _CharacteristicKeys = {
-			2003, 2004, 2006, 2021, 2022, 2100, 2101, 2110, 2111, 2112, 2113, 2114, 2115, 2120, 2297, 2298, 2342, 2343, 2344, 2511,
+			2003, 2004, 2006, 2021, 2022, 2100, 2101, 2110, 2111, 2112, 2113, 2114, 2115, 2120, 2297, 2298, 2299, 2342, 2343, 2344, 2511,
 			2540, 2541, 2542, 2543, 2544, 2545, 2546, 2547, 2548, 2549, 2555, 2570, 2571, 2580, 2581, 2582, 2584, 2932, 2933,
-			12004, 12010, 12360, 13001, 13002, 13003, 13010, 13011, 13012, 13013, 13014, 13015, 13016, 13020
+			12004, 12010, 12360, 12361, 13001, 13002, 13003, 13010, 13011, 13012, 13013, 13014, 13015, 13016, 13020
 		};
 
 		static readonly ushort[] _FloatCharacteristicKeys = {
 			2100, 2101, 2110, 2111, 2112, 2113, 2114, 2115, 2540, 2541, 2542, 2543, 2544, 2545, 2546, 2547, 2548, 2549
 		};
+
+		static readonly ushort[] _IntegerCharacteristicKeys = { 2299, 12361 };
 
 		static readonly ushort[] _MeasurementKeys = {
 			3, 4, 6, 8, 9, 10, 12, 14, 15, 16, 17, 19, 26, 32, 42, 51, 53,
@@ -30,7 +32,7 @@ namespace DataService.Rest {
 
 		public static Configuration Create() => new Configuration {
 			PartAttributes = _PartKeys.Select(k => Text(k)).ToArray(),
-			CharacteristicAttributes = _CharacteristicKeys.Select(k => _FloatCharacteristicKeys.Contains(k) ? Typed(k, AttributeType.Float) : Text(k)).ToArray(),
+			CharacteristicAttributes = _CharacteristicKeys.Select(k => _FloatCharacteristicKeys.Contains(k) ? Typed(k, AttributeType.Float) : _IntegerCharacteristicKeys.Contains(k) ? Typed(k, AttributeType.Integer) : Text(k)).ToArray(),
 			MeasurementAttributes = _MeasurementKeys.Select(k => k == AttributeIndex.Date ? Typed(k, AttributeType.DateTime) : Text(k)).ToArray(),
 			ValueAttributes = new AbstractAttributeDefinition[] { Typed(AttributeIndex.Value, AttributeType.Float) }
 		};

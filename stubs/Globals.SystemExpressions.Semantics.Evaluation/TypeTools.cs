@@ -9,13 +9,13 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation {
 	/// </summary>
 	public static class TypeTools {
 		/// <summary>
-		/// Converts <paramref name="value"/> to a string, an int, a double or a DateTime. A null value or a
-		/// value that doesn't convert gives false.
+		/// Converts <paramref name="value"/> to a string, an int, a double or a DateTime. A null value converts
+		/// to null (an empty attribute); a value that doesn't convert gives false.
 		/// </summary>
 		public static bool TryConvertValue( object value, SystemVarDataType dataType, FormatInformations formatInformations, out object result ) {
 			result = null;
 			if( value == null ) {
-				return false;
+				return true;
 			}
 
 			formatInformations = formatInformations ?? new FormatInformations( CultureInfo.CurrentCulture );

@@ -69,7 +69,7 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables 
 		}
 
 		private static DateTime ToDateTime( CallingContext context, object value ) {
-			if( !TypeTools.TryConvertValue( value, SystemVarDataType.DateTime, context?.FormatInformations, out var result ) ) {
+			if( !TypeTools.TryConvertValue( value, SystemVarDataType.DateTime, context?.FormatInformations, out var result ) || result == null ) {
 				throw new EvaluationException( "'" + value + "' is no date or time" );
 			}
 
@@ -77,7 +77,7 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables 
 		}
 
 		private static int ToInt( CallingContext context, object value ) {
-			if( !TypeTools.TryConvertValue( value, SystemVarDataType.Integer, context?.FormatInformations, out var result ) ) {
+			if( !TypeTools.TryConvertValue( value, SystemVarDataType.Integer, context?.FormatInformations, out var result ) || result == null ) {
 				throw new EvaluationException( "'" + value + "' is no integer" );
 			}
 

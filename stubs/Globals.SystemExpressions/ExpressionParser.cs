@@ -302,7 +302,7 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions {
 		public override object Eval( CallingContext context ) {
 			var target = _Target.Eval( context );
 			var indexValue = _Index.Eval( context );
-			if( !TypeTools.TryConvertValue( indexValue, SystemVarDataType.Integer, context.FormatInformations, out var converted ) ) {
+			if( !TypeTools.TryConvertValue( indexValue, SystemVarDataType.Integer, context.FormatInformations, out var converted ) || converted == null ) {
 				throw new EvaluationException( "The index '" + indexValue + "' at position " + ( Position + 1 ) + " is no integer." );
 			}
 

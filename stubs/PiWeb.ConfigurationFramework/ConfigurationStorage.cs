@@ -1,4 +1,5 @@
 // Stand-in for the maker's configuration library (Zenlelio.WELVIREL.PiWeb.ConfigurationFramework): loads and saves versioned JSON configuration trees.
+using System;
 using System.Collections.Generic;
 using log4net.Core;
 using Newtonsoft.Json;
@@ -34,20 +35,24 @@ namespace Zenlelio.WELVIREL.PiWeb.ConfigurationFramework {
 
 		/// <summary>
 		/// Returns the upgraded tree of the first location that holds one, or null. With a message buffer,
-		/// a location that cannot be read is recorded there and skipped; without one its ConfigException is thrown.
+		/// a location that cannot be read or upgraded is recorded there and skipped; without one its ConfigException is thrown.
 		/// </summary>
 		public JToken LoadConfigurationTree(LevelMessageBuffer messages = null) {
 			foreach (var location in _Locations) {
 				JToken tree;
 				try {
 					tree = location.Load();
+					if (tree == null)
+						continue;
+					try {
+						_UpgradeHandler.Upgrade(tree);
+					} catch (Exception exception) when (!(exception is ConfigException)) {
+						throw new ConfigException("Cannot upgrade the configuration of " + location + ": " + exception.Message, exception);
+					}
 				} catch (ConfigException exception) when (messages != null) {
 					messages.Add(Level.Error, "Cannot read configuration from " + location + ": " + exception.Message, exception);
 					continue;
 				}
-				if (tree == null)
-					continue;
-				_UpgradeHandler.Upgrade(tree);
 				return tree;
 			}
 			return null;

@@ -25,12 +25,12 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 				new Api.RawDataService.Rest.RawData(information, database.RawDataServiceRest.GetRawData(information.Target, information.Key).Result)));
 		}
 
-		/// <summary>Creates the raw data without a key, replaces those with one.</summary>
+		/// <summary>Replaces the raw data whose key the target holds, creates all others.</summary>
 		public Task WriteRawDataAsync(IEnumerable<Api.RawDataService.Rest.RawData> rawData) {
 			var items = rawData.ToList();
 			return Task.Run(() => _Server.Run(database => {
 				foreach (var item in items) {
-					if (item.KeySpecified && item.Key >= 0)
+					if (item.KeySpecified && item.Key >= 0 && database.RawDataServiceRest.ListRawData(item.Target.Entity, new[] { item.Target.Uuid }).Result.Any(info => info.Key == item.Key))
 						database.RawDataServiceRest.UpdateRawData(item).Wait();
 					else
 						database.RawDataServiceRest.CreateRawData(item).Wait();
