@@ -1,7 +1,10 @@
 // Stand-in for the maker's inspection-plan library (Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy): a WPF tree of the parts and characteristics of a model.
 using System;
+using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels.Legacy;
 
 namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy {
 	public class InspectionPlanTreeView : UserControl {
@@ -17,6 +20,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy {
 				SelectionChanged?.Invoke(this, EventArgs.Empty);
 			};
 			_Tree.MouseDoubleClick += (sender, e) => ItemDoubleClickEvent?.Invoke(this, EventArgs.Empty);
+			_Tree.AddHandler(TreeViewItem.ExpandedEvent, new RoutedEventHandler((sender, e) => CheckedItemsProxy.SetExpanded((PathInformation)((TreeViewItem)e.OriginalSource).Tag, true)));
+			_Tree.AddHandler(TreeViewItem.CollapsedEvent, new RoutedEventHandler((sender, e) => CheckedItemsProxy.SetExpanded((PathInformation)((TreeViewItem)e.OriginalSource).Tag, false)));
+			CheckedItemsProxy.ExpandedPathsChanged += (sender, e) => Expand(_Tree.Items, new HashSet<PathInformation>(CheckedItemsProxy.CurrentExpandedPaths));
 		}
 
 		public event EventHandler SelectionChanged;
@@ -26,6 +32,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy {
 		public bool MultiSelect { get; set; }
 		public bool ShowCheckBoxes { get; set; }
 		public bool ShowRawDataOverlays { get; set; }
+
+		/// <summary>The check boxes' and the items' expand state, for a view model.</summary>
+		public CheckedItemsProxy CheckedItemsProxy { get; } = new CheckedItemsProxy();
 
 		/// <summary>The name shown for the root part.</summary>
 		public string DefaultRootName {
@@ -49,16 +58,44 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy {
 			SelectedPaths = new PathInformation[0];
 			if (_Model == null)
 				return;
-			var root = new TreeViewItem { Header = DefaultRootName, Tag = PathInformation.Root, IsExpanded = true };
+			var root = NewItem(DefaultRootName, PathInformation.Root);
+			root.IsExpanded = true;
 			AddChildren(root);
 			_Tree.Items.Add(root);
+			Expand(_Tree.Items, new HashSet<PathInformation>(CheckedItemsProxy.CurrentExpandedPaths));
 		}
 
 		private void AddChildren(TreeViewItem item) {
 			foreach (var child in _Model.GetChildren((PathInformation)item.Tag)) {
-				var childItem = new TreeViewItem { Header = child.Name, Tag = child.Path };
+				var childItem = NewItem(child.Name, child.Path);
 				AddChildren(childItem);
 				item.Items.Add(childItem);
+			}
+		}
+
+		/// <summary>An item showing the name, with a check box before it when ShowCheckBoxes (checked unless the proxy
+		/// says otherwise); checking or unchecking it does the same to the items below.</summary>
+		private TreeViewItem NewItem(string name, PathInformation path) {
+			if (!ShowCheckBoxes)
+				return new TreeViewItem { Header = name, Tag = path };
+			var checkBox = new CheckBox { IsChecked = CheckedItemsProxy.IsCheckedPath(path) ?? true };
+			var item = new TreeViewItem { Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { checkBox, new TextBlock { Text = name } } }, Tag = path };
+			checkBox.Click += (sender, e) => Check(item, checkBox.IsChecked == true);
+			return item;
+		}
+
+		private void Check(TreeViewItem item, bool isChecked) {
+			((CheckBox)((StackPanel)item.Header).Children[0]).IsChecked = isChecked;
+			CheckedItemsProxy.SetChecked((PathInformation)item.Tag, isChecked);
+			foreach (TreeViewItem child in item.Items)
+				Check(child, isChecked);
+		}
+
+		private static void Expand(ItemCollection items, HashSet<PathInformation> paths) {
+			foreach (TreeViewItem item in items) {
+				if (paths.Contains((PathInformation)item.Tag))
+					item.IsExpanded = true;
+				Expand(item.Items, paths);
 			}
 		}
 	}

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -161,6 +163,50 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.Views
 				// new width of 400 - 300 = 100.
 				this._MainGrid.ColumnDefinitions[0].Width = new GridLength(windowContentWidth - windowWidth);
 			}
+		}
+
+		/// <summary>
+		/// Hands the preview the tree's check and expand state, with the preview's paths of interest
+		/// expanded, and shows the preview's model in the tree, again whenever a refresh replaces it.
+		/// </summary>
+		private void PreviewTree_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			if (!(e.NewValue is ViewModels.ImportViewModel viewModel))
+				return;
+
+			var preview = viewModel.PreviewViewModel;
+			preview.CheckedItemsProxy = this._PreviewTree.CheckedItemsProxy;
+			preview.ExpandPathsOfInterest(null);
+			this.ShowPreviewModel(this, null);
+			preview.PropertyChanged += (o, args) =>
+			{
+				// SetPreview raises this before it sets the new model's display modes, so the tree is
+				// built once the refresh has ended.
+				if (args.PropertyName == nameof(ViewModels.ImportPreviewViewModel.InspectionPlanModel))
+					this.Dispatcher.BeginInvoke(new Action(() => this.ShowPreviewModel(this, null)));
+			};
+		}
+
+		/// <summary>
+		/// The selected item is the preview's current path, which fills the changes and values grids.
+		/// </summary>
+		private void PreviewTree_OnSelectionChanged(object sender, EventArgs e)
+		{
+			if (this.DataContext is ViewModels.ImportViewModel viewModel)
+				viewModel.PreviewViewModel.CurrentPath = this._PreviewTree.SelectedPaths.FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Builds the tree again from the preview's model (a filter check box changes what the model
+		/// shows, which raises no event); the rebuilt tree has no selection, so neither has the preview.
+		/// </summary>
+		private void ShowPreviewModel(object sender, RoutedEventArgs e)
+		{
+			if (!(this.DataContext is ViewModels.ImportViewModel viewModel))
+				return;
+
+			this._PreviewTree.Model = viewModel.PreviewViewModel.InspectionPlanModel;
+			viewModel.PreviewViewModel.CurrentPath = null;
 		}
 
 		/// <summary>
