@@ -103,11 +103,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.Views
         {
             InitializeComponent();
 
+            // The option view models (fallback values, DMO, external tools, replacement tables) send
+            // their view, file dialog, message box and scroll requests on the default messenger; they
+            // are answered while this control is loaded.
+            this.Loaded += (sender, e) => ViewMessageReceiver.Attach(PiWeb.UI.Messaging.Messenger.Default, this);
+            this.Unloaded += (sender, e) => PiWeb.UI.Messaging.Messenger.Default.Unregister(this);
+
             // IsModifiable still has its default false here. Later changes reach this view model
             // through IsModifiableChanged.
             this.MergeOptionsViewModel = new MergeOptionsViewModel { IsModifiable = this.IsModifiable };
             this.MergeOptionsViewModel.PropertyChanged += this.MergeOptionsViewModelOnPropertyChanged;
             this.MergeOptionsView = new MergeOptionsView { DataContext = this.MergeOptionsViewModel };
+            ViewMessageReceiver.Attach(this.MergeOptionsViewModel.ViewMessenger, this.MergeOptionsView);
 
             this.CommentControl = new CommentControl();
 

@@ -130,6 +130,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.Views
 			viewModel.ViewMessenger.Register<DoLongRunningMethodMessage>(this, message => message.Method(new TaskNotifier(), new CancelEventArgs()));
 			viewModel.ViewMessenger.Register<ShowWindowsFormMessage>(this, message => message.Callback?.Invoke(message.Form, message.Form.ShowDialog()));
 			viewModel.ViewMessenger.Register<CloseViewMessage>(this, message => this.Close());
+			// The views it requests (invalid strings, change log) and its file dialog; the close request stays with the line above.
+			ViewMessageReceiver.Attach(viewModel.ViewMessenger, this);
 		}
 
 		/// <summary>
