@@ -7,20 +7,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.TemplateAttri
 	/// <summary>
 	/// Match(key, index): the index-th value (1-based, negative counts from the end) of the attribute template whose name matches the key, which may hold the wildcards * and ?.
 	/// </summary>
-	public class MatchingIndexedAttributeMappingSystemVar : AbstractAttributeMappingSystemVar
+	public class MatchingIndexedAttributeMappingSystemVar : MatchingAttributeMappingSystemVar
 	{
 		public MatchingIndexedAttributeMappingSystemVar(string name, SystemVarCategory category, string title) : base(name, category, title)
 		{
-		}
-
-		protected override string GetMappingKey(object[] parameters)
-		{
-			return parameters.Length > 0 ? Convert.ToString(parameters[0], CultureInfo.InvariantCulture) : null;
-		}
-
-		protected override MatchStrategies GetMatchStrategy()
-		{
-			return MatchStrategies.Wildcard;
 		}
 
 		protected override int? GetMappingIndex(object[] parameters)
