@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -35,14 +36,14 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Messaging {
 		}
 
 		/// <summary>
-		/// Shows the requested view model modally in the view beside it in its assembly (<c>X.ViewModels.FooViewModel</c> in
+		/// Shows the requested view model modally in the view beside it in its assembly (<c>X.ViewModels.FooViewModel</c>, or <c>X.Viewmodels</c>, in
 		/// <c>X.Views.FooView</c>, <c>FooWindow</c> or <c>FooControl</c>; a control in a new window) and hands the dialog
 		/// result to the callback; a view model without such a view is left unanswered. The window's owner is the attached
 		/// view's window, or the Windows Forms window hosting the attached view.
 		/// </summary>
 		private static void ShowView(RequestViewMessage message, FrameworkElement attachedView) {
 			var type = message.ViewModel.GetType();
-			var name = type.Namespace.Replace(".ViewModels", ".Views") + "." + type.Name.Replace("ViewModel", "");
+			var name = Regex.Replace(type.Namespace, @"\.View[Mm]odels\b", ".Views") + "." + type.Name.Replace("ViewModel", "");
 			var viewType = new[] { "View", "Window", "Control" }.Select(suffix => type.Assembly.GetType(name + suffix)).FirstOrDefault(t => t != null);
 			if (viewType == null)
 				return;

@@ -134,6 +134,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.Views
 			viewModel.ViewMessenger.Register<CloseViewMessage>(this, message => this.Close());
 			// The views it requests (invalid strings, change log) and its file dialog; the close request stays with the line above.
 			ViewMessageReceiver.Attach(viewModel.ViewMessenger, this);
+			// The preview's own requests (all measurement values).
+			ViewMessageReceiver.Attach(viewModel.PreviewViewModel.ViewMessenger, this);
 		}
 
 		/// <summary>
