@@ -40,6 +40,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportData
 			{Entity.Part, Part},
 			{Entity.Part, Group},
 			{Entity.Characteristic, Characteristic},
+			{Entity.Characteristic, Group},
 			{Entity.Characteristic, CharacteristicGroup},
 			{Entity.Characteristic, CharacteristicLeaf},
 			{Entity.Characteristic, Feature},
