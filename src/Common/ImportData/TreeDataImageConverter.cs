@@ -222,8 +222,12 @@ public class TreeDataImageConverter
 				}
 
 				// Only typed columns take part: columns that were rejected or failed to convert
-				// are left out, so an input with every column rejected yields an empty dictionary,
-				// which matches the first catalog entry if any exists.
+				// are left out, so an input with every column rejected yields no attribute.
+				if (typedDict.Count > 0 && typedCatalogEntry.Count == 0)
+				{
+					return null;
+				}
+
 				if (!FindExistingEntry(typedCatalogEntry, catalog, out short newCatalogIndex))
 				{
 					newCatalogIndex = CreateNewEntry(typedCatalogEntry, catalog);
