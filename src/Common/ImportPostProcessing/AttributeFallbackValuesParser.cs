@@ -119,7 +119,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing
 		{
 			// Index 0 holds the '.' that separates the attribute key from the catalog column key,
 			// so 'K' is expected at index 1.
-			if (context[1] != 'K')
+			if (context.GetLength() < 2 || context[1] != 'K')
 			{
 				LogEntries.Add(new LogEntry(LogState.Error, string.Format("The character 'K' was not found for the catalog column key of a new fallback value definition in attribute K1513 at position {0} of part:\n'{1}'", context.GetAbsolutePosition() + 1, _PartPath)));
 				return null;
@@ -150,7 +150,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing
 			var isQuotedString = false;
 			if (context[0] == '"')
 			{
-				if (context[context.GetLength() - 1] == '"')
+				if (context.GetLength() > 1 && context[context.GetLength() - 1] == '"')
 				{
 					isQuotedString = true;
 				}
