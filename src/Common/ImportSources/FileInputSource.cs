@@ -329,6 +329,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportSources
                 catch (Exception ex)
                 {
                     _Log.Info("Failed to copy input source \"" + _InputSource.GetSourceFullName() + "\" to local temp folder.", ex);
+                    _InputSource.TempFileName = null;
                 }
             }
 
