@@ -67,8 +67,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.InputFilters
 			}
 
 			var result = new List<IInputSource>();
-			// Keyed by extension, so a second valid file with the same extension and the same name
-			// makes Add throw ArgumentException.
+			// Keyed by extension, so only the first valid file with a given extension and the same
+			// name is kept.
 			var sourcesFiltered = new Dictionary<string, IInputSource>(StringComparer.OrdinalIgnoreCase);
 
 			HashSet<string> validBundle = null;
@@ -109,7 +109,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.InputFilters
 					else
 					{
 						// Only files of the bundle with the same name are taken.
-						if (validBundle.Contains(extension) && name == validName)
+						if (validBundle.Contains(extension) && name == validName && !sourcesFiltered.ContainsKey(extension))
 						{
 							sourcesFiltered.Add(extension, inputSource);
 						}
