@@ -632,7 +632,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms
       {
         try
         {
-          text = new System.IO.StreamReader(_InputSource.GetInputAsStream(), _ImportOptionsControl.CurrentFileEncoding).ReadToEnd();
+          using (var reader = new System.IO.StreamReader(_InputSource.GetInputAsStream(), _ImportOptionsControl.CurrentFileEncoding))
+          {
+            text = reader.ReadToEnd();
+          }
         }
         catch (Exception)
         {

@@ -623,7 +623,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 				{
 					// The raw text is decoded with the system default ANSI code page, which is the
 					// same one the highlighting positions are expected to match.
-					previewText = new StreamReader(_InputSource.GetInputAsStream(), System.Text.Encoding.Default).ReadToEnd();
+					using (var reader = new StreamReader(_InputSource.GetInputAsStream(), System.Text.Encoding.Default))
+					{
+						previewText = reader.ReadToEnd();
+					}
 				}
 				catch (Exception)
 				{
