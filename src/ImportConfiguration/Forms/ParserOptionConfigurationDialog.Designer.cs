@@ -90,7 +90,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Forms
 			// 
 			// ParserOptionConfigurationDialog
 			// 
-			this.AcceptButton = this._CancelButton;
+			this.AcceptButton = this._OkButton;
 			this.CancelButton = this._CancelButton;
 			resources.ApplyResources(this, "$this");
 			this.Controls.Add(this._ToolsButton);
