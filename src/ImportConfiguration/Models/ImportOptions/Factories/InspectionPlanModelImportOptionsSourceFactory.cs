@@ -72,9 +72,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
                 {
                     var rawDataInfoTask = this._Model.RawDataModel.GetRawDataInfoAsync(RawDataTargetEntity.CreateForPart(parent.Uuid), importFormat.FormatIdentifier + ".ImportOptions");
 
-                    // Result blocks until the call completes, and a faulted task throws
-                    // AggregateException here, before the Exception check below is reached.
-                    var rawDataInfo = rawDataInfoTask.Result;
+                    // Waiting on a continuation blocks until the call completes without throwing,
+                    // so a faulted task is handled by the Exception check below.
+                    rawDataInfoTask.ContinueWith(t => { }).Wait();
                     var location = new QdbImportSettingsLocation(parent.Path, importFormat.FormatIdentifier + ".ImportOptions");
 
                     if (rawDataInfoTask.Exception != null)
@@ -84,18 +84,22 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
                         throw new ImportOptionsReadException(message, location, rawDataInfoTask.Exception);
                     }
 
+                    var rawDataInfo = rawDataInfoTask.Result;
+
                     // A part without this raw data entry is skipped and the search moves to its
                     // parent.
                     if (rawDataInfo != null)
                     {
                         var rawDataTask = this._Model.RawDataModel.GetRawDataAsync(rawDataInfo);
-                        var rawData = rawDataTask.Result;
+                        rawDataTask.ContinueWith(t => { }).Wait();
                         if (rawDataTask.Exception != null)
                         {
                             var message = string.Format("Unable to read parser options: {0}", location.GetLocationFileDescription());
                             _ApplicationLogger.Error(message, rawDataTask.Exception);
                             throw new ImportOptionsReadException(message, location, rawDataTask.Exception);
                         }
+
+                        var rawData = rawDataTask.Result;
 
                         try
                         {
