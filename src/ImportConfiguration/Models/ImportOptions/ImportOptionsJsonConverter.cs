@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions
 
             // A present entry holding JSON null converts to a null string, which is reported as
             // corrupted rather than missing.
-            var formatName = tokenFormatValue.ToObject<string>();
+            var formatName = tokenFormatValue is JValue ? tokenFormatValue.ToObject<string>() : null;
 
             if (formatName == null)
                 throw new ImportOptionsException("Cannot read format identifier (entry structure is corrupted).");
