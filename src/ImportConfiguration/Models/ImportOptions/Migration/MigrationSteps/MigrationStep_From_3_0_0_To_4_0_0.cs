@@ -93,9 +93,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
       if( !( parserOptionsObject.SelectToken( "DmoFragment" ) is JObject dmoFragmentObject ) )
         return;
 
-      // GetValue throws here if DmoDialect is absent, because ToString is called on null. A JSON
+      // A missing DmoDialect yields null, which matches neither dialect. A JSON
       // null yields an empty string, which matches neither dialect.
-      var dmoDialect = dmoFragmentObject.GetValue( "DmoDialect" ).ToString();
+      var dmoDialect = dmoFragmentObject.GetValue( "DmoDialect" )?.ToString();
 
       var isFaw = dmoDialect == "FAW";
       // Both Evlelix and FAW take tolerance names and extensions from the tolerance by default.
