@@ -38,12 +38,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
             }
 
             var mdmFragmentToken = parserOptionsObject.SelectToken("MdmFragment");
-            // A non-object MdmFragment is not skipped, and the indexer writes below would fail on
-            // a value token.
+            // A fragment is created only when the key is absent; a non-object value leaves it
+            // untouched.
             if (mdmFragmentToken == null)
             {
                 mdmFragmentToken = new JObject();
                 parserOptionsObject.Add("MdmFragment", mdmFragmentToken);
+            }
+            else if (!(mdmFragmentToken is JObject))
+            {
+                return;
             }
 
             if (mdmFragmentToken.SelectToken("DeleteEmptyPartItems") == null)
