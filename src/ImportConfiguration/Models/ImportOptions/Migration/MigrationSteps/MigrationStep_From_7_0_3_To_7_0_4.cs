@@ -55,16 +55,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
         {
             //migration OneMeasuredValuePerRowProperties
             var oneMeasuredValuePerRowPropertiesObject = customCsvFragmentObject.SelectToken("OneMeasuredValuePerRowConfiguration") as JObject;
-            // If OneMeasuredValuePerRowConfiguration is missing or empty, this return also skips
-            // the other layout below, so both layouts are migrated only when the first one has
-            // content.
+            // If OneMeasuredValuePerRowConfiguration is missing or empty, only that layout is
+            // skipped; the other layout below is still migrated.
             var oneMvPerRowFirstToken = oneMeasuredValuePerRowPropertiesObject?.First;
-            if (oneMvPerRowFirstToken == null)
+            if (oneMvPerRowFirstToken != null)
             {
-                return;
+                MigrateAttributeColumnsDefinitions(oneMvPerRowFirstToken.First);
             }
-
-            MigrateAttributeColumnsDefinitions(oneMvPerRowFirstToken.First);
 
             //migration OneMeasurementPerRowProperties
             var oneMeasurementPerRowPropertiesObject = customCsvFragmentObject.SelectToken("OneMeasurementPerRowConfiguration") as JObject;
