@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.
         /// <summary>
         /// Version 3.4.0.0
         /// </summary>
-        public static readonly Version V3_4_0_0 = new Version(1, 2, 0, 0);
+        public static readonly Version V3_4_0_0 = new Version(3, 4, 0, 0);
 
         /// <summary>
         /// Version 4.0.0.0
