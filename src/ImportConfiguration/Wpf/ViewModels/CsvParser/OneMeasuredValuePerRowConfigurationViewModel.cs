@@ -382,15 +382,15 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.CsvPar
 		#region Drag & Drop
 
 		/// <summary>
-		/// ColumnDefinitions.Move shifts the item, while the model list swaps the two entries. For
-		/// the up and down commands the indices differ by one, so both lists end in the same order.
+		/// ColumnDefinitions.Move shifts the item, and the model entry is shifted the same way, so
+		/// both lists end in the same order.
 		/// </summary>
 		private void MoveColumn( int fromIndex, int toIndex )
 		{
 			ColumnDefinitions.Move( fromIndex, toIndex );
 			var columnDefinitionConfiguration = Model.ColumnDefinitions[fromIndex];
-			Model.ColumnDefinitions[fromIndex] = Model.ColumnDefinitions[toIndex];
-			Model.ColumnDefinitions[toIndex] = columnDefinitionConfiguration;
+			Model.ColumnDefinitions.RemoveAt( fromIndex );
+			Model.ColumnDefinitions.Insert( toIndex, columnDefinitionConfiguration );
 			_ColumnDefinitionsList?.Refresh();
 			RaisePropertyChanged( "ColumnDefinitions" );
 		}
