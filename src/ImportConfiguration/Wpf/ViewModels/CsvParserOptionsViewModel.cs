@@ -675,7 +675,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
 					separatorViewModel.IsSelected = true;
 					return;
 				}
-				else
+				else if ( separatorViewModel.IsSelected )
 				{
 					// The handler is detached while the other entries are cleared, so each
 					// deselection does not re-enter here and recurse. It must be re-attached
