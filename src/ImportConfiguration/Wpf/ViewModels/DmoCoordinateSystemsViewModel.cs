@@ -69,38 +69,43 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
 		#region Constructors
 		public DmoCoordinateSystemsViewModel(DmoFragment model, IMessenger messenger = null) : base(model, messenger)
 		{
+			LoadFromModel();
+		}
+
+		private void LoadFromModel()
+		{
 			// A null or empty default name means no default is used; the checkbox starts unchecked
 			// with an empty name.
 			if (Model.DefaultCoordinateSystemName.IsNullOrEmpty())
 			{
-				_IsDefaultCoordinateSystemUsed = false;
-				_DefaultCoordinateSystemName = "";
+				IsDefaultCoordinateSystemUsed = false;
+				DefaultCoordinateSystemName = "";
 			}
             else
 			{
-				_IsDefaultCoordinateSystemUsed = true;
-				_DefaultCoordinateSystemName = Model.DefaultCoordinateSystemName;
+				IsDefaultCoordinateSystemUsed = true;
+				DefaultCoordinateSystemName = Model.DefaultCoordinateSystemName;
 			}
 
 			// The text starts with a localized comment header; save skips lines beginning with
 			// '#', so the header does not become an entry.
-			_CoordinateSystemsAllowedSet = ResourceHelper.Get<DmoCoordinateSystemsViewModel>("AllowedSetComment");
+			CoordinateSystemsAllowedSet = ResourceHelper.Get<DmoCoordinateSystemsViewModel>("AllowedSetComment");
 			if (Model.CoordinateSystemsAllowedSet != null)
 			{
 				foreach (var value in Model.CoordinateSystemsAllowedSet)
 				{
-					_CoordinateSystemsAllowedSet += Environment.NewLine + value;
+					CoordinateSystemsAllowedSet += Environment.NewLine + value;
 				}
 			}
 
-			_CoordinateSystemsRenameDictionary = ResourceHelper.Get<DmoCoordinateSystemsViewModel>("RenameDictionaryComment");
+			CoordinateSystemsRenameDictionary = ResourceHelper.Get<DmoCoordinateSystemsViewModel>("RenameDictionaryComment");
 			if (Model.CoordinateSystemsMapping != null)
 			{
 				foreach (var dmoCoordinateSystemsRenameDictionaryEntry in Model.CoordinateSystemsMapping)
 				{
 					// Each entry becomes one "old: new" line, the format that ExecuteSaveChanges
 					// parses back.
-					_CoordinateSystemsRenameDictionary += Environment.NewLine + dmoCoordinateSystemsRenameDictionaryEntry.Key + ": " + dmoCoordinateSystemsRenameDictionaryEntry.Value;
+					CoordinateSystemsRenameDictionary += Environment.NewLine + dmoCoordinateSystemsRenameDictionaryEntry.Key + ": " + dmoCoordinateSystemsRenameDictionaryEntry.Value;
 				}
 			}
 		}
@@ -176,6 +181,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
 
 		private void ExecuteCancel()
 		{
+			LoadFromModel();
 			Messenger.Send(new CloseViewMessage(false));
 		}
 		#endregion
