@@ -328,7 +328,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
                         Log.Error("Error while initializing UploadConfigurationDialog: " + ex.GetBaseException().Message, ex);
 
                         var notificationText = ResourceHelper.Format<ImportConfigurationViewModel>("ConnectionError", ex.GetBaseException().Message);
-                        _Notifications.Error(notificationText);
+                        _Notifications?.Error(notificationText);
 
                         // The subscription is dropped after an error or after completion;
                         // IsInitialized becomes true only after a successful connect.
@@ -490,7 +490,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 
 			    Log.Error("Error while saving the import format: " + ex.GetBaseException().Message, ex);
 
-			    _Notifications.Error(caption);
+			    _Notifications?.Error(caption);
             }
 	    }
 
