@@ -668,8 +668,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 				// The loaded values are moved to the current location so saving writes to this
 				// part, not to their origin.
 				EditedSource = loadedSource.CopyWithNewLocation(Location);
-				// Assumes ParserSettingsViewModel exists, i.e. a valid source was loaded earlier.
-				ParserSettingsViewModel.SetHasChangedParserSettings(true);
+				// ParserSettingsViewModel may still be null if no valid source was loaded earlier.
+				ParserSettingsViewModel?.SetHasChangedParserSettings(true);
 				Location = EditedSource.GetSettingsLocation();
 
 				if (HasValidEditSource)
@@ -677,10 +677,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 					ImportOptions = EditedSource.CopyImportOptions();
 				}
 
-				ParserSettingsViewModel.Init(ImportOptions, _InspectionPlanModel.Configuration, _InspectionPlanModel.Catalogs);
-				ParserSettingsViewModel.CreateParserSettings();
-				// Set again because Init and CreateParserSettings may reset the flag.
-				ParserSettingsViewModel.SetHasChangedParserSettings(true);
+				if (ParserSettingsViewModel == null && ImportOptions != null)
+				{
+					ParserSettingsViewModel = ParserSettingsViewModelFactory.GetImportOptionsList(ImportOptions, _InspectionPlanModel.Configuration, _InspectionPlanModel.Catalogs);
+				}
+
+				if (ParserSettingsViewModel != null)
+				{
+					ParserSettingsViewModel.Init(ImportOptions, _InspectionPlanModel.Configuration, _InspectionPlanModel.Catalogs);
+					ParserSettingsViewModel.CreateParserSettings();
+					// Set again because Init and CreateParserSettings may reset the flag.
+					ParserSettingsViewModel.SetHasChangedParserSettings(true);
+				}
 				RaisePropertyChanged("ImportOptions");
 			}
 			catch (ImportOptionsReadException e)

@@ -44,7 +44,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 		/// <value>The parser settings.</value>
 		public List<ParserSettingGroup> ParserSettings
 		{
-			get { return Model.Groups; }
+			get { return Model?.Groups ?? new List<ParserSettingGroup>(); }
 		}
 
 		/// <summary>
@@ -91,7 +91,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 		/// <value><c>true</c> if this instance has parser settings; otherwise, <c>false</c>.</value>
 		public bool HasParserSettings
 		{
-			get { return Model.Groups.Any(); }
+			get { return ParserSettings.Any(); }
 		}
 
 		#endregion
