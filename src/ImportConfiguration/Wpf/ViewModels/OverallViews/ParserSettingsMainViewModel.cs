@@ -101,11 +101,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 
 		private void ExecuteDiscardCommand()
 		{
-			// The group key is read before the discard because the discard may rebuild the
+			// The selection is read before the discard because the discard may rebuild the
 			// settings and drop the current selection.
-			var oldSelectedGroup = ParserSettingsListViewModel.SelectedSetting.Group;
+			var oldSelectedSetting = ParserSettingsListViewModel.SelectedSetting;
 			Model.DiscardLocalChanges();
-			UpdateParserSettingsListViewModel( oldSelectedGroup );
+			UpdateParserSettingsListViewModel( oldSelectedSetting );
 		}
 
 		private void ExecuteApplyCommand()
@@ -120,20 +120,20 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 
 		private void ExecuteOpenAdvancedEditor()
 		{
-			var oldSelectedGroup = ParserSettingsListViewModel.SelectedSetting.Group;
+			var oldSelectedSetting = ParserSettingsListViewModel.SelectedSetting;
 			Model.OpenAdvancedEditor();
 			// The advanced editor may change the edit source, so validity is read again before the
 			// list is refreshed.
 			HasValidConfiguration = Model.HasValidEditSource;
-			UpdateParserSettingsListViewModel( oldSelectedGroup );
+			UpdateParserSettingsListViewModel( oldSelectedSetting );
 		}
 
 		private void ExecuteLoadImportOptionsBySource( LoadOptionsBySource source )
 		{
-			var oldSelectedGroup = ParserSettingsListViewModel.SelectedSetting.Group;
+			var oldSelectedSetting = ParserSettingsListViewModel.SelectedSetting;
 			Model.LoadImportOptions( source );
 
-			UpdateParserSettingsListViewModel( oldSelectedGroup );
+			UpdateParserSettingsListViewModel( oldSelectedSetting );
 		}
 
 		#endregion
@@ -189,6 +189,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 			SettingName = settings?.GroupName;
 		}
 
+		private void UpdateParserSettingsListViewModel( ParserSettingGroup oldSelectedSetting )
+		{
+			if ( oldSelectedSetting != null )
+				UpdateParserSettingsListViewModel( oldSelectedSetting.Group );
+			else
+				ParserSettingsListViewModel.UpdateUi();
+		}
+
 		private void UpdateParserSettingsListViewModel( ParserSettingsGroupNames oldSelectedGroup )
 		{
 			ParserSettingsListViewModel.UpdateUi();
@@ -201,10 +209,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 		public void Update()
 		{
 			HasValidConfiguration = Model.HasValidEditSource;
-			// SelectedSetting is read without a null check, so this throws if no group is selected
-			// when Update runs.
-			var oldSelectedGroup = ParserSettingsListViewModel.SelectedSetting.Group;
-			UpdateParserSettingsListViewModel( oldSelectedGroup );
+			// SelectedSetting may be null if no group is selected when Update runs.
+			var oldSelectedSetting = ParserSettingsListViewModel.SelectedSetting;
+			UpdateParserSettingsListViewModel( oldSelectedSetting );
 		}
 	}
 }
