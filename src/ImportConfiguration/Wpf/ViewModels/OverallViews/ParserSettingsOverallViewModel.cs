@@ -412,9 +412,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Overal
 				SetImportSource(null);
 				PreviewFileChanged();
 			}
-			// The file preview is shown only for binary formats. ReadAndSetImportPreviewText
-			// leaves the text empty for those.
-			ShowFilePreview = ImportOptionsBase != null && ImportOptionsBase.ImportFormat.FormatInformation.IsBinaryFormat;
+			// The file preview is shown only for text formats. ReadAndSetImportPreviewText
+			// leaves the text empty for binary formats.
+			ShowFilePreview = ImportOptionsBase != null && !ImportOptionsBase.ImportFormat.FormatInformation.IsBinaryFormat;
 		}
 
 		/// <summary>
