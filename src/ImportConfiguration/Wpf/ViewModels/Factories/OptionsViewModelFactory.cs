@@ -20,9 +20,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Factor
 			_Observer = observer;
 		}
 
-		public MergeOptionsViewModel CreateMergeOptionsViewModel()
+		public MergeOptionsViewModel CreateMergeOptionsViewModel(MergeOptions mergeOptions, Configuration configuration)
 		{
 			var viewModel = new MergeOptionsViewModel();
+			viewModel.SetConfiguration(configuration);
+			viewModel.SetMergeOptions(new[] { mergeOptions });
 			viewModel.PropertyChanged += _Observer.MergeOptionsViewModelOnPropertyChanged;
 			return viewModel;
 		}

@@ -70,7 +70,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels.Parser
 
         public void CreateAndAddCommonParserSettingsViews()
         {
-            CreateParserSettingGroup(ParserSettingsGroupNames.ImportMerging).Add(OptionsViewModelFactory.CreateMergeOptionsViewModel());
+            CreateParserSettingGroup(ParserSettingsGroupNames.ImportMerging).Add(OptionsViewModelFactory.CreateMergeOptionsViewModel(ImportOptions.MergeOptions, Configuration));
             CreateParserSettingGroup(ParserSettingsGroupNames.CatalogsOptions).Add(OptionsViewModelFactory.CreateCatalogsOptionsViewModel(ImportOptions.MergeOptions, CatalogCollection));
             CreateParserSettingGroup(ParserSettingsGroupNames.Comment).Add(OptionsViewModelFactory.CreateCommentViewModel(ImportOptions.CommentFragment));
         }
