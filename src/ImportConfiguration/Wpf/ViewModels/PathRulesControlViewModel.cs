@@ -115,9 +115,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
             {
                 if (Set(ref _RulesOnImportPartByUser, value))
                 {
-                    // Changing this flag alone rewrites the policy even when the strategy is not
-                    // ByUser.
-                    UpdatePathRuleFragmentPolicy(value ? CreateParentPartPolicy.BuildHierarchyOnImportRoot : CreateParentPartPolicy.BuildHierarchyOnRoot);
+                    // Changing this flag rewrites the policy only when the strategy is ByUser.
+                    if (_ImportStrategy == ImportStrategyType.ByUser)
+                    {
+                        UpdatePathRuleFragmentPolicy(value ? CreateParentPartPolicy.BuildHierarchyOnImportRoot : CreateParentPartPolicy.BuildHierarchyOnRoot);
+                    }
                     OnViewModelChanged();
                 }
             }
