@@ -656,15 +656,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
                 loopEntry.IsDuplicated = false;
             }
 
+            // The first entry of each match (case-sensitive, ordinal) stays unmarked and every later
+            // one is marked, so the mappings that skip marked entries keep one entry per match.
+            var matches = new HashSet<string>();
             foreach (var entryLoop in ReplacementTableCollection)
             {
-                // Comparison is case-sensitive and ordinal through string.Equals; a null Match on
-                // the edited entry would throw here.
-                if (entry != entryLoop && entry.Match.Equals(entryLoop.Match))
-                {
-                    entry.IsDuplicated = true;
-                    return;
-                }
+                entryLoop.IsDuplicated = !matches.Add(entryLoop.Match);
             }
         }
 	}
