@@ -328,8 +328,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 				}
 
 				_Log.DebugFormat( "Discovered control file {0}", inputSource.GetSourceFullName() );
-				// Two control files with the same base name in different folders make Add throw,
-				// since keys ignore case and directory.
+				// A further control file with the same base name, from another folder or differing
+				// only in case, is not taken as a control file, since keys ignore case and directory.
+				if( controlFilesDescriptors.ContainsKey( inputSource.GetSourceBaseName() ) )
+				{
+					_Log.WarnFormat( "Control file {0} shares its base name with another control file.", inputSource.GetSourceFullName() );
+					continue;
+				}
 				controlFilesDescriptors.Add( inputSource.GetSourceBaseName(), new ControlFileDescriptorState { Descriptor = new ControlFileDescriptor { ControlFile = inputSource } } );
 			}
 
