@@ -220,7 +220,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 
 		public void Reset()
 		{
-			var descriptions = _ImportStates.Select(state => state.ImportDescription);
+			var descriptions = _ImportStates.Select(state => state.ImportDescription).ToList();
 
 			ClearStates();
 			AddStates(descriptions);
@@ -743,7 +743,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 								case ImportValidationResult.IgnoreDescription:
 								{
 									FinishState(importState, ImportResultFlags.CausedFailure | ImportResultFlags.FailedValidation);
-									goto default;
+									break;
 								}
 								case ImportValidationResult.Abort:
 								{
@@ -817,6 +817,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels
 										case ImportValidationResult.IgnoreDescription:
 										{
 											FinishState(importState, ImportResultFlags.CausedFailure | ImportResultFlags.FailedValidation);
+											retryIsActive = true;
 											break;
 										}
 										case ImportValidationResult.Abort:
