@@ -828,7 +828,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels
     [ExcludeFromCodeCoverage]
     private void ExecuteCommandCancelImport()
     {
-      this.ViewMessenger.Send(new CloseViewMessage(true));
+      this.ViewMessenger.Send(new CloseViewMessage(false));
       this.ClearAllNotifications();
       this.SetupNewImport(new FileInputSource[0]);
     }
@@ -865,7 +865,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportModels.Wpf.ViewModels
 
     private void UpdateViewStateProperties()
     {
-      this.HasFixedImportFilePath = this._ImportMode == ImportMode.UserChoice;
+      this.HasFixedImportFilePath = this._ImportMode != ImportMode.UserChoice;
 
       IEnumerable<string> importNames = this._ImportDescriptionsEditor.ImportDescriptions().Select(descr => descr.InputGroup.ToString());
       this.ImportString = string.Join("; ", importNames);
