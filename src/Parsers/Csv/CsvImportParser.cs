@@ -372,12 +372,12 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv
 			if (dataValue.Length > 0 && dataValue[dataValue.Length - 1] == '"')
 			{
 				// The separator the parser split on is put back between the pieces.
-				concatValue = concatValue + CultureInfo.CurrentCulture.TextInfo.ListSeparator + dataValue.Substring(0, dataValue.Length - 1).Replace("\"\"", "\"");
+				concatValue = concatValue + CultureInfo.CurrentUICulture.TextInfo.ListSeparator.ToCharArray().First() + dataValue.Substring(0, dataValue.Length - 1).Replace("\"\"", "\"");
 			}
 			else
 			{
 				// get rest of the cell
-				concatValue = concatValue + CultureInfo.CurrentCulture.TextInfo.ListSeparator + dataValue.Replace("\"\"", "\"");
+				concatValue = concatValue + CultureInfo.CurrentUICulture.TextInfo.ListSeparator.ToCharArray().First() + dataValue.Replace("\"\"", "\"");
 				return false;
 			}
 
