@@ -299,10 +299,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.CustomCsv.Nodes
 				}
 
 				var nextChar = value[escapeCharacterPosition + 1];
-				if (nextChar != escapeChar && nextChar != separator)
+				if (nextChar != escapeChar && nextChar != separator && !_Separators.Contains(nextChar))
 				{
 					throw new CsvFlowException(
-						$"Content of cell '{value}' is inconsistent. The escape character '{escapeChar}' at position {position + 1} " +
+						$"Content of cell '{value}' is inconsistent. The escape character '{escapeChar}' at position {escapeCharacterPosition + 1} " +
 						"must be followed by another escape character or a path separator.");
 				}
 
