@@ -31,7 +31,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv
 		{
 			if( null == _Text || _Text.Length == 0 ) return null;
 			int indexOfNewLine = _Text.IndexOf( Environment.NewLine, _Position, StringComparison.Ordinal );
-			if( indexOfNewLine > 0 )
+			if( indexOfNewLine >= 0 )
 			{
 				string currentLine = _Text.Substring( _Position, indexOfNewLine - _Position );
 				_Position = indexOfNewLine + Environment.NewLine.Length;
