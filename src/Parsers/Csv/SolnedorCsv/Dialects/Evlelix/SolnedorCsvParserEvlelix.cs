@@ -74,8 +74,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Dialects.Evlelix
 				return name;
 			}
 
-			// With no dot, the last character is swapped; with a dot, the character at the dot is
-			// examined.
+			// With no dot, the last character is swapped; with a dot, the character before the dot
+			// is examined.
 			var position = name.LastIndexOf('.');
 			if (position < 0)
 			{
@@ -95,9 +95,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Dialects.Evlelix
 			}
 			else
 			{
-				// This reads the dot itself, so neither branch matches and the dot is written
-				// twice: "AL.x" becomes "AL..x".
-				var suffix = name.Substring(position, 1);
+				// The character just before the dot is swapped: "AL.x" becomes "AR.x".
+				var start = Math.Max(position - 1, 0);
+				var suffix = name.Substring(start, position - start);
 				if (string.Equals(suffix, "L", StringComparison.OrdinalIgnoreCase))
 				{
 					suffix = "R";
@@ -107,7 +107,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Dialects.Evlelix
 					suffix = "L";
 				}
 
-				name = name.Substring(0, position) + suffix + name.Substring(position, name.Length - position);
+				name = name.Substring(0, start) + suffix + name.Substring(position, name.Length - position);
 			}
 
 
