@@ -221,7 +221,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Dialects.RalvaLio
 
                             // Without a separator, the whole rest of the text after the prefix is
                             // one name.
-                            if ( string.IsNullOrEmpty( sep ) )
+                            if ( refString.Length < value.Length )
+                                splits = new string[ 0 ];
+                            else if ( string.IsNullOrEmpty( sep ) )
                                 splits = new[] { refString.Substring( value.Length ) };
                             else
                                 splits = refString.Substring( value.Length ).Split( new[] { sep }, StringSplitOptions.None );
