@@ -34,10 +34,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Features
 			};
 
 			result.SetName(characteristic.Path, line[1] + ".L2");
-			result[AttributeIds.NOMINAL] = line[9];
+			result[AttributeIds.NOMINAL] = line[10];
 			if (dialect.MeasuredValuesAreAbsolute)
 			{
-				result[AttributeIds.ACTUAL] = line[9];
+				result[AttributeIds.ACTUAL] = line[10];
 			}
 			else
 			{
