@@ -43,12 +43,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Features
 
 			length2.SetName(characteristic.Path, line[1] + ".L2");
 
-			// Both lengths read their nominal from column 9, so "L" and "L2" start from the same
-			// value.
-			length2[AttributeIds.NOMINAL] = line[9];
+			// The second length reads column 10, as slots do.
+			length2[AttributeIds.NOMINAL] = line[10];
 			if (dialect.MeasuredValuesAreAbsolute)
 			{
-				length2[AttributeIds.ACTUAL] = line[9];
+				length2[AttributeIds.ACTUAL] = line[10];
 			}
 			else
 			{

@@ -54,12 +54,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Csv.SolnedorCsv.Features
                 Attributes = (Attribute[])characteristic.Attributes.Clone()
             };
             l2.SetName(characteristic.Path, line[1] + ".L2");
-            // Both lengths take the same tenth field; the second length does not read the eleventh
-            // field as slots do.
-            l2[2100] = line[9];
+            // The second length reads the eleventh field, as slots do.
+            l2[2100] = line[10];
             if (dialect.MeasuredValuesAreAbsolute)
             {
-                l2[2101] = line[9];
+                l2[2101] = line[10];
             }
             else
             {
