@@ -116,9 +116,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.Data
 			int attributeMappingsHash = 0;
 			foreach (KeyValuePair<string, IPositionalString> pair in AttributeMappings)
 			{
-				// Value hashes come from the positional string objects, while Equals compares
-				// their string values.
-				attributeMappingsHash = attributeMappingsHash ^ pair.Key.GetHashCode() ^ pair.Value.GetHashCode();
+				// Value hashes come from the string values, which is what Equals compares.
+				attributeMappingsHash = attributeMappingsHash ^ pair.Key.GetHashCode() ^ (pair.Value.GetValue() ?? string.Empty).GetHashCode();
 			}
 
 			return Content.GetHashCode() ^ attributeMappingsHash;
