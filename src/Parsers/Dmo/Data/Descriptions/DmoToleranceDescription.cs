@@ -600,7 +600,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.Data.Descriptions
 			 },
 			_ActualSyntax = new string[]
 			 {
-				"PARLEL", null
+				"PARLEL", null, null, null, null, null
 			 },
 			_ActualMapping = new string[]
 			 {
