@@ -30,7 +30,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.Data
 				MeasurementRegion = MeasurementRegion,
 				MeasurementCategory = MeasurementCategory,
 				PreceedingOutfil = PreceedingOutfil,
-				NominalPrecceedingOutfil = PreceedingOutfil
+				NominalPrecceedingOutfil = NominalPrecceedingOutfil
 			};
 
 			foreach (var pair in AttributeMappings)
