@@ -608,7 +608,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.StatementLexer
 
                 if (i < context.GetLength())
                 {
-                    if (!char.IsWhiteSpace(context[i]))
+                    if (!char.IsWhiteSpace(context[i - 1]))
                     {
                         // valueLength only grows on non-whitespace, so trailing blanks before ')'
                         // are excluded. For example, "ab  )" gives "ab". The context still
