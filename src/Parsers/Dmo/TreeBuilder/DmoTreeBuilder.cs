@@ -707,9 +707,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.TreeBuilder
 				{
 					foreach (var toleranceIdent in tolIdents)
 					{
-						var mpEntry = new MpTolMapEntry { MPName = TolIdentToMpName(toleranceIdent) };
+						var mpName = TolIdentToMpName(toleranceIdent);
+						if (!mpMap.TryGetValue(mpName.GetValue(), out var mpEntry))
+						{
+							mpEntry = new MpTolMapEntry { MPName = mpName };
+							mpMap.Add(mpName.GetValue(), mpEntry);
+						}
 						mpEntry.ToleranceIdents.Add(toleranceIdent);
-						mpMap.Add(mpEntry.MPName.GetValue(), mpEntry);
 					}
 					return mpMap;
 				}
