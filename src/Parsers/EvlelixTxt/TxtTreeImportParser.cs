@@ -307,7 +307,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.EvlelixTxt
 
                         // A non-empty Extension field adds a child under the named characteristic,
                         // and that child then receives this row's attributes.
-                        string itemName = measstring[idxOfExtension].Trim();
+                        string itemName = idxOfExtension < measstring.Length ? measstring[idxOfExtension].Trim() : "";
                         if (itemName.Length > 0)
                         {
                             // This current item is really an extended item, so...
