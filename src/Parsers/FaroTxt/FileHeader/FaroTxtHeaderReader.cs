@@ -88,15 +88,15 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.FaroTxt.FileHeader
 		}
 
 		/// <summary>
-		/// Any value containing '-' becomes an empty value at the same position, so "a-b" also
-		/// reads as empty.
+		/// A value made only of '-' placeholders becomes an empty value at the same position, so
+		/// "a-b" is kept as read.
 		/// </summary>
 		private GeneralToken<string> ConsumeStringToEnd(LineLexingContext context)
 		{
 			GeneralToken<string> content = context.ConsumeStringToEnd();
 			if (!content.Value.IsEmpty())
             {
-				if (content.Value.Any(c => c.Equals('-')))
+				if (content.Value.Trim().All(c => c.Equals('-')))
 				{
 					return context.TokenProvider.Create<string>(content.Position, content.Line, 0, content.LinePosition, string.Empty);
 				}
