@@ -460,8 +460,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Holos
 		/// </summary>
 		public void Visit( HolosAsciiHeaderStatement holosAsciiStatement )
 		{
-			RootPart.AttributeTemplates.Replace( "Header." + holosAsciiStatement.GetStatementId().Value, holosAsciiStatement.VariableName );
-			RootPart.AttributeTemplates.Replace( "HeaderName." + holosAsciiStatement.GetStatementId().Value, holosAsciiStatement.VariableContent );
+			RootPart.AttributeTemplates.Replace( "Header." + holosAsciiStatement.GetStatementId().Value, holosAsciiStatement.VariableContent );
+			RootPart.AttributeTemplates.Replace( "HeaderName." + holosAsciiStatement.GetStatementId().Value, holosAsciiStatement.VariableName );
 
 			RootPart.AttributeTemplates.Replace( System.Text.RegularExpressions.Regex.Replace( holosAsciiStatement.VariableName.Value, @"\s+", "_" ), holosAsciiStatement.VariableContent );
 
