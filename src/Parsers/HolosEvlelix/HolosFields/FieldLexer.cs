@@ -313,6 +313,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.HolosEvlelix.HolosFields
 		{
 			context.PushView();
 			GeneralToken<string> headerName = ConsumeHeaderName(context);
+			context.TrimLeft();
 
 			if (context.IsEmpty() || context[0] != ':')
 			{
