@@ -440,6 +440,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ins
 
                 if (inStartUpdate)
                 {
+                    if (lineTrimmed == null)
+                        break;
+
                     if (lineTrimmed != null && lineTrimmed.Equals("$$END_UPDATE", StringComparison.OrdinalIgnoreCase))
                     {
                         inStartUpdate = false;
