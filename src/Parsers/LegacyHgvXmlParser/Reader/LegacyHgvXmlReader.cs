@@ -164,9 +164,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.LegacyHgvXmlParser.Reader
 				return measurement;
 			}
 
-			// With zero HEADER nodes foundNodes[0] is null, and ReadMeasurementAttributes then
-			// dereferences it.
-			this.ReadMeasurementAttributes(foundNodes[0], measurement);
+			// With zero HEADER nodes there are no attributes to read.
+			if (foundNodes.Count == 1)
+			{
+				this.ReadMeasurementAttributes(foundNodes[0], measurement);
+			}
 
 			if (!this.TryGetChildNodesFromNode(measurementNode, "MEASDATA", importLog, out foundNodes))
 			{
