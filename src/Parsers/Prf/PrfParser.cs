@@ -80,6 +80,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Prf
                 }
             }
 
+            if (prfSource == null)
+            {
+                throw new ArgumentException("A \".prf\" file is required");
+            }
+
             // creating result structure
             // take the name of the first source file as name of the root part
             var ipRoot = new InspectionPlanTreeItem(InspectionPlanItemType.Part, Path.GetFileNameWithoutExtension(sources.First().GetSourceFullName()));
@@ -162,7 +167,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Prf
                     });
 
                     // import image size
-                    return new Size(bitmap.Width, bitmap.Height);
+                    return new Size(bitmap.PixelWidth, bitmap.PixelHeight);
                 }
             }
         }
