@@ -2,6 +2,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.StatSvn
 {
 	using System;
 	using System.ComponentModel;
+	using System.Globalization;
 	using System.IO;
 	using System.Linq;
 	using System.Collections.Generic;
@@ -128,17 +129,17 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.StatSvn
 				{
 					var developer = AddCharacteristic(developers, dev.AuthorId);
 					// Changes and LinesOfCode are text of the form "count (percent%)"; e.g. "12
-					// (30.5%)" gives 12 and 30.5. Parsing uses the current culture.
+					// (30.5%)" gives 12 and 30.5. Percentages are parsed with the invariant culture.
 					AddCharacteristic(developer, "Changes", messages, int.Parse(dev.Changes.Split(' ')[0]));
-					AddCharacteristic(developer, "ChangesPercent", messages, double.Parse(dev.Changes.Split(' ')[1].Trim('(', ')', '%')));
+					AddCharacteristic(developer, "ChangesPercent", messages, double.Parse(dev.Changes.Split(' ')[1].Trim('(', ')', '%'), CultureInfo.InvariantCulture));
 					AddCharacteristic(developer, "LinesOfCode", messages, int.Parse(dev.LinesOfCode.Split(' ')[0]));
-					AddCharacteristic(developer, "LinesOfCodePercent", messages, double.Parse(dev.LinesOfCode.Split(' ')[1].Trim('(', ')', '%')));
+					AddCharacteristic(developer, "LinesOfCodePercent", messages, double.Parse(dev.LinesOfCode.Split(' ')[1].Trim('(', ')', '%'), CultureInfo.InvariantCulture));
 					AddCharacteristic(developer, "LinesPerChange", messages, dev.LinesPerChange);
 				}
 
 				var files = AddCharacteristic(ipTreeItem, "Files");
 				// Only the leading number is kept, so any unit after the space is dropped.
-				AddCharacteristic(files, "AvgFileSize", messages, double.Parse(parsedFile.FileStats.Summary.AvgFileSize.Split(' ')[0]));
+				AddCharacteristic(files, "AvgFileSize", messages, double.Parse(parsedFile.FileStats.Summary.AvgFileSize.Split(' ')[0], CultureInfo.InvariantCulture));
 				AddCharacteristic(files, "AvgRevisionPerFile", messages, parsedFile.FileStats.Summary.AvgRevisionsPerFile);
 				AddCharacteristic(files, "TotalFiles", messages, parsedFile.FileStats.Summary.TotalFiles);
 				AddCharacteristic(files, "FileWithMostRevisions", messages, parsedFile.FileStats.MostRevisions.Select(f => f.Revisions).Max());
@@ -151,9 +152,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.StatSvn
 					var extension = AddCharacteristic(checkInType, commitType.Extension);
 					AddCharacteristic(extension, "LinesOfCodePerFile", messages, commitType.LocPerFile);
 					AddCharacteristic(extension, "LinesOfCode", messages, double.Parse(commitType.Loc.Split(' ')[0]));
-					AddCharacteristic(extension, "LinesOfCodePercent", messages, double.Parse(commitType.Loc.Split(' ')[1].Trim('(', ')', '%')));
+					AddCharacteristic(extension, "LinesOfCodePercent", messages, double.Parse(commitType.Loc.Split(' ')[1].Trim('(', ')', '%'), CultureInfo.InvariantCulture));
 					AddCharacteristic(extension, "Files", messages, double.Parse(commitType.Files.Split(' ')[0]));
-					AddCharacteristic(extension, "FilesPercent", messages, double.Parse(commitType.Files.Split(' ')[1].Trim('(', ')', '%')));
+					AddCharacteristic(extension, "FilesPercent", messages, double.Parse(commitType.Files.Split(' ')[1].Trim('(', ')', '%'), CultureInfo.InvariantCulture));
 				}
 
 				var directories = AddCharacteristic(ipTreeItem, "Directories");
