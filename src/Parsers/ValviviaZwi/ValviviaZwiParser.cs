@@ -516,6 +516,11 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.ValviviaZwi
         {
             InspectionPlanTreeItem featureItem;
 
+            if (dataParts.Count < 2)
+            {
+                return;
+            }
+
             // Points are merged by name across all measurements, so a repeated name reuses the
             // same feature and only adds file positions.
             if (!rootPart.TryGetChild(dataParts[1].Value, out featureItem))
