@@ -100,23 +100,27 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer
 			if (WeldetroTransferParserOptions.WeldetroFragment.ModifyCharacteristicStructure)
 			{
 				// Regrouping takes the first child of the converted root as the plan and moves its
-				// direct children. If the root has no children, plan is null and the loop throws.
+				// direct children. If the root has no children, plan is null and nothing is regrouped.
 				var plan = rootItem.GetChildren().FirstOrDefault();
 				// Iterates over a copy because SetParent moves children out of the collection
 				// being enumerated.
-				foreach (var child in new List<InspectionPlanTreeItem>(plan.GetChildren()))
+				foreach (var child in new List<InspectionPlanTreeItem>(plan?.GetChildren() ?? Enumerable.Empty<InspectionPlanTreeItem>()))
 				{
 					var trimmedName = child.Name.Trim();
 					// Only an underscore in the second-to-last position is removed. For example
 					// "Bore_3" becomes "Bore3", while "Bore_12" keeps its underscore.
-					if (trimmedName.LastIndexOf('_') == trimmedName.Length - 2)
+					if (trimmedName.Length > 1 && trimmedName.LastIndexOf('_') == trimmedName.Length - 2)
 					{
 						// remove an underscore directly in front of the last character
 						trimmedName = trimmedName.Remove(trimmedName.LastIndexOf('_'), 1);
 					}
+					if (trimmedName.Length < 2)
+					{
+						continue;
+					}
 					// The last character becomes the leaf suffix and the rest becomes the group
-					// name. For example "Bore3" gives group "Bore" and leaf "Bore.3". An empty or
-					// all-blank name makes Substring throw.
+					// name. For example "Bore3" gives group "Bore" and leaf "Bore.3". A name of
+					// fewer than two characters is left where it is.
 					var newGroupName = trimmedName.Substring(0, trimmedName.Length - 1);
 					var leafSuffix = trimmedName.Substring(trimmedName.Length - 1);
 					// Children whose names share a prefix join one CharacteristicGroup, created on
