@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -78,7 +79,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer.WeldetroTree
             int hour;
             // "12am" converts to hour 0 and "12pm" to 12; other hours get 12 added for pm.
             if (dateTimeRep.IsPm != null)
-                hour = dateTimeRep.IsPm.Value ? DateTime.Parse(dateTimeRep.Hour.Value + "pm").Hour : DateTime.Parse(dateTimeRep.Hour.Value + "am").Hour;
+                hour = dateTimeRep.IsPm.Value ? DateTime.Parse(dateTimeRep.Hour.Value + "pm", CultureInfo.InvariantCulture).Hour : DateTime.Parse(dateTimeRep.Hour.Value + "am", CultureInfo.InvariantCulture).Hour;
             else
                 hour = dateTimeRep.Hour.Value;
 
@@ -91,8 +92,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.WeldetroTransfer.WeldetroTree
                 }
                 else
                 {
-                    DateTime baseline = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
-                    result = baseline.AddSeconds(firstNumber.Value);
+                    DateTime baseline = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    result = baseline.AddSeconds(firstNumber.Value).ToLocalTime();
                 }
             }
             catch (ArgumentOutOfRangeException)
