@@ -122,7 +122,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
         protected override void RefreshRequested()
         {
             // Each selection type gets its own help text; any other value clears the help.
-            switch (Model.Value.SelectionType)
+            switch (Model.Value?.SelectionType)
             {
                 case ColumnSelectionType.ColumnNumber:
                     EditorInfo = EditorInfo.Help(
