@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
 using Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Models.ImportOptions.ParserOptions;
@@ -60,6 +62,25 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 		}
 
 		[Fact]
+		public void PiWebCsvQualifiedCellKeepsTheSeparatorItWasSplitOn()
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			var uiCulture = Thread.CurrentThread.CurrentUICulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo( "de-DE" );	// list separator ';'
+				Thread.CurrentThread.CurrentUICulture = new CultureInfo( "en-US" );	// list separator ','
+				var result = ImportIntoNewServer( Demo, "Csv/PiWeb.csv" );
+				Assert.Equal( "Bohrung, \"gross\"", result.Characteristic( "Demo/C2" ).GetAttributeValue( 2022 ) );
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+				Thread.CurrentThread.CurrentUICulture = uiCulture;
+			}
+		}
+
+		[Fact]
 		public void FlexTxtGivesFeaturesWithExtensionsAndOneMeasurement()
 		{
 			var result = ImportIntoNewServer( Demo, "Txt/Flex.txt" );
@@ -91,6 +112,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( "0.2", x.GetAttributeValue( 2111 ) );
 			var measurement = Assert.Single( result.Measurements );
 			Assert.Equal( "Lang", measurement.GetAttributeValue( 8 ) );
+			Assert.Equal( "P-300", measurement.GetAttributeValue( 17 ) );
 			Assert.Equal( "10.1", result.Value( 0, "Demo/C1/C1.X" ) );
 			Assert.Equal( "5.01", result.Value( 0, "Demo/C2/C2.D" ) );
 			Assert.Contains( "Error Cannot import line 9 because characteristic name is empty.", result.Messages );

@@ -70,6 +70,19 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( "100", image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == "Demo/D1/D1.X" ).GetAttributeValue( 2100 ) );
 		}
 
+		[Theory]
+		[InlineData( "hex,H1,0,0,0,0,0,1,,10.0,12.0,,,,outer,T2,S1", "Demo/H1/H1.L2" )]
+		[InlineData( "udf,U1,0,0,0,0,0,1,,10.0,12.0,,,,outer,T2,S1", "Demo/U1/U1.L2" )]
+		[InlineData( "ell,E1,0,0,0,0,0,1,,10.0,12.0,,,,outer,T2,S1", "Demo/E1/E1.L2" )]
+		public void SolnedorSecondLengthReadsTheEleventhField( string line, string path )
+		{
+			var content = File.ReadAllText( Data( "Csv/Solnedor.csv" ) ) + line + "\n";
+
+			var image = Parse( "LegacyCsv", Text( "l2.csv", content ), new ImportLog(), Settings( SolnedorCsvImporterDialect.Evlelix ) );
+
+			Assert.Equal( "12", image.InspectionPlan.Characteristics.Single( c => Name( c.Path ) == path ).GetAttributeValue( 2100 ) );
+		}
+
 		[Fact]
 		public void RalvaLioNamesTheDistanceOfADistOperationByItsStrategy()
 		{
@@ -130,6 +143,15 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.CsvText
 			Assert.Equal( "10", x.GetAttributeValue( 2100 ) );
 			Assert.Equal( "0.1", x.GetAttributeValue( 2111 ) );
 			Assert.Equal( "10.02", Value( image, image.Measurements.Single(), "Demo/B1/X" ) );
+		}
+
+		[Fact]
+		public void FlexTxtCharacteristicRowShorterThanItsExtensionColumnIsImported()
+		{
+			var image = Parse( "Txt", Text( "short.txt", File.ReadAllText( Data( "Txt", "Flex.txt" ) ) + "C3\r\n" ), new ImportLog() );
+
+			Assert.Contains( image.InspectionPlan.Characteristics, c => Name( c.Path ) == "Demo/C3" );
+			Assert.Contains( image.InspectionPlan.Characteristics, c => Name( c.Path ) == "Demo/C1/C1.X" );
 		}
 
 		[Fact]

@@ -52,6 +52,27 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 		}
 
 		[Fact]
+		public void DmoActualOutputTakesTheOutfilNameOfItsNominalOutput()
+		{
+			var image = Parse( "Dmo", new ImportLog(), options => ( (DmoParserOptions)options ).DmoFragment.OutfilOutputNaming = true, Text( "outfil.dmo",
+				"F(CIR1)=FEAT/CIRCLE,INNER,CART,10,20,0,0,0,1,5", "T(DIAM1)=TOL/DIAM,-0.1,0.1", "TEXT/OUTFIL,'MPA'", "OUTPUT/F(CIR1),T(DIAM1)",
+				"FA(CIR1)=FEAT/CIRCLE,INNER,CART,10.01,20.02,0,0,0,1,5.05", "TA(DIAM1)=TOL/DIAM,0.05,INTOL", "OUTPUT/FA(CIR1),TA(DIAM1)", "ENDFIL" ) );
+
+			Assert.Equal( new[] { "/", "/MPA", "/MPA/MPA.D" }, Paths( image ) );
+		}
+
+		[Fact]
+		public void DmoLabelWithBlanksBeforeItsClosingBracketNamesTheSameFeature()
+		{
+			var lines = DmoDefinitions.Select( line => line.Replace( "(CIR1)=", "(CIR1 )=" ).Replace( "(DIAM1)=", "(DIAM1 )=" ) )
+				.Concat( new[] { "OUTPUT/F(CIR1),T(DIAM1)", "OUTPUT/FA(CIR1),TA(DIAM1)" } ).ToArray();
+
+			var image = Parse( "Dmo", new ImportLog(), null, Text( "blank.dmo", lines ) );
+
+			Assert.Equal( "0.05", Value( image, "CIR1/CIR1.D" ) );
+		}
+
+		[Fact]
 		public void DmoStatementContinuedWithDollarIsJoinedAndLaterLinesKeepTheirFileLineNumbers()
 		{
 			var log = new ImportLog();
@@ -124,6 +145,17 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			Assert.Equal( 1, entry.Line );
 			Assert.Contains( "header", entry.Message );
 			Assert.Equal( "5.5", AttributeValue( EntityAt( image, "P2/P2.Z" ), 2100 ) );
+		}
+
+		[Fact]
+		public void InsUpdateBlockLeftOpenAtTheEndOfTheFileEndsTheImport()
+		{
+			var lines = System.IO.File.ReadAllLines( Data( "MachineFormats", "sample.ins" ) ).Take( 17 ).Concat( new[] { "$$START_UPDATE", "P3" } ).ToArray();
+
+			var parse = System.Threading.Tasks.Task.Run( () => Parse( "Ins", new ImportLog(), null, Text( "open.ins", lines ) ) );
+
+			Assert.True( parse.Wait( TimeSpan.FromSeconds( 30 ) ), "the Ins parser did not stop" );
+			Assert.NotNull( EntityAt( parse.Result, "P1/P1.X" ) );
 		}
 
 		[Fact]
@@ -228,6 +260,19 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			Assert.Equal( expectedPath, image.InspectionPlan.Select( e => Name( e.Path ) ).SingleOrDefault( n => n.EndsWith( "P.X" ) ) );
 			// A point left without coordinates is dropped.
 			Assert.Equal( expectedPath != null, image.InspectionPlan.Any( e => e.Path.Name == "P" ) );
+		}
+
+		[Fact]
+		public void HolosEvlelixLabelWithBlanksBeforeItsColonIsALabel()
+		{
+			var image = Parse( "HolosEvlelix", new ImportLog(), options => ( (HolosEvlelixParserOptions)options ).HolosEvlelixFragment.CreateSubpartPerLabel = true, Text( "label.hol",
+				"Teil       : T1",
+				"Nr.|Name        |A |Ist       |Soll      |OT     |UT     |Abw    |Tend",
+				"Links  :",
+				"  1 P",
+				$"{"",17}X  {"1.010",10} {"1.000",10} {"0.040",7} {"-0.040",7} {"0.010",7}" ) );
+
+			Assert.NotNull( EntityAt( image, "Links/P/P.X" ) );
 		}
 	}
 }

@@ -100,6 +100,18 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		}
 
 		[Theory]
+		[InlineData( "{ 'Version': '3.0', 'ImportFormat': 'Dmo', 'ParserOptions': { 'DmoFragment': { } } }" )]
+		[InlineData( "{ 'Version': '5.0.0.0', 'ImportFormat': 'MDM', 'ParserOptions': { 'MdmFragment': null } }" )]
+		public void IncompleteStoredFragmentsReachTheCurrentVersion( string json )
+		{
+			var tree = JObject.Parse( json );
+
+			new ImportOptionsUpgradeHandler().Upgrade( tree );
+
+			Assert.Equal( "7.0.6.0", (string)tree[ "Version" ] );
+		}
+
+		[Theory]
 		// 1.0 -> 2.0: CreateMissingCharacteristics is copied into the InlFragment
 		[InlineData( "csv-1.0.json", "ParserOptions.InlFragment.CreateMissingCharacteristics", "true" )]
 		// 2.0 -> 3.0: value mappings capitalized, DMODialect renamed, user header syntax added

@@ -44,6 +44,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Options
 		[InlineData( "Version", "'8.0.0.0'", "Invalid version of import settings for import of {0}: Expected version 7.0.x.x or lower but found version 8.0.0.0" )]
 		[InlineData( "ImportFormat", "'LegacyServiceImport'", "Cannot read import options for import of {0}: Import format 'LegacyServiceImport' is no longer supported." )]
 		[InlineData( "ImportFormat", "'Nope'", "Cannot read import options for import of {0}: Unknown format identifier: Nope" )]
+		[InlineData( "ImportFormat", "{ }", "Cannot read import options for import of {0}: Cannot read format identifier (entry structure is corrupted)." )]
 		[InlineData( "Version", "'4.0'", "Could not load import options for import of {0}: Unable to read parser options: " )]
 		public void AFileTheImportCannotUseIsRefusedWithItsReason( string property, string value, string message )
 		{

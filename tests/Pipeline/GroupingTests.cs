@@ -28,6 +28,9 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 		// A control file with an invalid entry drops its group; one without a group is reported as incomplete.
 		[InlineData( new[] { "Pipeline/rim.dummy", "Pipeline/rim.ctl", "Pipeline/lone.ctl" },
 			new[] { "control file error: rim.dummy", "incomplete: lone.ctl", "incomplete: plate-note.txt" } )]
+		// A second control file of the same name, from another folder, is not bound.
+		[InlineData( new[] { "Pipeline/plate.dummy", "Pipeline/plate.ctl", "Pipeline/Second/plate.ctl" },
+			new[] { "TestDummy: plate.dummy + plate.ctl", "unknown: plate.ctl" } )]
 		public void FilesFormTheirGroupsAndTheRestIsReported( string[] files, string[] expected )
 		{
 			var listener = new ImportViewModelErrorListener( new OfflineInspectionPlanModel( new NullQualityDatabaseFactory() ) );

@@ -50,5 +50,41 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.Pipeline
 			Assert.Equal( results, string.Join( ", ", finished.OrderBy( line => line ) ) );
 			Assert.Equal( characteristics, model.EnumerateDescendants( PathInformation.Root ).Count( entity => entity.Type == InspectionPlanEntity.Characteristic ) );
 		}
+
+		[Theory]
+		[InlineData( 1 )]	// the write loop's first check
+		[InlineData( 2 )]	// the check after loading the control file's raw data
+		public void ADescriptionTheStrategyIgnoresWhileWritingIsFinishedOnce( int ignoreFromCheck )
+		{
+			var model = Connect();
+			var finished = new List<string>();
+			var writing = false;
+			var checks = 0;
+			var strategy = new CallbackImportStrategy
+			{
+				UnknownFormatSourceEvent = state =>
+				{
+					if( !writing )
+						return ImportValidationResult.Resume;
+					if( ++checks > 20 )
+						throw new InvalidOperationException( "the write loop does not end" );
+					return checks >= ignoreFromCheck ? ImportValidationResult.IgnoreDescription : ImportValidationResult.Resume;
+				},
+				FinishedImportDescriptionEvent = ( state, flags ) => finished.Add( flags.ToString() )
+			};
+			var files = new[] { "plate.dummy", "plate.ctl" }.Select( file => new FileInputSource( Data( "Pipeline", file ), true ) );
+			var factories = new HierarchicImportOptionsSourceFactory();
+			factories.AddFactory( new HierarchicDefaultImportOptionsSourceFactory() );
+			var descriptions = ImportDescriptionHelper.BuildDescriptions( new InputGroupBuilder().Build( files ), factories, null );
+
+			using( var importer = new SourceGroupImporter( model, new ImportContext( PathInformation.Root ), ParserFactory( model ), descriptions, strategy ) )
+			{
+				Assert.NotNull( importer.GetPreview() );
+				writing = true;
+				importer.WriteImport();
+			}
+
+			Assert.Equal( new[] { "CausedFailure, FailedValidation" }, finished );
+		}
 	}
 }

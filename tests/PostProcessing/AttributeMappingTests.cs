@@ -71,6 +71,28 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 			Assert.Contains( log.LogEntries, e => e.State == LogState.Info && e.Message.EndsWith( "is causing to many failures and will be ignored from here" ) );
 		}
 
+		private static (Configuration configuration, CatalogCollection catalogs) ToolCatalog()
+		{
+			var catalog = Guid.NewGuid();
+			var configuration = DefaultConfiguration.Create();
+			configuration.MeasurementAttributes = configuration.MeasurementAttributes.Where( d => d.Key != 10 ).Concat( new[] { new CatalogAttributeDefinition( 10, "Tool", catalog ) } ).ToArray();
+			configuration.CatalogAttributes = new AbstractAttributeDefinition[] { new AttributeDefinition( 4092, "Name", AttributeType.AlphaNumeric, 255 ) };
+			return (configuration, new CatalogCollection( new[] { new Catalog { Uuid = catalog, Name = "Tools", ValidAttributes = new ushort[] { 4092 }, CatalogEntries = new[] {
+				new CatalogEntry { Key = 1, Attributes = new[] { new Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute( 4092, "Drill" ) } },
+				new CatalogEntry { Key = 2, Attributes = new[] { new Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute( 4092, "Lathe" ) } } } } } ));
+		}
+
+		[Fact]
+		public void CatalogValueWithOnlyUnknownColumnsGivesNoEntry()
+		{
+			var (configuration, catalogs) = ToolCatalog();
+
+			var attribute = new TreeDataImageConverter( configuration, catalogs ).ConvertAttribute( Entity.Measurement, PathInformation.Root, 0,
+				new KeyValuePair<ushort, object>( 10, new Dictionary<ushort, object> { { 4093, "Lathe" } } ) );
+
+			Assert.Null( attribute );
+		}
+
 		[Theory]
 		[InlineData( "2", "Default", 0, 2, null )]
 		[InlineData( "Lathe", "Simple", 0, "Lathe", null )]
@@ -81,13 +103,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 		[InlineData( "Lathe", "Column", 4093, null, "because catalog Tools for target Measurement attribute 10 has no column 4093" )]
 		public void CatalogAttributeIsMappedAsTheMappingTypeSays( string tool, string mappingType, int column, object expected, string message )
 		{
-			var catalog = Guid.NewGuid();
-			var configuration = DefaultConfiguration.Create();
-			configuration.MeasurementAttributes = configuration.MeasurementAttributes.Where( d => d.Key != 10 ).Concat( new[] { new CatalogAttributeDefinition( 10, "Tool", catalog ) } ).ToArray();
-			configuration.CatalogAttributes = new AbstractAttributeDefinition[] { new AttributeDefinition( 4092, "Name", AttributeType.AlphaNumeric, 255 ) };
-			var catalogs = new CatalogCollection( new[] { new Catalog { Uuid = catalog, Name = "Tools", ValidAttributes = new ushort[] { 4092 }, CatalogEntries = new[] {
-				new CatalogEntry { Key = 1, Attributes = new[] { new Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute( 4092, "Drill" ) } },
-				new CatalogEntry { Key = 2, Attributes = new[] { new Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute( 4092, "Lathe" ) } } } } } );
+			var (configuration, catalogs) = ToolCatalog();
 			var (image, measurement) = Image( ("TOOL", tool) );
 			var log = new ImportLog();
 			var entry = new MappingEntry( StandardEntityRoles.Measurement, 10, new MappingValue( "${TOOL}" ), mappingType: mappingType, columnKey: (ushort)column );

@@ -60,18 +60,29 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			Assert.Equal( "50.1", Value( image, 0, "Shaft/Length" ) );
 		}
 
-		[Fact]
-		public void WeldetroStructureModificationGroupsByNameWithoutItsLastCharacter()
+		[Theory]
+		// Only an underscore before the last character goes: "Bore_1" joins "Bore", "Bore_12" makes "Bore_1".
+		[InlineData( "Bore_1", "Bore_12", "Shaft/Bore, Shaft/Bore/Bore.1, Shaft/Bore_1, Shaft/Bore_1/Bore_1.2", "Shaft/Bore_1/Bore_1.2" )]
+		// A one-character name stays as it is.
+		[InlineData( "D", "Bore_1", "Shaft/Bore, Shaft/Bore/Bore.1, Shaft/D", "Shaft/Bore/Bore.1" )]
+		public void WeldetroStructureModificationGroupsByNameWithoutItsLastCharacter( string first, string second, string expected, string secondPath )
 		{
 			var options = (WeldetroTransferParserOptions)DefaultOptions( "WeldetroTransfer" );
 			options.WeldetroFragment.ModifyCharacteristicStructure = true;
-			var file = Temp( "bores.dfq", string.Format( WeldetroHeader, "Bore_1", "Bore_12" ) + "10.02\u00140\u001412.03.2020/08:15:30\u000f50.1\u00140\u001412.03.2020/08:15:30\r\n" );
+			var file = Temp( "bores.dfq", string.Format( WeldetroHeader, first, second ) + "10.02\u00140\u001412.03.2020/08:15:30\u000f50.1\u00140\u001412.03.2020/08:15:30\r\n" );
 
 			var image = Parse( Connect(), options, new ImportLog(), file );
 
-			// Only an underscore before the last character goes: "Bore_1" joins "Bore", "Bore_12" makes "Bore_1".
-			Assert.Equal( new[] { "Shaft/Bore", "Shaft/Bore/Bore.1", "Shaft/Bore_1", "Shaft/Bore_1/Bore_1.2" }, image.InspectionPlan.Characteristics.Select( Name ).OrderBy( n => n, StringComparer.Ordinal ) );
-			Assert.Equal( "50.1", Value( image, 0, "Shaft/Bore_1/Bore_1.2" ) );
+			Assert.Equal( expected, string.Join( ", ", image.InspectionPlan.Characteristics.Select( Name ).OrderBy( n => n, StringComparer.Ordinal ) ) );
+			Assert.Equal( "50.1", Value( image, 0, secondPath ) );
+		}
+
+		[Fact]
+		public void ValviviaZwiDataLineWithoutPointNameIsSkipped()
+		{
+			var file = Temp( "short.zwi", "t1 1 12.03.2020 08:15:30\nd1 P1 0.1\nd2\n" );
+
+			Assert.Equal( "0.1", Value( Parse( "ValviviaZwi", new ImportLog(), file ), 0, "P1/P1.X" ) );
 		}
 
 		[Theory]
@@ -105,6 +116,14 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 
 			Assert.Contains( string.Format( message, file ), Messages( log ) );
 			Assert.Empty( image.InspectionPlan.Characteristics );
+		}
+
+		[Fact]
+		public void LegacyHgvXmlMeasurementWithoutHeaderKeepsItsValues()
+		{
+			var file = Temp( "nohdr.xml", "<MEASUREMENTS><MEASUREMENT><MEASDATA><FEATURE><FEATURENAME>Hole1</FEATURENAME><NOM><X>10.0</X></NOM><ACT><X>10.25</X></ACT></FEATURE></MEASDATA></MEASUREMENT></MEASUREMENTS>" );
+
+			Assert.Equal( "10.25", Value( Parse( "LegacyHgvXml", new ImportLog(), file ), "Hole1/Hole1.X" ) );
 		}
 
 		[Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Logging.Import;
@@ -173,6 +175,23 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.RemainingFormats
 			// Files over directories keep their fraction: (1 + 2) / 2.
 			Assert.Equal( "1.5", Value( image, 0, "Alpha/Directories/AvgFilesInDirectory" ) );
 			Assert.Equal( "2020-02-01T00:00:00.0000000", image.Measurements[ 0 ].GetAttributeValue( 4 ) );
+		}
+
+		[Fact]
+		public void StatSvnPercentagesAndAveragesReadTheSameUnderACommaCulture()
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo( "de-DE" );
+				var image = Parse( "StatSvn", new ImportLog(), Data( "StatSvn", "repo.statsvn" ) );
+				Assert.Equal( "60", Value( image, 0, "Alpha/Developers/ann/ChangesPercent" ) );
+				Assert.Equal( "40", Value( image, 0, "Alpha/Files/AvgFileSize" ) );
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
