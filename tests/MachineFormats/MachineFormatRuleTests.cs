@@ -94,6 +94,21 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			Assert.Equal( 10, Assert.Single( log.LogEntries ).Line );
 		}
 
+		[Fact]
+		public void DmoSyntaxErrorIsLoggedWithTheLineItStandsOn()
+		{
+			var log = new ImportLog();
+
+			Parse( "Dmo", log, null, Text( "syntax.dmo",
+				"T(D1=TOL/DIAM,-0.1,0.1",
+				"FILNAM/'HOUSING',4.0",
+				"F(CIR1)=FEAT/CIRCLE,INNER,CART,$",
+				"10,20,0,0,0,1,5",
+				"T(D2=TOL/DIAM,-0.1,0.1" ) );
+
+			Assert.Equal( new int?[] { 1, 5 }, log.LogEntries.Where( e => e.Message.Contains( "expected end of label" ) ).Select( e => e.Line ) );
+		}
+
 		[Theory]
 		[InlineData( true, "Line/CIR1/CIR1.D" )]
 		[InlineData( false, "CIR1/CIR1.D" )]
@@ -191,6 +206,17 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.MachineFormats
 			Assert.Equal( imported ? "0.25" : null, Value( image, "P1/P1.X" ) );
 			if( state != null )
 				Assert.Equal( state, Assert.Single( log.LogEntries, e => e.Message.Contains( message ) ).State );
+		}
+
+		[Theory]
+		[InlineData( "G-1", "P1/P1.X", null )]
+		[InlineData( "G-1\tAUTO\t0.25", "P1/P1.X", "0.25" )]
+		[InlineData( "G-1\tAUTO\t0.25\t0.8\t0.4\t1.5", "GAP", "0.4" )]
+		public void IpnDataLineShorterThanItsHeaderOrWithADotlessCalculatedNameIsReadUpToItsLastColumn( string data, string path, string value )
+		{
+			var image = Parse( "Ipn", new ImportLog(), null, Text( "short.ipn", "GAUGE ID\tDATA TYPE\tD P1 X\tD GAP.FLUSH\tD GAP\tUT GAP", data ) );
+
+			Assert.Equal( value, Value( image, path ) );
 		}
 
 		[Fact]

@@ -122,6 +122,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Tests.PostProcessing
 
 		[Theory]
 		[InlineData( "${OPERATOR}", FieldProperty.IsEmpty, ImportMessageType.Error, null )]
+		[InlineData( "${ DateTime( DATE ) }", FieldProperty.IsEmpty, ImportMessageType.Error, null )]
 		[InlineData( "${MISSING}", FieldProperty.IsEmpty, ImportMessageType.Warning, "Warning The value for the mandatory field expression '${MISSING}' is empty or does not exists." )]
 		[InlineData( "${OPERATOR}", FieldProperty.IsTrue, ImportMessageType.Info, "Info The result for the mandatory field expression '${OPERATOR}' is 'true'." )]
 		[InlineData( "${MISSING}", FieldProperty.IsFalse, ImportMessageType.Error, "Error The result for the mandatory field expression '${MISSING}' is 'false'." )]

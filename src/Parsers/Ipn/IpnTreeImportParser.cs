@@ -548,6 +548,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
                 // Only the exact, case-sensitive header "DATA TYPE" supplies the type used by the
                 // data-type filter. The value is read one column ahead of the loop index.
                 if (headerColumns.Count > parsingResult.ColumnIndex && // is there an data type column 
+                    dataColumns.Count > parsingResult.ColumnIndex && // has the data line a value for it
                     headerColumns[parsingResult.ColumnIndex].Value == "DATA TYPE") // is the current header field data type
                 {
                     dataType = dataColumns[parsingResult.ColumnIndex].Value;
@@ -661,15 +662,16 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
         }
 
         /// <summary>
-        /// Consumes columns while the header has at least three space-separated parts. The first
-        /// shorter header starts the calculated-value section. The third part takes everything
-        /// after the second space, so "D P1 X Y" yields "D", "P1", "X Y".
+        /// Consumes columns while the header has at least three space-separated parts and the data
+        /// line has a value for it. The first shorter header starts the calculated-value section.
+        /// The third part takes everything after the second space, so "D P1 X Y" yields "D", "P1",
+        /// "X Y".
         /// </summary>
         private void ParseMeasuredValues(IList<GeneralToken<string>> headerColumns, List<GeneralToken<string>> dataColumns, ParsingResult parsingResult, ImportLog importLog)
         {
             parsingResult.MeasuredValues = new List<MeasuredValue>();
 
-            while (parsingResult.ColumnIndex < headerColumns.Count)
+            while (parsingResult.ColumnIndex < headerColumns.Count && parsingResult.ColumnIndex < dataColumns.Count)
             {
                 List<GeneralToken<string>> headerParts = SplitGeneralTokenString(headerColumns[parsingResult.ColumnIndex], ' ', 3);
 
@@ -713,13 +715,13 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
         /// <summary>
         /// Consumes all remaining columns. A header "&lt;type&gt; &lt;name&gt;" uses the given
         /// type, and a bare "&lt;name&gt;" is treated as a deviation ("D"). The name is split on
-        /// '.' into function and FName.
+        /// '.' into function and FName; a name without '.' has no FName.
         /// </summary>
         private void ParseCalculatedValues(IList<GeneralToken<string>> headerColumns, List<GeneralToken<string>> dataColumns, ParsingResult parsingResult, ImportLog importLog)
         {
             parsingResult.CalculatedValues = new List<CalculatedValue>();
 
-            while (parsingResult.ColumnIndex < headerColumns.Count)
+            while (parsingResult.ColumnIndex < headerColumns.Count && parsingResult.ColumnIndex < dataColumns.Count)
             {
                 List<GeneralToken<string>> headerParts = SplitGeneralTokenString(headerColumns[parsingResult.ColumnIndex], ' ');
                 var data = GeneralTokenStringReplace(dataColumns[parsingResult.ColumnIndex], ",", ".");
@@ -763,7 +765,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
                     CalcType = calculatedValueType,
                     CalcName = calculatedValueName,
                     CalcFunction = calculatedValueParts[0],
-                    CalcFName = calculatedValueParts[1],
+                    CalcFName = calculatedValueParts.Count > 1 ? calculatedValueParts[1] : null,
                     CalcValue = data
                 };
 
@@ -1010,7 +1012,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Ipn
                                                            calculatedValue.CalcValue);
                         // Function and FName are set only on the non-deviation path.
                         feature.AttributeTemplates.Replace(Function, calculatedValue.CalcFunction);
-                        feature.AttributeTemplates.Replace(FName, calculatedValue.CalcFName);
+                        if (calculatedValue.CalcFName != null)
+                        {
+                            feature.AttributeTemplates.Replace(FName, calculatedValue.CalcFName);
+                        }
                     }
                 }
             }

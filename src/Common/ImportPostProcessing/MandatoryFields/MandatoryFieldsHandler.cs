@@ -53,8 +53,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.MandatoryFiel
 
                 switch (mandatoryFieldEntry.FieldProperty)
                 {
-                    // Only a string counts as filled, and only if it has non-whitespace content;
-                    // null or any non-string result is treated as empty.
+                    // A result counts as filled if its text in the format provider's culture has
+                    // non-whitespace content; null is treated as empty.
                     case FieldProperty.IsEmpty:
                         bool isEmpty = false;
                         if (value == null)
@@ -63,7 +63,7 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Common.ImportPostProcessing.MandatoryFiel
                         }
                         else
                         {
-                            string str = value as string;
+                            string str = value as string ?? Convert.ToString(value, _FormatProvider);
 
                             if (str != null)
                             {

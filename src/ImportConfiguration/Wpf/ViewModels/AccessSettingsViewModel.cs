@@ -230,8 +230,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
             // count as equal, so an empty new password is accepted.
             if (string.Equals(_FirstNewPasswordEntry, _SecondNewPasswordEntry))
             {
-                // This writes the plain entry into the settings. Nothing here hashes it, unlike
-                // the hashed value the getter expects.
+                // The settings' setter stores and writes the hash of this entry, as the getter
+                // expects.
                 _AccessSettings.ConfigurationPassword = _FirstNewPasswordEntry;
                 Messenger.Send(new CloseViewMessage(true));
             }

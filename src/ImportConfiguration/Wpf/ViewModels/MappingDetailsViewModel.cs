@@ -195,8 +195,8 @@ namespace Zenlelio.WELVIREL.Qdb.Import.ImportConfiguration.Wpf.ViewModels
 				// lists as they were.
 				if (Set(ref _SelectedAttribute, value, "SelectedAttribute") && _SelectedAttribute != null)
 				{
-                    _MappingEntry.AttributeKey = _SelectedAttribute.Key;
 			        UpdatePropertiesForSelectedAttribute();
+                    _MappingEntry.AttributeKey = _SelectedAttribute.Key;
                 }
 			}
 		}

@@ -90,9 +90,10 @@ namespace Zenlelio.WELVIREL.Qdb.Import.Parsers.Dmo.StatementLexer
 		/// <returns>The file source line read back or <c>null</c> if EOF has been reached.</returns>
 		public GeneralToken<string> ReadLineToken()
 		{
-			// Taken before ReadLine, so the position uses the snapshot left by the previous read.
-			var currentLine = GetCurrentPositionState().GetCurrentLine();
 			var line = ReadLine();
+			// Taken after ReadLine, whose snapshot marks where this logical line starts; token
+			// lines count from 0.
+			var currentLine = GetCurrentPositionState().GetCurrentLine() - 1;
 
 			if (line != null)
 			{
